@@ -1,0 +1,166 @@
+using Microsoft.AspNetCore.Components;
+using System.Collections.Concurrent;
+using System.Text.Json;
+using System.Timers;
+using Tarantula_MAUI.Models;
+using TarantulaDb.LinkManager;
+
+namespace Tarantula_MAUI.Views.LowerRight
+{
+    public partial class HeadingsChart : BaseComponent
+    {
+        [Inject] Invoke InvokeService { get; set; }
+        [Inject] NavigationManager NavigationManager { get; set; }
+        [Inject] Invoke Invoke { get; set; }
+        ConcurrentDictionary<Link, Spider.Site.PageInfo> PageInfos { get; set; } = new ConcurrentDictionary<Link, Spider.Site.PageInfo>();
+        List<RightPanelData> PageHeading { get; set; } = new List<RightPanelData>();
+        ConcurrentDictionary<int, Dictionary<string, string>> Headings { get; set; } = new ConcurrentDictionary<int, Dictionary<string, string>>();
+        private object locker = new object();
+        bool IsFirstRender { get; set; }
+        protected override void OnInitialized()
+        {
+            // Connect to the global timer event
+            Globals.ConnectTimer(Timer_Elapsed, Globals.Areas.Chart);
+        }
+        /// <summary>
+        /// The chart is drawn only after the first render, when the div with id chartHeadings is on
+        /// the page. IsFirstRender then lets timer ticks redraw.
+        /// </summary>
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+            if (firstRender)
+            {
+                GetPageInfos();
+                HeadingData();
+                IsFirstRender = true;
+            }
+        }
+        private void GetPageInfos()
+        {
+            if (Controller.Spider == null)
+                return;
+            // Takes a snapshot copy, so the crawl adding entries can't disturb the loop in
+            // GetHeading.
+            PageInfos = new ConcurrentDictionary<Link, Spider.Site.PageInfo>(Controller.Spider.PageInfos);
+        }
+        private void GetHeading()
+        {
+            // Loop through each KeyValuePair in the PageInfos dictionary
+            foreach (KeyValuePair<Link, Spider.Site.PageInfo> kvp in PageInfos)
+            {
+                // Headings is keyed by link Id and kept across refreshes, so each tick merges into
+                // the entries from earlier ticks.
+                var id = kvp.Key.Id;
+
+                // Deserialize page heading
+                Dictionary<string, string> HeadingData = !string.IsNullOrEmpty(kvp.Value.Page.Heading)
+                ? Globals.DeserializeToDictionary(kvp.Value.Page.Heading) ?? new()
+                : new();
+
+                // Attempt to add or update the new dictionary
+                Headings.AddOrUpdate(id, HeadingData, (key, oldValue) =>
+                {
+                    // Merge the new dictionary with the existing one, preferring new values
+                    foreach (var newEntry in HeadingData)
+                    {
+                        // Keys seen on an earlier tick but missing now are kept. For a given Id,
+                        // the value count used for "Multiple" never drops.
+                        oldValue[newEntry.Key] = newEntry.Value; // Update or add new entry
+                    }
+                    return oldValue; // Return the updated dictionary
+                });
+            }
+        }
+        private void HeadingData()
+        {
+            if (Controller.Spider != null)
+            {
+                GetHeading();
+                // A fresh list each refresh, so the chart always gets exactly three bars, in the
+                // order they are added.
+                PageHeading = new List<RightPanelData>();
+                RightPanelData Missing = new RightPanelData();
+                RightPanelData Over70 = new RightPanelData();
+                RightPanelData Multiple = new RightPanelData();
+                // To track the number of pages with no headings
+                int pagesWithNoHeading = 0;
+                // To track the number of headings exceeding 70 characters
+                int pagesWithHeadingsOver70 = 0;
+                // To track the number of pages with multiple headings
+                int pagesWithMultipleHeadings = 0;
+                // The counts below read the live Controller.Spider.PageInfos, not the snapshot,
+                // and only count links of Type.Page. Headings is filled from the snapshot, so
+                // pages added since are left out of the two Headings-based counts.
+                if (PageInfos != null)
+                {
+                    // Calculate the number of pages where Heading is null or empty
+                    pagesWithNoHeading = Controller.Spider?.PageInfos?
+                    .Where(x => x.Key.Type == TarantulaDb.LinkManager.Type.Page && string.IsNullOrEmpty(x.Value?.Page?.Heading))
+                    .ToDictionary(x => x.Key, x => x.Value)
+                    .Count() ?? 0;
+
+                    // Calculate the number of pages where a heading exceeds 70 characters
+                    pagesWithHeadingsOver70 = Controller.Spider?.PageInfos?
+                    .Where(x => x.Key.Type == TarantulaDb.LinkManager.Type.Page && Headings.ContainsKey(x.Key.Id) && Headings[x.Key.Id]
+                    .FirstOrDefault().Value?.Trim().Length >= 70)
+                    .ToDictionary(x => x.Key, x => x.Value)
+                    .Count() ?? 0;
+
+                    // Calculate the number of pages with multiple headings (more than 1 part)
+                    pagesWithMultipleHeadings = Controller.Spider?.PageInfos?
+                    .Where(x => x.Key.Type == TarantulaDb.LinkManager.Type.Page && Headings.ContainsKey(x.Key.Id) && Headings[x.Key.Id].Values.Count() > 1)
+                    .ToDictionary(x => x.Key, x => x.Value)
+                    .Count() ?? 0;
+                }
+
+                // Update Missing data with the calculated count
+                Missing.Type = "Missing";
+                // A page with a null or empty Heading string counts here and never in the two
+                // Headings-based counts. Its merged dictionary stays empty, so no value reaches 70
+                // characters and the count is never above 1.
+                Missing.Count = pagesWithNoHeading;
+                PageHeading.Add(Missing);
+
+                // Update Over70 data with the calculated count
+                Over70.Type = "Over 70 characters";
+                // Only the first dictionary entry is measured, after trimming, and exactly 70
+                // characters already counts. For example, "…" with 72 characters that include 2
+                // trailing spaces trims to 70 and is counted.
+                Over70.Count = pagesWithHeadingsOver70;
+                PageHeading.Add(Over70);
+
+                // Update Multiple data with the calculated count
+                Multiple.Type = "Multiple";
+                Multiple.Count = pagesWithMultipleHeadings;
+                PageHeading.Add(Multiple);
+
+                CretedChart(PageHeading);
+            }
+        }
+        private void CretedChart(List<RightPanelData> h1Data)
+        {
+            // With default options this gives [{"Type":"Missing","Count":3},…], with the property
+            // names as declared. createBarChart receives the bars in list order.
+            string dataJson = JsonSerializer.Serialize(h1Data);
+            InvokeService.createBarChart("chartHeadings", dataJson);
+        }
+        private void Timer_Elapsed(object sender, ElapsedEventArgs e)
+        {
+            // Ticks that arrive before the first render are ignored, since the chart target isn't
+            // drawn yet.
+            if (IsFirstRender)
+            {
+                GetPageInfos();
+                HeadingData();
+            }
+        }
+        /// <summary>
+        /// One bar of the chart: a label and its count.
+        /// </summary>
+        public class RightPanelData
+        {
+            public string Type { get; set; }
+            public int Count { get; set; }
+        }
+    }
+}
