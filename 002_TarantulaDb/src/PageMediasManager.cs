@@ -1,5 +1,5 @@
-using MediaManager;
-using PageManager;
+using static TarantulaDb.MediaManager;
+using static TarantulaDb.PageManager;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 

@@ -1,5 +1,5 @@
-using LinkManager;
-using PageManager;
+using static TarantulaDb.LinkManager;
+using static TarantulaDb.PageManager;
 using SQLite;
 using SQLiteNetExtensions.Attributes;
 

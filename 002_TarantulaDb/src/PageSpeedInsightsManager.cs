@@ -1,4 +1,4 @@
-using PageManager;
+using static TarantulaDb.PageManager;
 using SQLite;
 
 namespace TarantulaDb

@@ -9,7 +9,7 @@ using Google.Apis.GoogleAnalyticsAdmin.v1alpha.Data;
 using Google.Apis.Services;
 using Google.Apis.Util.Store;
 using HtmlAgilityPack;
-using Belrolia.Query.Global;
+using Belrolia;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -19,9 +19,9 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using TarantulaDb;
-using TarantulaDb.AnalyticManager;
-using TarantulaDb.GoogleAnalyticAccountManager;
-using TarantulaDb.GoogleAnalyticAccountPropertiesManager;
+using static TarantulaDb.AnalyticManager;
+using static TarantulaDb.GoogleAnalyticAccountManager;
+using static TarantulaDb.GoogleAnalyticAccountPropertiesManager;
 
 namespace Spider
 {

@@ -1,10 +1,10 @@
 using Belrolia;
 using System.Net;
-using TarantulaDb.PageManager;
-using TarantulaDb.LinkManager;
-using TarantulaDb.PageImageManager;
+using static TarantulaDb.PageManager;
+using static TarantulaDb.LinkManager;
+using static TarantulaDb.PageImageManager;
 using Newtonsoft.Json;
-using TarantulaDb.LinkHeaderManager;
+using static TarantulaDb.LinkHeaderManager;
 using System.Collections.Concurrent;
 
 namespace Spider;

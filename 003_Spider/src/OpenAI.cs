@@ -2,9 +2,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.Http.Headers;
 using TarantulaDb;
-using TarantulaDb.AIKeywordsManager;
-using TarantulaDb.LinkManager;
-using TarantulaDb.RewriteKeywordsManager;
+using static TarantulaDb.AIKeywordsManager;
+using static TarantulaDb.LinkManager;
+using static TarantulaDb.RewriteKeywordsManager;
 
 namespace Spider
 {

@@ -11,7 +11,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using TarantulaDb;
-using TarantulaDb.PageSpeedInsightsManager;
+using static TarantulaDb.PageSpeedInsightsManager;
 
 namespace Spider
 {

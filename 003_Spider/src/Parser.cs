@@ -273,7 +273,7 @@ namespace Spider
                     pl.Text = element.InnerText.Trim();
                     pl.Html = element.InnerHtml.Trim();
                     pl.Target = parsedLink.Anchor;
-                    pl.LinkOrigin = TarantulaDb.PageLinkManager.LinkOrigin.Beginning;
+                    pl.LinkOrigin = TarantulaDb.PageLinkManager.LinkOrigin.Html;
                     pl.LinkPath = element.XPath;
                     pl.Url = parsedLink.Url;
                     pl.UrlWithoutAnchor = parsedLink.UrlWithoutAnchor;
@@ -334,11 +334,11 @@ namespace Spider
                     }
                     else if (href.StartsWith("/") || href.StartsWith("\\"))
                     {
-                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Root;
+                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Root_Relative;
                     }
                     else
                     {
-                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Relative;
+                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Path_Relative;
                     }
 
                     // Precedence is head, then nav, then footer; a footer inside a nav counts as
@@ -349,7 +349,7 @@ namespace Spider
                     }
                     else if (element.Ancestors().Any(nd => nd.Name == "nav"))
                     {
-                        pl.Position = TarantulaDb.PageLinkManager.LinkPosition.Navigation;
+                        pl.Position = TarantulaDb.PageLinkManager.LinkPosition.Nav;
                     }
                     else if (element.Ancestors().Any(nd => nd.Name == "footer"))
                     {
@@ -375,7 +375,7 @@ namespace Spider
                             // internal.
                             if (parsedLink.Page == curUrl.Page)
                             {
-                                parsedLink.Type = TarantulaDb.LinkManager.Type.Self;
+                                parsedLink.Type = TarantulaDb.LinkManager.Type.Section;
 
                             }
                             else
@@ -423,7 +423,7 @@ namespace Spider
                         // set.
                         if (parsedLink.Url.EndsWith(".zip") || parsedLink.Url.EndsWith(".rar"))
                         {
-                            parsedLink.Resource = TarantulaDb.LinkManager.Resource.Compressed;
+                            parsedLink.Resource = TarantulaDb.LinkManager.Resource.Archive;
                         }
                         else if (parsedLink.Url.EndsWith(".pdf"))
                         {
@@ -431,7 +431,7 @@ namespace Spider
                         }
                         else if (parsedLink.Url.EndsWith(".doc") || parsedLink.Url.EndsWith(".docx") || parsedLink.Url.EndsWith(".vcf"))
                         {
-                            parsedLink.Resource = TarantulaDb.LinkManager.Resource.Document;
+                            parsedLink.Resource = TarantulaDb.LinkManager.Resource.Doc;
                         }
                         else if (parsedLink.Url.EndsWith(".jpg") || parsedLink.Url.EndsWith(".jpeg") || parsedLink.Url.EndsWith(".png") || parsedLink.Url.EndsWith(".gif"))
                         {
@@ -514,7 +514,7 @@ namespace Spider
                     pl.Text = element.InnerText.Trim();
                     pl.Html = element.InnerHtml.Trim();
                     pl.Target = parsedLink.Anchor;
-                    pl.LinkOrigin = TarantulaDb.PageLinkManager.LinkOrigin.Beginning;
+                    pl.LinkOrigin = TarantulaDb.PageLinkManager.LinkOrigin.Html;
                     pl.LinkPath = element.XPath;
                     pl.Url = parsedLink.Url;
                     pl.UrlWithoutAnchor = parsedLink.UrlWithoutAnchor;
@@ -571,11 +571,11 @@ namespace Spider
                     }
                     else if (href.StartsWith("/") || href.StartsWith("\\"))
                     {
-                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Root;
+                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Root_Relative;
                     }
                     else
                     {
-                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Relative;
+                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Path_Relative;
                     }
 
                     if (element.Ancestors().Any(nd => nd.Name == "head"))
@@ -584,7 +584,7 @@ namespace Spider
                     }
                     else if (element.Ancestors().Any(nd => nd.Name == "nav"))
                     {
-                        pl.Position = TarantulaDb.PageLinkManager.LinkPosition.Navigation;
+                        pl.Position = TarantulaDb.PageLinkManager.LinkPosition.Nav;
                     }
                     else if (element.Ancestors().Any(nd => nd.Name == "footer"))
                     {
@@ -631,7 +631,7 @@ namespace Spider
                     pl.Text = element.InnerText.Trim();
                     pl.Html = element.InnerHtml.Trim();
                     pl.Target = parsedLink.Anchor;
-                    pl.LinkOrigin = TarantulaDb.PageLinkManager.LinkOrigin.Beginning;
+                    pl.LinkOrigin = TarantulaDb.PageLinkManager.LinkOrigin.Html;
                     pl.LinkPath = element.XPath;
                     pl.Url = parsedLink.Url;
                     pl.UrlWithoutAnchor = parsedLink.UrlWithoutAnchor;
@@ -688,11 +688,11 @@ namespace Spider
                     }
                     else if (href.StartsWith("/") || href.StartsWith("\\"))
                     {
-                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Root;
+                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Root_Relative;
                     }
                     else
                     {
-                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Relative;
+                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Path_Relative;
                     }
 
                     if (element.Ancestors().Any(nd => nd.Name == "head"))
@@ -701,7 +701,7 @@ namespace Spider
                     }
                     else if (element.Ancestors().Any(nd => nd.Name == "nav"))
                     {
-                        pl.Position = TarantulaDb.PageLinkManager.LinkPosition.Navigation;
+                        pl.Position = TarantulaDb.PageLinkManager.LinkPosition.Nav;
                     }
                     else if (element.Ancestors().Any(nd => nd.Name == "footer"))
                     {
@@ -747,7 +747,7 @@ namespace Spider
                     pl.Text = element.InnerText.Trim();
                     pl.Html = element.InnerHtml.Trim();
                     pl.Target = parsedLink.Anchor;
-                    pl.LinkOrigin = TarantulaDb.PageLinkManager.LinkOrigin.Beginning;
+                    pl.LinkOrigin = TarantulaDb.PageLinkManager.LinkOrigin.Html;
                     pl.LinkPath = element.XPath;
                     pl.Url = parsedLink.Url;
                     pl.UrlWithoutAnchor = parsedLink.UrlWithoutAnchor;
@@ -804,11 +804,11 @@ namespace Spider
                     }
                     else if (href.StartsWith("/") || href.StartsWith("\\"))
                     {
-                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Root;
+                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Root_Relative;
                     }
                     else
                     {
-                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Relative;
+                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Path_Relative;
                     }
 
                     if (element.Ancestors().Any(nd => nd.Name == "head"))
@@ -817,7 +817,7 @@ namespace Spider
                     }
                     else if (element.Ancestors().Any(nd => nd.Name == "nav"))
                     {
-                        pl.Position = TarantulaDb.PageLinkManager.LinkPosition.Navigation;
+                        pl.Position = TarantulaDb.PageLinkManager.LinkPosition.Nav;
                     }
                     else if (element.Ancestors().Any(nd => nd.Name == "footer"))
                     {
@@ -866,7 +866,7 @@ namespace Spider
                     pl.Text = element.InnerText.Trim();
                     pl.Html = element.InnerHtml.Trim();
                     pl.Target = parsedLink.Anchor;
-                    pl.LinkOrigin = TarantulaDb.PageLinkManager.LinkOrigin.Beginning;
+                    pl.LinkOrigin = TarantulaDb.PageLinkManager.LinkOrigin.Html;
                     pl.LinkPath = element.XPath;
                     pl.Url = parsedLink.Url;
                     pl.UrlWithoutAnchor = parsedLink.UrlWithoutAnchor;
@@ -923,11 +923,11 @@ namespace Spider
                     }
                     else if (href.StartsWith("/") || href.StartsWith("\\"))
                     {
-                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Root;
+                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Root_Relative;
                     }
                     else
                     {
-                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Relative;
+                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Path_Relative;
                     }
 
                     if (element.Ancestors().Any(nd => nd.Name == "head"))
@@ -936,7 +936,7 @@ namespace Spider
                     }
                     else if (element.Ancestors().Any(nd => nd.Name == "nav"))
                     {
-                        pl.Position = TarantulaDb.PageLinkManager.LinkPosition.Navigation;
+                        pl.Position = TarantulaDb.PageLinkManager.LinkPosition.Nav;
                     }
                     else if (element.Ancestors().Any(nd => nd.Name == "footer"))
                     {
@@ -985,7 +985,7 @@ namespace Spider
                     pl.Text = element.InnerText.Trim();
                     pl.Html = element.InnerHtml.Trim();
                     pl.Target = parsedLink.Anchor;
-                    pl.LinkOrigin = TarantulaDb.PageLinkManager.LinkOrigin.Beginning;
+                    pl.LinkOrigin = TarantulaDb.PageLinkManager.LinkOrigin.Html;
                     pl.LinkPath = element.XPath;
                     pl.Url = parsedLink.Url;
                     pl.UrlWithoutAnchor = parsedLink.UrlWithoutAnchor;
@@ -1038,11 +1038,11 @@ namespace Spider
                     }
                     else if (href.StartsWith("/") || href.StartsWith("\\"))
                     {
-                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Root;
+                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Root_Relative;
                     }
                     else
                     {
-                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Relative;
+                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Path_Relative;
                     }
 
                     if (element.Ancestors().Any(nd => nd.Name == "head"))
@@ -1051,7 +1051,7 @@ namespace Spider
                     }
                     else if (element.Ancestors().Any(nd => nd.Name == "nav"))
                     {
-                        pl.Position = TarantulaDb.PageLinkManager.LinkPosition.Navigation;
+                        pl.Position = TarantulaDb.PageLinkManager.LinkPosition.Nav;
                     }
                     else if (element.Ancestors().Any(nd => nd.Name == "footer"))
                     {
@@ -1099,7 +1099,7 @@ namespace Spider
                     pl.Text = element.InnerText.Trim();
                     pl.Html = element.InnerHtml.Trim();
                     pl.Target = parsedLink.Anchor;
-                    pl.LinkOrigin = TarantulaDb.PageLinkManager.LinkOrigin.Beginning;
+                    pl.LinkOrigin = TarantulaDb.PageLinkManager.LinkOrigin.Html;
                     pl.LinkPath = element.XPath;
                     pl.Url = parsedLink.Url;
                     pl.UrlWithoutAnchor = parsedLink.UrlWithoutAnchor;
@@ -1156,11 +1156,11 @@ namespace Spider
                     }
                     else if (href.StartsWith("/") || href.StartsWith("\\"))
                     {
-                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Root;
+                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Root_Relative;
                     }
                     else
                     {
-                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Relative;
+                        pl.PathType = TarantulaDb.PageLinkManager.PathType.Path_Relative;
                     }
 
                     if (element.Ancestors().Any(nd => nd.Name == "head"))
@@ -1169,7 +1169,7 @@ namespace Spider
                     }
                     else if (element.Ancestors().Any(nd => nd.Name == "nav"))
                     {
-                        pl.Position = TarantulaDb.PageLinkManager.LinkPosition.Navigation;
+                        pl.Position = TarantulaDb.PageLinkManager.LinkPosition.Nav;
                     }
                     else if (element.Ancestors().Any(nd => nd.Name == "footer"))
                     {
@@ -1565,7 +1565,7 @@ namespace Spider
                 Parallel.ForEach(csss.ToList(), (cs, state) =>
                 {
                     TarantulaDb.LinkManager.Link lnk = ParseLink(cs.Attributes["href"] != null ? cs.Attributes["href"].Value : string.Empty, rootLink);
-                    lnk.Resource = TarantulaDb.LinkManager.Resource.Css;
+                    lnk.Resource = TarantulaDb.LinkManager.Resource.Stylesheet;
                     if (cs.Attributes["href"] != null)
                     {
                         if (lnk.Page.Split('/').Length > Settings.LimitFolderDepth)
@@ -1613,7 +1613,7 @@ namespace Spider
                     if (!string.IsNullOrWhiteSpace(scr.Attributes?["src"]?.Value))
                     {
                         TarantulaDb.LinkManager.Link lnk = ParseLink(scr.Attributes["src"].Value, rootLink);
-                        lnk.Resource = TarantulaDb.LinkManager.Resource.Js;
+                        lnk.Resource = TarantulaDb.LinkManager.Resource.Javascript;
 
                         if (lnk.Page.Split('/').Length > Settings.LimitFolderDepth)
                         {

@@ -1,12 +1,12 @@
-using Issues;
+using static Spider.Issues;
 using System.Collections.Concurrent;
 using System.Net.Http.Json;
 using System.Text;
-using TarantulaDb.LinkManager;
+using static TarantulaDb.LinkManager;
 using Newtonsoft.Json;
-using TarantulaDb.PageImageManager;
-using TarantulaDb.PageManager;
-using TarantulaDb.SiteManager;
+using static TarantulaDb.PageImageManager;
+using static TarantulaDb.PageManager;
+using static TarantulaDb.SiteManager;
 using Site = Spider.Site;
 using Type = TarantulaDb.LinkManager.Type;
 using Google.Apis.GoogleAnalyticsAdmin.v1alpha;
@@ -244,7 +244,7 @@ namespace Spider
             TooLongURLsIcon = TooLongURLs > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //BrokenImages
-            BrokenImages = Links.Where(x => x.Resource == Resource.Images && x.StatusCode != 200).Count();
+            BrokenImages = Links.Where(x => x.Resource == Resource.Image && x.StatusCode != 200).Count();
             BrokenImagesIcon = BrokenImages > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //EmptyTitleTags
@@ -275,7 +275,7 @@ namespace Spider
             PagesWithFramesIcon = PagesWithFrames > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //EmptyAltText
-            EmptyAltText = Links.Where(x => x.Resource == Resource.Images && string.IsNullOrEmpty(x.Anchor)).Count();
+            EmptyAltText = Links.Where(x => x.Resource == Resource.Image && string.IsNullOrEmpty(x.Anchor)).Count();
             EmptyAltTextIcon = EmptyAltText > 0 ? "assets/remove.png" : "assets/accept.png";
 
             PagesCanonicalRow = GetPagesCanonicalRow();
@@ -355,7 +355,7 @@ namespace Spider
             // At most ten stylesheets are sent to the validator per report.
             int maxIterations = 10;
             int iterationCount = 0;
-            var resources = Links.Where(x => x.Resource == Resource.Css).ToList().ToList();
+            var resources = Links.Where(x => x.Resource == Resource.Stylesheet).ToList().ToList();
             foreach (var link in resources)
             {
                 var addres = "https://validator.w3.org/nu/?doc=" + Uri.EscapeDataString(link.Url);

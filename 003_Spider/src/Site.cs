@@ -8,18 +8,18 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using TarantulaDb;
-using TarantulaDb.ErrorManager;
-using TarantulaDb.ImageManager;
-using TarantulaDb.LinkHeaderManager;
-using TarantulaDb.LinkManager;
-using TarantulaDb.LinkPageManager;
-using TarantulaDb.MediaManager;
-using TarantulaDb.PageCookieManager;
-using TarantulaDb.PageHeadingManager;
-using TarantulaDb.PageImageManager;
-using TarantulaDb.PageLinkManager;
-using TarantulaDb.PageManager;
-using TarantulaDb.SiteManager;
+using static TarantulaDb.ErrorManager;
+using static TarantulaDb.ImageManager;
+using static TarantulaDb.LinkHeaderManager;
+using static TarantulaDb.LinkManager;
+using static TarantulaDb.LinkPageManager;
+using static TarantulaDb.MediaManager;
+using static TarantulaDb.PageCookieManager;
+using static TarantulaDb.PageHeadingManager;
+using static TarantulaDb.PageImageManager;
+using static TarantulaDb.PageLinkManager;
+using static TarantulaDb.PageManager;
+using static TarantulaDb.SiteManager;
 
 namespace Spider
 {
@@ -404,7 +404,7 @@ namespace Spider
                 // The parser returns the new links to queue and the in-link and out-link counts
                 // for this page in a single pass.
                 var (newLinks, outlinks, outlinkUq, externalOutlinks, externalOutlinkUq,
-                    containsHttpLinks, pageLinks, externalInlinks, internalInlinks, inLinks, internalUqInlinks)
+                    containsHttpLinks, pageLinks, (externalInlinks, internalInlinks, inLinks, internalUqInlinks))
                     = _parser.GetLinks(docu, link, StartUrl);
 
                 page.ExternalInLinksCount = externalInlinks;
@@ -425,7 +425,7 @@ namespace Spider
                 var imgFrmPage = _parser.GetImagesFromPage(docu, StartUrl);
                 var mediaFrmPage = _parser.GetMediaFromPage(docu, StartUrl);
                 var cssFrmPage = _parser.GetCssFromPage(docu, StartUrl);
-                var (jsFrmPage, page_js) = _parser.GetJsFromPage(docu, StartUrl);
+                var (jsFrmPage, page_js, _, _) = _parser.GetJsFromPage(docu, StartUrl);
                 var pageLinksFrmPageLinks = pageLinks;
 
 
@@ -492,15 +492,15 @@ namespace Spider
                 Images = images,
 
                 Css = links.Values.Where(
-                    x => x.Resource == Resource.STYLESHEET).ToList(),
+                    x => x.Resource == Resource.Stylesheet).ToList(),
 
                 Js = (from resource in links.Values
-                      where resource.Resource == Resource.SCRIPT
+                      where resource.Resource == Resource.Javascript
                       select resource).ToList(),
 
                 Media = (from resource in links.Values
-                         where resource.Resource == Resource.VIDEO
-                            || resource.Resource == Resource.AUDIO
+                         where resource.Resource == Resource.Video
+                            || resource.Resource == Resource.Audio
                          select resource).ToList(),
 
                 PageLinks = (List<PageLink>)linkData
@@ -663,7 +663,7 @@ namespace Spider
                     {
                         Header = h[0],
                         Setting = h[1],
-                        Type = TarantulaDb.LinkHeaderManager.Type.RESPONSE,
+                        Type = TarantulaDb.LinkHeaderManager.Type.Response,
                         LinkId = link.Id
                     });
 
@@ -689,7 +689,7 @@ namespace Spider
                     {
                         Header = h[0],
                         Setting = h[1],
-                        Type = TarantulaDb.LinkHeaderManager.Type.RESPONSE
+                        Type = TarantulaDb.LinkHeaderManager.Type.Response
                     });
 
                     string keyToLower = h[0].Trim().ToLower();
@@ -720,7 +720,7 @@ namespace Spider
                     {
                         Header = h[0],
                         Setting = h[1],
-                        Type = TarantulaDb.LinkHeaderManager.Type.REQUEST
+                        Type = TarantulaDb.LinkHeaderManager.Type.Request
                     });
                 }
             }
@@ -894,7 +894,7 @@ namespace Spider
             }
 
 
-            if (link.Resource == Resource.HTML)
+            if (link.Resource == Resource.Html)
             {
 
                 PageContent.Add(link, page);
@@ -1281,8 +1281,8 @@ namespace Spider
                 Db.CleanUp();
                 InitSite();
                 Link link = StartUrl;
-                link.Type = TarantulaDb.LinkManager.Type.HYPERLINK;
-                link.Resource = Resource.HTML;
+                link.Type = TarantulaDb.LinkManager.Type.Internal;
+                link.Resource = Resource.Html;
                 link.Tag = HtmlTag.A;
                 link.CrawlDepth = 0;
 
@@ -1334,7 +1334,7 @@ namespace Spider
 
 
 
-                    if (IsCrawlFromDb && link.CrawlStatus == CrawlStatus.QUEUED)
+                    if (IsCrawlFromDb && link.CrawlStatus == CrawlStatus.Pending)
                     {
                         if (Settings.LimitCrawl == 0 || TotalLinksCount <= Settings.LimitCrawl)
                         {
@@ -1347,7 +1347,7 @@ namespace Spider
                         }
                     }
 
-                    else if (IsCrawlFromDb && link.CrawlStatus == CrawlStatus.CRAWLED)
+                    else if (IsCrawlFromDb && link.CrawlStatus == CrawlStatus.Crawled)
                     {
                         if (Settings.LimitCrawl == 0 || TotalLinksCount <= Settings.LimitCrawl)
                         {
@@ -1388,8 +1388,8 @@ namespace Spider
             }
 
 
-            var crawledLinks = links.Where(x => x.CrawlStatus == CrawlStatus.CRAWLED).ToList();
-            var pendingLinks = links.Where(x => x.CrawlStatus == CrawlStatus.QUEUED || x.CrawlStatus == CrawlStatus.SERVED).ToList();
+            var crawledLinks = links.Where(x => x.CrawlStatus == CrawlStatus.Crawled).ToList();
+            var pendingLinks = links.Where(x => x.CrawlStatus == CrawlStatus.Pending || x.CrawlStatus == CrawlStatus.Crawling).ToList();
 
             if (links.Count() > 0)
             {
@@ -1486,18 +1486,18 @@ namespace Spider
         {
             try
             {
-                if (link.Resource == Resource.HTML &&
-                    link.Type == TarantulaDb.LinkManager.Type.HYPERLINK)
+                if (link.Resource == Resource.Html &&
+                    link.Type == TarantulaDb.LinkManager.Type.Internal)
                 {
                     // Marked SERVED before the request is sent, so a crawl resumed from the
                     // database can tell in-flight links apart from QUEUED ones.
-                    _links[link.UrlWithoutAnchor].CrawlStatus = CrawlStatus.SERVED;
+                    _links[link.UrlWithoutAnchor].CrawlStatus = CrawlStatus.Crawling;
                     await CrawlHtml(link);
 
                 }
                 else
                 {
-                    _links[link.UrlWithoutAnchor].CrawlStatus = CrawlStatus.SERVED;
+                    _links[link.UrlWithoutAnchor].CrawlStatus = CrawlStatus.Crawling;
 
                     await CrawlFile(link);
                 }
@@ -1554,13 +1554,13 @@ namespace Spider
                 if (IsPause)
                     return;
 
-                if (link.Resource == Resource.IMAGE)
+                if (link.Resource == Resource.Image)
                 {
                     // When image crawling is off, the link is marked EXCLUDED and saved without
                     // sending any request. PendingLinksCount is still lowered in finally.
                     if (!Settings.CrawlImages)
                     {
-                        link.CrawlStatus = CrawlStatus.EXCLUDED;
+                        link.CrawlStatus = CrawlStatus.Notcrawled;
                         link.Status = "Crawl Images is turned off";
                         UpdateLink(link);
                        
@@ -1578,7 +1578,7 @@ namespace Spider
 
                 Db.LinkHeaders.AddlinkHeaders(link.Id, lnkHeaders);
 
-                if (link.Resource == Resource.IMAGE)
+                if (link.Resource == Resource.Image)
                 {
                     var image = Db.Images.GetByLinkId(link.Id);
                     // The last Content-Length header wins if the listing repeats it. Values are as
@@ -1654,7 +1654,7 @@ namespace Spider
                 }
                 link.StatusCode = (int)message.StatusCode;
 
-                _links[link.UrlWithoutAnchor].CrawlStatus = CrawlStatus.CRAWLED;
+                _links[link.UrlWithoutAnchor].CrawlStatus = CrawlStatus.Crawled;
 
                 link = UpdateLink(link);
 
@@ -1674,7 +1674,7 @@ namespace Spider
 
         private async Task<Link> GetJavascriptInAndOutLinks(Link link)
         {
-            if (link.Resource == Resource.SCRIPT)
+            if (link.Resource == Resource.Javascript)
             {
                 var response = await GetPage(link);
                 link.JavaScript = await response.Content.ReadAsStringAsync();
@@ -1993,11 +1993,11 @@ namespace Spider
                 // for oversize pages to be marked SKIPPED instead of CRAWLED.
                 if (link.Status != "Page size exceeded")
                 {
-                    _links[link.UrlWithoutAnchor].CrawlStatus = CrawlStatus.CRAWLED;
+                    _links[link.UrlWithoutAnchor].CrawlStatus = CrawlStatus.Crawled;
                 }
                 else
                 {
-                    _links[link.UrlWithoutAnchor].CrawlStatus = CrawlStatus.SKIPPED;
+                    _links[link.UrlWithoutAnchor].CrawlStatus = CrawlStatus.Notcrawled_SizeExceeded;
                 }
 
                 link = UpdateLink(link);
@@ -2023,7 +2023,7 @@ namespace Spider
         {
             Media md = new();
             md.LinkId = link.Id;
-            var size = Db.LinkHeaders.Get(link.Id, "Content-Length", TarantulaDb.LinkHeaderManager.Type.RESPONSE);
+            var size = Db.LinkHeaders.Get(link.Id, "Content-Length", TarantulaDb.LinkHeaderManager.Type.Response);
 
             if (size != null)
             {
@@ -2106,7 +2106,7 @@ namespace Spider
                                     TotalLinksCount++;
                                     // Only HTML documents are passed on for page speed analysis.
                                     // Images, scripts and stylesheets are not sent.
-                                    if (lnk.Resource == Resource.HTML) this.PageSpeedInsight.AddLink(lnk.Url);
+                                    if (lnk.Resource == Resource.Html) this.PageSpeedInsight.AddLink(lnk.Url);
 
                                 }
 
@@ -2148,7 +2148,7 @@ namespace Spider
                                         NewLink?.Invoke(lnk);
 
                                         TotalLinksCount++;
-                                        if (lnk.Resource == Resource.HTML) this.PageSpeedInsight.AddLink(lnk.Url);
+                                        if (lnk.Resource == Resource.Html) this.PageSpeedInsight.AddLink(lnk.Url);
                                     }
 
                                     return (lnk, true);
@@ -2184,7 +2184,7 @@ namespace Spider
                                 NewLink?.Invoke(lnk);
 
                                 TotalLinksCount++;
-                                if (lnk.Resource == Resource.HTML) this.PageSpeedInsight.AddLink(lnk.Url);
+                                if (lnk.Resource == Resource.Html) this.PageSpeedInsight.AddLink(lnk.Url);
                             }
 
 
@@ -2208,7 +2208,7 @@ namespace Spider
                             _crawlQueue.Enqueue(lnk);
 
                             TotalLinksCount++;
-                            if (lnk.Resource == Resource.HTML) this.PageSpeedInsight.AddLink(lnk.Url);
+                            if (lnk.Resource == Resource.Html) this.PageSpeedInsight.AddLink(lnk.Url);
                         }
 
                         return (lnk, true);
