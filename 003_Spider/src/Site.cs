@@ -2830,7 +2830,7 @@ namespace Spider
             public Dictionary<string, string> Cookies { get; set; } = new Dictionary<string, string>();
             public List<Link> Links { get; set; }
             public List<(string, string)> Headings { get; set; }
-            public List<(Link, Image, PageImage)> Images { get; set; }
+            public List<(Link link, Image image, PageImage pageImage)> Images { get; set; }
             public List<Link> Css { get; set; }
             public List<Link> Js { get; set; }
             public List<Link> Media { get; set; }

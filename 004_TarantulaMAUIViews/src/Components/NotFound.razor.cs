@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Components;
-using Microsoft.Maui.Controls.Shapes;
 using Tarantula_MAUI.Models;
 
 namespace Tarantula_MAUI.Views.Components

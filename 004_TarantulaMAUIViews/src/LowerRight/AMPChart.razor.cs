@@ -6,10 +6,8 @@ namespace Tarantula_MAUI.Views.LowerRight
     using System.Threading.Tasks;
     using Microsoft.AspNetCore.Components;
     using Microsoft.AspNetCore.Components.Rendering;
-    using Spider.Site;
-    using static Tarantula_MAUI.Language.Language;
-    using static Tarantula_MAUI.Models.Invoke;
-    using static Tarantula_MAUI.Models.Controller;
+    using static Spider.Site;
+    using static Tarantula_MAUI.Controller;
     using Tarantula_MAUI.Models;
 
     public class AMPChart : BaseComponent
@@ -48,12 +46,12 @@ namespace Tarantula_MAUI.Views.LowerRight
         {
             // Copies the current page values into a list, so the counting loop works on a fixed
             // set even if the crawl adds pages meanwhile. Without a crawl, the list is empty.
-            this.PageInfos = Spider != null ? Spider.PageInfos.Values.ToList() : new List<PageInfo>();
+            this.PageInfos = Controller.Spider != null ? Controller.Spider.PageInfos.Values.ToList() : new List<PageInfo>();
          
         }
         private async Task AMPData()
         {
-            if (Spider != null)
+            if (Controller.Spider != null)
             {
                 GetPageInfos();
                 // A fresh list on each refresh replaces the previous counts instead of adding to
@@ -241,7 +239,7 @@ namespace Tarantula_MAUI.Views.LowerRight
         {
             // While no crawl exists, a placeholder image and a prompt are shown instead. The chart
             // element only appears once a crawl is present.
-            if (Spider != null)
+            if (Controller.Spider != null)
             {
                 // The id "chartAMP" in this markup is the element the bar chart is drawn into. It
                 // must match the id passed to createBarChart, or there is nowhere to draw the

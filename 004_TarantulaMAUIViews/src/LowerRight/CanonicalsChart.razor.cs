@@ -5,12 +5,9 @@ using Timer = System.Timers.Timer;
 using ElapsedEventArgs = System.Timers.ElapsedEventArgs;
 using ElapsedEventHandler = System.Timers.ElapsedEventHandler;
 using Tarantula_MAUI.Models;
-using Tarantula_MAUI.Components;
-using Tarantula_MAUI.Ebooks;
 using Spider;
-using static Tarantula_MAUI.Models.Globals;
+using static Tarantula_MAUI.Globals;
 using System.Text.Json;
-using static Tarantula_MAUI.Models.AppData;
 using System.Threading;
 
 namespace Tarantula_MAUI.Views.LowerRight

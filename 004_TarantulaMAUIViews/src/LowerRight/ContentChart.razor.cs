@@ -66,19 +66,19 @@ namespace Tarantula_MAUI.Views.LowerRight
                 var exactDuplicateCount = Controller.Spider?.PageInfos?.GroupBy(x => x.Value?.Page?.Hash)
                                   .Where(group => group.Count() > 1)
                                   .SelectMany(group => group)
-                                  .Where(x => x.Key?.Type == TarantulaDb.LinkManager.Type.Page)
+                                  .Where(x => x.Key?.Type == TarantulaDb.LinkManager.Type.Internal)
                                   .ToDictionary(x => x.Key, y => y.Value)
                                   .Count() ?? 0;
 
                 // A page with exactly 199 words counts as low content and one with 200 does not. A
                 // page with no word count gives a null comparison, which is false, so it is left
                 // out.
-                var lowContentCont = Controller.Spider?.PageInfos?.Where(x => x.Value?.Page?.PageWordCount < 200 && x.Key?.Type == TarantulaDb.LinkManager.Type.Page)
+                var lowContentCont = Controller.Spider?.PageInfos?.Where(x => x.Value?.Page?.PageWordCount < 200 && x.Key?.Type == TarantulaDb.LinkManager.Type.Internal)
 
                                     .ToDictionary(x => x.Key, y => y.Value)
                                     .Count() ?? 0;
 
-                var soft404Count = Controller.Spider?.PageInfos?.Where(x => x.Value?.Page?.IsSoft404 == true && x.Key?.Type == TarantulaDb.LinkManager.Type.Page)
+                var soft404Count = Controller.Spider?.PageInfos?.Where(x => x.Value?.Page?.IsSoft404 == true && x.Key?.Type == TarantulaDb.LinkManager.Type.Internal)
 
                                     .ToDictionary(x => x.Key, y => y.Value)
                                     .Count() ?? 0;
@@ -87,7 +87,7 @@ namespace Tarantula_MAUI.Views.LowerRight
                 // 30 counts only as very difficult. Scores above 60 fall in neither band.
                 var readDifficCount = Controller.Spider?.PageInfos?.Where(x => x.Value?.Page?.FleschReadingEaseScore <= 60 &&
                                                                               x.Value?.Page?.FleschReadingEaseScore > 30 &&
-                                                                              x.Key?.Type == TarantulaDb.LinkManager.Type.Page)
+                                                                              x.Key?.Type == TarantulaDb.LinkManager.Type.Internal)
 
                                       .ToDictionary(x => x.Key, y => y.Value)
                                       .Count() ?? 0;
@@ -96,12 +96,12 @@ namespace Tarantula_MAUI.Views.LowerRight
                 // not reported as very difficult.
                 var readVeryDifficCount = Controller.Spider?.PageInfos?.Where(x => x.Value?.Page?.FleschReadingEaseScore <= 30 &&
                                                                                   x.Value?.Page?.FleschReadingEaseScore > 0 &&
-                                                                                  x.Key?.Type == TarantulaDb.LinkManager.Type.Page)
+                                                                                  x.Key?.Type == TarantulaDb.LinkManager.Type.Internal)
 
                                             .ToDictionary(x => x.Key, y => y.Value)
                                             .Count() ?? 0;
 
-                var loremIpsurmCount = Controller.Spider?.PageInfos?.Where(x => x.Value?.Page?.LoremIpsum == true && x.Key?.Type == TarantulaDb.LinkManager.Type.Page)
+                var loremIpsurmCount = Controller.Spider?.PageInfos?.Where(x => x.Value?.Page?.LoremIpsum == true && x.Key?.Type == TarantulaDb.LinkManager.Type.Internal)
 
                                     .ToDictionary(x => x.Key, y => y.Value)
                                     .Count() ?? 0;

@@ -1,6 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using TarantulaDb.LinkManager;
+using static TarantulaDb.LinkManager;
 using Tarantula_MAUI.Models;
 using System.Security.Claims;
 using System.Text.Json;
@@ -55,19 +55,19 @@ namespace Tarantula_MAUI.Views.LowerRight
                 data.Type = "All";
                 // Only links of type Page are counted; All equals Index plus NoIndex, since each
                 // page is either one or the other.
-                int count = Controller.Spider.Links.Values.Where(x => x.Type == TarantulaDb.LinkManager.Type.Page).ToList().Count;
+                int count = Controller.Spider.Links.Values.Where(x => x.Type == TarantulaDb.LinkManager.Type.Internal).ToList().Count;
                 data.Count = count;
                 Directive.Add(data);
                 //Index
                 RightPanelData dataIndex = new RightPanelData();
                 dataIndex.Type = "Index";
-                int countIndex = Controller.Spider.Links.Values.Where(x => x.Type == TarantulaDb.LinkManager.Type.Page && x.NoIndex == false).ToList().Count;
+                int countIndex = Controller.Spider.Links.Values.Where(x => x.Type == TarantulaDb.LinkManager.Type.Internal && x.NoIndex == false).ToList().Count;
                 dataIndex.Count = countIndex;
                 Directive.Add(dataIndex);
                 //NoIndex
                 RightPanelData dataNoindex = new RightPanelData();
                 dataNoindex.Type = "NoIndex";
-                int countNoindex = Controller.Spider.Links.Values.Where(x => x.Type == TarantulaDb.LinkManager.Type.Page && x.NoIndex == true).ToList().Count;
+                int countNoindex = Controller.Spider.Links.Values.Where(x => x.Type == TarantulaDb.LinkManager.Type.Internal && x.NoIndex == true).ToList().Count;
                 dataNoindex.Count = countNoindex;
                 Directive.Add(dataNoindex);
                 //Follow
@@ -75,13 +75,13 @@ namespace Tarantula_MAUI.Views.LowerRight
                 dataFollow.Type = "Follow";
                 // Follow and No Follow also split All, so a page appears in one of the index bars
                 // and one of the follow bars.
-                int countFollow = Controller.Spider.Links.Values.Where(x => x.Type == TarantulaDb.LinkManager.Type.Page && x.NoFollow == false).ToList().Count;
+                int countFollow = Controller.Spider.Links.Values.Where(x => x.Type == TarantulaDb.LinkManager.Type.Internal && x.NoFollow == false).ToList().Count;
                 dataFollow.Count = countFollow;
                 Directive.Add(dataFollow);
                 //NoFollow
                 RightPanelData dataNofollow = new RightPanelData();
                 dataNofollow.Type = "No Follow";
-                int countNofollow = Controller.Spider.Links.Values.Where(x => x.Type == TarantulaDb.LinkManager.Type.Page && x.NoFollow == true).ToList().Count;
+                int countNofollow = Controller.Spider.Links.Values.Where(x => x.Type == TarantulaDb.LinkManager.Type.Internal && x.NoFollow == true).ToList().Count;
                 dataNofollow.Count = countNofollow;
                 Directive.Add(dataNofollow);
                 //No Archive
@@ -89,13 +89,13 @@ namespace Tarantula_MAUI.Views.LowerRight
                 dataNoArchive.Type = "No Archive";
                 // These meta robots bars read PageInfos, not Links, and match case-insensitively
                 // by substring; pages with null or empty MetaRobots are skipped.
-                int countNoarchive = Controller.Spider.PageInfos.Values.Where(x => x.Link.Type == TarantulaDb.LinkManager.Type.Page && !string.IsNullOrEmpty(x.Page.MetaRobots) && x.Page.MetaRobots.ToLower().Contains("noarchive")).ToList().Count;
+                int countNoarchive = Controller.Spider.PageInfos.Values.Where(x => x.Link.Type == TarantulaDb.LinkManager.Type.Internal && !string.IsNullOrEmpty(x.Page.MetaRobots) && x.Page.MetaRobots.ToLower().Contains("noarchive")).ToList().Count;
                 dataNoArchive.Count = countNoarchive;
                 Directive.Add(dataNoArchive);
                 //No Snippet
                 RightPanelData dataNoSnippet = new RightPanelData();
                 dataNoSnippet.Type = "No Snippet";
-                int countNoSnippet = Controller.Spider.PageInfos.Values.Where(x => x.Link.Type == TarantulaDb.LinkManager.Type.Page && !string.IsNullOrEmpty(x.Page.MetaRobots) && x.Page.MetaRobots.ToLower().Contains("nosnippet")).ToList().Count;
+                int countNoSnippet = Controller.Spider.PageInfos.Values.Where(x => x.Link.Type == TarantulaDb.LinkManager.Type.Internal && !string.IsNullOrEmpty(x.Page.MetaRobots) && x.Page.MetaRobots.ToLower().Contains("nosnippet")).ToList().Count;
                 dataNoSnippet.Count = countNoSnippet;
                 Directive.Add(dataNoSnippet);
                 //Max Image Preview
@@ -103,13 +103,13 @@ namespace Tarantula_MAUI.Views.LowerRight
                 dataImagePreview.Type = "Max Image Preview";
                 // A substring match counts any max-image-preview value, e.g. both
                 // "max-image-preview:large" and ":none".
-                int countImagePreview = Controller.Spider.PageInfos.Values.Where(x => x.Link.Type == TarantulaDb.LinkManager.Type.Page && !string.IsNullOrEmpty(x.Page.MetaRobots) && x.Page.MetaRobots.ToLower().Contains("max-image-preview")).ToList().Count;
+                int countImagePreview = Controller.Spider.PageInfos.Values.Where(x => x.Link.Type == TarantulaDb.LinkManager.Type.Internal && !string.IsNullOrEmpty(x.Page.MetaRobots) && x.Page.MetaRobots.ToLower().Contains("max-image-preview")).ToList().Count;
                 dataImagePreview.Count = countImagePreview;
                 Directive.Add(dataImagePreview);
                 // Max Video Preview
                 RightPanelData dataVideoPreview = new RightPanelData();
                 dataVideoPreview.Type = "Max Video Preview";
-                int countVidioPreview = Controller.Spider.PageInfos.Values.Where(x => x.Link.Type == TarantulaDb.LinkManager.Type.Page && !string.IsNullOrEmpty(x.Page.MetaRobots) && x.Page.MetaRobots.ToLower().Contains("max-video-preview")).ToList().Count;
+                int countVidioPreview = Controller.Spider.PageInfos.Values.Where(x => x.Link.Type == TarantulaDb.LinkManager.Type.Internal && !string.IsNullOrEmpty(x.Page.MetaRobots) && x.Page.MetaRobots.ToLower().Contains("max-video-preview")).ToList().Count;
                 dataVideoPreview.Count = countVidioPreview;
                 Directive.Add(dataVideoPreview);
                 // Bar order in the chart follows the order items were added above.

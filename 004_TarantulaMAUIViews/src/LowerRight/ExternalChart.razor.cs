@@ -1,7 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using TarantulaDb.LinkManager;
-using Spider.Site;
+using static TarantulaDb.LinkManager;
+using static Spider.Site;
 using Tarantula_MAUI.Models;
 using System.Security.Claims;
 using System.Text.Json;

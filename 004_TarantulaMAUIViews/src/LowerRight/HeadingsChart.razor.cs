@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Timers;
 using Tarantula_MAUI.Models;
-using TarantulaDb.LinkManager;
+using static TarantulaDb.LinkManager;
 
 namespace Tarantula_MAUI.Views.LowerRight
 {
@@ -89,26 +89,26 @@ namespace Tarantula_MAUI.Views.LowerRight
                 // To track the number of pages with multiple headings
                 int pagesWithMultipleHeadings = 0;
                 // The counts below read the live Controller.Spider.PageInfos, not the snapshot,
-                // and only count links of Type.Page. Headings is filled from the snapshot, so
+                // and only count links of Type.Internal. Headings is filled from the snapshot, so
                 // pages added since are left out of the two Headings-based counts.
                 if (PageInfos != null)
                 {
                     // Calculate the number of pages where Heading is null or empty
                     pagesWithNoHeading = Controller.Spider?.PageInfos?
-                    .Where(x => x.Key.Type == TarantulaDb.LinkManager.Type.Page && string.IsNullOrEmpty(x.Value?.Page?.Heading))
+                    .Where(x => x.Key.Type == TarantulaDb.LinkManager.Type.Internal && string.IsNullOrEmpty(x.Value?.Page?.Heading))
                     .ToDictionary(x => x.Key, x => x.Value)
                     .Count() ?? 0;
 
                     // Calculate the number of pages where a heading exceeds 70 characters
                     pagesWithHeadingsOver70 = Controller.Spider?.PageInfos?
-                    .Where(x => x.Key.Type == TarantulaDb.LinkManager.Type.Page && Headings.ContainsKey(x.Key.Id) && Headings[x.Key.Id]
+                    .Where(x => x.Key.Type == TarantulaDb.LinkManager.Type.Internal && Headings.ContainsKey(x.Key.Id) && Headings[x.Key.Id]
                     .FirstOrDefault().Value?.Trim().Length >= 70)
                     .ToDictionary(x => x.Key, x => x.Value)
                     .Count() ?? 0;
 
                     // Calculate the number of pages with multiple headings (more than 1 part)
                     pagesWithMultipleHeadings = Controller.Spider?.PageInfos?
-                    .Where(x => x.Key.Type == TarantulaDb.LinkManager.Type.Page && Headings.ContainsKey(x.Key.Id) && Headings[x.Key.Id].Values.Count() > 1)
+                    .Where(x => x.Key.Type == TarantulaDb.LinkManager.Type.Internal && Headings.ContainsKey(x.Key.Id) && Headings[x.Key.Id].Values.Count() > 1)
                     .ToDictionary(x => x.Key, x => x.Value)
                     .Count() ?? 0;
                 }

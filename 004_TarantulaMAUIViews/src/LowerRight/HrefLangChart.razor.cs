@@ -4,7 +4,7 @@ using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Timers;
 using Tarantula_MAUI.Models;
-using TarantulaDb.LinkManager;
+using static TarantulaDb.LinkManager;
 
 namespace Tarantula_MAUI.Views.LowerRight
 {

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Tarantula_MAUI.Models;
-using static Tarantula_MAUI.Models.Globals;
+using static Tarantula_MAUI.Globals;
 
 namespace Tarantula_MAUI.Views.LowerRight;
 
@@ -60,25 +60,25 @@ public class InternalChart : BaseComponent
             d1.Type = "HTML";
             // Only links of type Page are counted, and the resource is compared through its
             // ToString text, so a renamed enum member silently drops out of every bucket.
-            int htmlCount = links.Count(x => x.Type.ToString().Equals(TarantulaDb.LinkManager.Type.Page.ToString()) && !string.IsNullOrEmpty(x.Resource.ToString()) && x.Resource.ToString().Equals(TarantulaDb.LinkManager.Resource.Html.ToString()));
+            int htmlCount = links.Count(x => x.Type.ToString().Equals(TarantulaDb.LinkManager.Type.Internal.ToString()) && !string.IsNullOrEmpty(x.Resource.ToString()) && x.Resource.ToString().Equals(TarantulaDb.LinkManager.Resource.Html.ToString()));
             d1.Count = htmlCount;
             Internal.Add(d1);
 
             var d2 = new RightPanelData();
             d2.Type = "JavaScript";
-            int scriptCount = links.Count(x => x.Type.ToString().Equals(TarantulaDb.LinkManager.Type.Page.ToString()) && !string.IsNullOrEmpty(x.Resource.ToString()) && x.Resource.ToString().Equals(TarantulaDb.LinkManager.Resource.JavaScript.ToString()));
+            int scriptCount = links.Count(x => x.Type.ToString().Equals(TarantulaDb.LinkManager.Type.Internal.ToString()) && !string.IsNullOrEmpty(x.Resource.ToString()) && x.Resource.ToString().Equals(TarantulaDb.LinkManager.Resource.Javascript.ToString()));
             d2.Count = scriptCount;
             Internal.Add(d2);
 
             var d3 = new RightPanelData();
             d3.Type = "CSS";
-            int styleCount = links.Count(x => x.Type.ToString().Equals(TarantulaDb.LinkManager.Type.Page.ToString()) && !string.IsNullOrEmpty(x.Resource.ToString()) && x.Resource.ToString().Equals(TarantulaDb.LinkManager.Resource.Css.ToString()));
+            int styleCount = links.Count(x => x.Type.ToString().Equals(TarantulaDb.LinkManager.Type.Internal.ToString()) && !string.IsNullOrEmpty(x.Resource.ToString()) && x.Resource.ToString().Equals(TarantulaDb.LinkManager.Resource.Stylesheet.ToString()));
             d3.Count = styleCount;
             Internal.Add(d3);
 
             var d4 = new RightPanelData();
             d4.Type = "Image";
-            int imageCount = links.Count(x => x.Type.ToString().Equals(TarantulaDb.LinkManager.Type.Page.ToString()) && !string.IsNullOrEmpty(x.Resource.ToString()) && x.Resource.ToString().Equals(TarantulaDb.LinkManager.Resource.Image.ToString()));
+            int imageCount = links.Count(x => x.Type.ToString().Equals(TarantulaDb.LinkManager.Type.Internal.ToString()) && !string.IsNullOrEmpty(x.Resource.ToString()) && x.Resource.ToString().Equals(TarantulaDb.LinkManager.Resource.Image.ToString()));
             d4.Count = imageCount;
             Internal.Add(d4);
 
@@ -86,7 +86,7 @@ public class InternalChart : BaseComponent
             d5.Type = "Other";
             // This bucket matches the literal lowercase text "other", not an enum member; a
             // resource whose name differs in case or spelling is counted nowhere.
-            int otherCount = links.Count(x => x.Type.ToString().Equals(TarantulaDb.LinkManager.Type.Page.ToString()) && !string.IsNullOrEmpty(x.Resource.ToString()) && x.Resource.ToString().Equals("other"));
+            int otherCount = links.Count(x => x.Type.ToString().Equals(TarantulaDb.LinkManager.Type.Internal.ToString()) && !string.IsNullOrEmpty(x.Resource.ToString()) && x.Resource.ToString().Equals("other"));
             d5.Count = otherCount;
             Internal.Add(d5);
 
@@ -99,7 +99,7 @@ public class InternalChart : BaseComponent
         var jsonExIn = JsonSerializer.Serialize(internalData);
         // The third argument is the total Page count; the five buckets need not add up to it,
         // since resources outside these names are left out.
-        InvokeService.CreateDonutChart("internalChart", jsonExIn, Controller.Spider.Links.Where(x=>x.Value.Type == TarantulaDb.LinkManager.Type.Page).Count());
+        InvokeService.CreateDonutChart("internalChart", jsonExIn, Controller.Spider.Links.Where(x=>x.Value.Type == TarantulaDb.LinkManager.Type.Internal).Count());
     }
     private void Timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
     {

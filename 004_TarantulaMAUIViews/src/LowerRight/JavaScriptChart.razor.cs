@@ -5,8 +5,8 @@ using System.Collections.Generic;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Tarantula_MAUI.Models;
-using TarantulaDb.LinkManager;
-using static Tarantula_MAUI.Models.Globals;
+using static TarantulaDb.LinkManager;
+using static Tarantula_MAUI.Globals;
 
 namespace Tarantula_MAUI.Views.LowerRight;
 
@@ -73,19 +73,19 @@ public class JavaScriptChart : BaseComponent
                 {
                     // Every test also requires the resource to be JavaScript, so flags on other
                     // resource types never reach these bars.
-                    if (!string.IsNullOrEmpty(link.JavaScript) && link.Resource == Resource.JavaScript)
+                    if (!string.IsNullOrEmpty(link.JavaScript) && link.Resource == Resource.Javascript)
                     {
                         javaScriptCount++;
                     }
-                    if (link.IsJavaScriptContent && link.Resource == Resource.JavaScript)
+                    if (link.IsJavaScriptContent && link.Resource == Resource.Javascript)
                     {
                         javaScriptContent++;
                     }
-                    if (link.NoIndex && link.Resource == Resource.JavaScript)
+                    if (link.NoIndex && link.Resource == Resource.Javascript)
                     {
                         javaScriptNoIndex++;
                     }
-                    if (link.NoFollow && link.Resource == Resource.JavaScript)
+                    if (link.NoFollow && link.Resource == Resource.Javascript)
                     {
                         javaScriptNoFollow++;
                     }

@@ -6,8 +6,8 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Tarantula_MAUI.Models;
-using TarantulaDb.LinkManager;
-using static Tarantula_MAUI.Models.Globals;
+using static TarantulaDb.LinkManager;
+using static Tarantula_MAUI.Globals;
 using PageInfo = Spider.Site.PageInfo;
 using Type = TarantulaDb.LinkManager.Type;
 
@@ -82,12 +82,12 @@ public class MetaDescriptionChart : BaseComponent
             {
                 lock (locker)
                 {
-                    if (pageInfo.Link.Type == Type.Page && pageInfo.Page.MultipleMeta == true)
+                    if (pageInfo.Link.Type == Type.Internal && pageInfo.Page.MultipleMeta == true)
                     {
                         multiple++;
                     }
 
-                    if (pageInfo.Link.Type == Type.Page && pageInfo.Page.MetaOutsideHead == true)
+                    if (pageInfo.Link.Type == Type.Internal && pageInfo.Page.MetaOutsideHead == true)
                     {
                         outsideHead++;
                     }
@@ -104,7 +104,7 @@ public class MetaDescriptionChart : BaseComponent
 
                         // Lengths are thresholds in characters; a 155-character text counts as
                         // over 155 even though it is equal.
-                        if (pageInfo.Link.Type == Type.Page && !string.IsNullOrEmpty(firstValue) && firstValue.Length >= 155)
+                        if (pageInfo.Link.Type == Type.Internal && !string.IsNullOrEmpty(firstValue) && firstValue.Length >= 155)
                         {
                             desc1++;
                         }
@@ -112,7 +112,7 @@ public class MetaDescriptionChart : BaseComponent
 
                         // A text of exactly 70 characters counts as below 70, and an empty first
                         // value is skipped by every length bar.
-                        if (pageInfo.Link.Type == Type.Page && !string.IsNullOrEmpty(firstValue) && firstValue.Length <= 70)
+                        if (pageInfo.Link.Type == Type.Internal && !string.IsNullOrEmpty(firstValue) && firstValue.Length <= 70)
                         {
                             desc2++;
 
@@ -121,7 +121,7 @@ public class MetaDescriptionChart : BaseComponent
                         // Pixel width is estimated as ten per character, so more than 985 pixels
                         // means 99 or more characters; for example 99 * 10 = 990 passes and 98 *
                         // 10 = 980 does not.
-                        if (pageInfo.Link.Type == Type.Page && !string.IsNullOrEmpty(firstValue) && firstValue.Length * 10 > 985)
+                        if (pageInfo.Link.Type == Type.Internal && !string.IsNullOrEmpty(firstValue) && firstValue.Length * 10 > 985)
                         {
                             desc3++;
 

@@ -6,8 +6,8 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Tarantula_MAUI.Models;
-using TarantulaDb.LinkManager;
-using static Tarantula_MAUI.Models.Globals;
+using static TarantulaDb.LinkManager;
+using static Tarantula_MAUI.Globals;
 using PageInfo = Spider.Site.PageInfo;
 using Type = TarantulaDb.LinkManager.Type;
 
@@ -64,9 +64,9 @@ public class MetaKeywordsChart : BaseComponent
                 // The null-conditional chain turns a missing spider, page info or page into zero
                 // or into "missing", so the count does not throw on partial entries; a null Page
                 // counts as missing keywords.
-                missing = Controller.Spider?.PageInfos?.Where(x => x.Key.Type == Type.Page && string.IsNullOrEmpty(x.Value?.Page?.MetaKeywords)).ToDictionary(x => x.Key, x => x.Value).Count() ?? 0;
+                missing = Controller.Spider?.PageInfos?.Where(x => x.Key.Type == Type.Internal && string.IsNullOrEmpty(x.Value?.Page?.MetaKeywords)).ToDictionary(x => x.Key, x => x.Value).Count() ?? 0;
                 // A null page or flag counts as not multiple because of the false fallback.
-                multiple = Controller.Spider?.PageInfos?.Where(x => x.Key.Type == Type.Page && (x.Value?.Page?.MultipleMetaKey ?? false)).ToDictionary(x => x.Key, x => x.Value).Count() ?? 0;                 
+                multiple = Controller.Spider?.PageInfos?.Where(x => x.Key.Type == Type.Internal && (x.Value?.Page?.MultipleMetaKey ?? false)).ToDictionary(x => x.Key, x => x.Value).Count() ?? 0;                 
             }
 
             d1.Type = "Missing";

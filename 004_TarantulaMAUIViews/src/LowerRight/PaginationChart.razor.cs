@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using System.Text.Json;
 using System.Timers;
-using TarantulaDb.LinkManager;
+using static TarantulaDb.LinkManager;
 
 namespace Tarantula_MAUI.Views.LowerRight
 {

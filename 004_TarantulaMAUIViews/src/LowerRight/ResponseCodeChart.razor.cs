@@ -1,9 +1,8 @@
 using Microsoft.AspNetCore.Components;
 using System.Text.Json;
-using Tarantula_MAUI.Views.RightPanel;
-using Spider.Site;
-using TarantulaDb.PageManager;
-using TarantulaDb.LinkManager;
+using static Spider.Site;
+using static TarantulaDb.PageManager;
+using static TarantulaDb.LinkManager;
 using System.Timers;
 using Microsoft.AspNetCore.Components.Rendering;
 using Type = TarantulaDb.LinkManager.Type;
@@ -85,49 +84,49 @@ namespace Tarantula_MAUI.Views.LowerRight
                 RightPanelData Blockedtxt = new()
                 {
                     Type = "Blockedtxt",
-                    Count = data.Where(x => x.BlockedByRobots && (x.Type == Type.INTERNAL || x.Type == Type.EXTERNAL)).Count()
+                    Count = data.Where(x => x.BlockedByRobots && (x.Type == Type.Internal || x.Type == Type.External)).Count()
                 };
                 ResponseCode.Add(Blockedtxt);
                 RightPanelData NoResponse = new()
                 {
                     Type = "NoResponse",
-                    Count = data.Where(x => x.StatusCode == 444 && (x.Type == Type.INTERNAL || x.Type == Type.EXTERNAL)).Count()
+                    Count = data.Where(x => x.StatusCode == 444 && (x.Type == Type.Internal || x.Type == Type.External)).Count()
                 };
                 ResponseCode.Add(NoResponse);
                 RightPanelData Success = new()
                 {
                     Type = "Success",
-                    Count = data.Where(x => Convert.ToInt64(x.StatusCode) == 200 && (x.Type == Type.INTERNAL || x.Type == Type.EXTERNAL)).Count()
+                    Count = data.Where(x => Convert.ToInt64(x.StatusCode) == 200 && (x.Type == Type.Internal || x.Type == Type.External)).Count()
                 };
                 ResponseCode.Add(Success);
                 RightPanelData Redirection3xx = new()
                 {
                     Type = "Redirection3xx",
-                    Count = data.Where(x => Convert.ToInt64(x.StatusCode) >= 300 && Convert.ToInt64(x.StatusCode) < 400 && (x.Type == Type.INTERNAL || x.Type == Type.EXTERNAL)).Count()
+                    Count = data.Where(x => Convert.ToInt64(x.StatusCode) >= 300 && Convert.ToInt64(x.StatusCode) < 400 && (x.Type == Type.Internal || x.Type == Type.External)).Count()
                 };
                 ResponseCode.Add(Redirection3xx);
                 RightPanelData ClientError4xx = new()
                 {
                     Type = "ClientError4xx",
-                    Count = data.Where(x => Convert.ToInt64(x.StatusCode) >= 400 && Convert.ToInt64(x.StatusCode) < 500 && (x.Type == Type.INTERNAL || x.Type == Type.EXTERNAL)).Count()
+                    Count = data.Where(x => Convert.ToInt64(x.StatusCode) >= 400 && Convert.ToInt64(x.StatusCode) < 500 && (x.Type == Type.Internal || x.Type == Type.External)).Count()
                 };
                 ResponseCode.Add(ClientError4xx);
                 RightPanelData ServerError5xx = new()
                 {
                     Type = "ServerError5xx",
-                    Count = data.Where(x => Convert.ToInt64(x.StatusCode) >= 500 && (x.Type == Type.INTERNAL || x.Type == Type.EXTERNAL)).Count()
+                    Count = data.Where(x => Convert.ToInt64(x.StatusCode) >= 500 && (x.Type == Type.Internal || x.Type == Type.External)).Count()
                 };
                 ResponseCode.Add(ServerError5xx);
                 RightPanelData RedirectionJavaScript = new()
                 {
                     Type = "Redirection(JavaScript)",
-                    Count = data.Where(x => x.RedirectionJavaScript && (x.Type == Type.INTERNAL || x.Type == Type.EXTERNAL)).Count()
+                    Count = data.Where(x => x.RedirectionJavaScript && (x.Type == Type.Internal || x.Type == Type.External)).Count()
                 };
                 ResponseCode.Add(RedirectionJavaScript);
                 RightPanelData RedirectionMetaRefresh = new()
                 {
                     Type = "Redirection(MetaRefresh)",
-                    Count = data.Where(x => x.RedirectionMetaRefresh && (x.Type == Type.INTERNAL || x.Type == Type.EXTERNAL)).Count()
+                    Count = data.Where(x => x.RedirectionMetaRefresh && (x.Type == Type.Internal || x.Type == Type.External)).Count()
                 };
                 ResponseCode.Add(RedirectionMetaRefresh);
 

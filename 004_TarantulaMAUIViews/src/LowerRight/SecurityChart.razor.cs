@@ -1,13 +1,13 @@
+using Page = TarantulaDb.PageManager.Page;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Logging;
-using Spider.Site;
+using static Spider.Site;
 using System.Text.Json;
 using System.Timers;
-using TarantulaDb.LinkHeaderManager;
-using TarantulaDb.LinkManager;
-using TarantulaDb.PageManager;
-using Tarantula_MAUI.Views.RightPanel;
+using static TarantulaDb.LinkHeaderManager;
+using static TarantulaDb.LinkManager;
+using static TarantulaDb.PageManager;
 using Type = TarantulaDb.LinkManager.Type;
 
 namespace Tarantula_MAUI.Views.LowerRight
@@ -148,21 +148,21 @@ namespace Tarantula_MAUI.Views.LowerRight
                 {
                     lock (locker)
                     {
-                        if (link.Type.ToString().Equals(Type.INTERNAL.ToString()) && !string.IsNullOrEmpty(link.Url.ToString()) && link.Protocol.ToString().Equals("http://"))
+                        if (link.Type.ToString().Equals(Type.Internal.ToString()) && !string.IsNullOrEmpty(link.Url.ToString()) && link.Protocol.ToString().Equals("http://"))
                         {
                             countHttpLinks++;
                         }
-                        if (link.Type.ToString().Equals(Type.INTERNAL.ToString()) && !string.IsNullOrEmpty(link.Url.ToString()) && link.Protocol.ToString().Equals("https://"))
+                        if (link.Type.ToString().Equals(Type.Internal.ToString()) && !string.IsNullOrEmpty(link.Url.ToString()) && link.Protocol.ToString().Equals("https://"))
                         {
                             countHttpsLinks++;
                         }
                         // Counts internal links with IsSecure false. Its total is shown under the
                         // "Form URL Insecure" label.
-                        if (link.Type == Type.INTERNAL && !link.IsSecure)
+                        if (link.Type == Type.Internal && !link.IsSecure)
                         {
                             countFormhttpsurls++;
                         }
-                        if (link.Type.ToString().Equals(Type.INTERNAL.ToString()) && link.UnSafeCrossOriginLinks)
+                        if (link.Type.ToString().Equals(Type.Internal.ToString()) && link.UnSafeCrossOriginLinks)
                         {
                             // This counter holds the unsafe cross-origin internal links and is
                             // shown as "Unsafe Cross Origin Links".
@@ -201,19 +201,19 @@ namespace Tarantula_MAUI.Views.LowerRight
                         // A header counts as missing when no header name matches exactly. The
                         // comparison is case-sensitive, so a lowercase "strict-transport-security"
                         // is still counted as missing. Only internal pages are counted.
-                        if (pageInfo.Headers.All(header => !header.Header.Equals("Strict-Transport-Security")) && pageInfo.Link.Type == Type.INTERNAL)
+                        if (pageInfo.Headers.All(header => !header.Header.Equals("Strict-Transport-Security")) && pageInfo.Link.Type == Type.Internal)
                         {
                             countProtocolHSTS++;
                         }
-                        if (pageInfo.Headers.All(header => !header.Header.Equals("Content-Security-Policy")) && pageInfo.Link.Type == Type.INTERNAL)
+                        if (pageInfo.Headers.All(header => !header.Header.Equals("Content-Security-Policy")) && pageInfo.Link.Type == Type.Internal)
                         {
                             countProtocolCSP++;
                         }
-                        if (pageInfo.Headers.All(header => !header.Header.Equals("X-Content-Type-Options")) && pageInfo.Link.Type == Type.INTERNAL)
+                        if (pageInfo.Headers.All(header => !header.Header.Equals("X-Content-Type-Options")) && pageInfo.Link.Type == Type.Internal)
                         {
                             countProtocolContent++;
                         }
-                        if (pageInfo.Headers.All(header => !header.Header.Equals("X-Frame-Options")) && pageInfo.Link.Type == Type.INTERNAL)
+                        if (pageInfo.Headers.All(header => !header.Header.Equals("X-Frame-Options")) && pageInfo.Link.Type == Type.Internal)
                         {
                             countProtocolX++;
                         }

@@ -4,9 +4,9 @@ using Microsoft.AspNetCore.Components.Web;
 using Spider;
 using System.Runtime.InteropServices.JavaScript;
 using System.Timers;
-using TarantulaDb.LinkManager;
+using static TarantulaDb.LinkManager;
 using Tarantula_MAUI.Classes;
-using static Tarantula_MAUI.Classes.Globals;
+using static Tarantula_MAUI.Globals;
 using Timer = System.Timers.Timer;
 using System.Xml;
 using CommunityToolkit.Maui.Storage;
@@ -138,7 +138,7 @@ namespace Tarantula_MAUI.Views.MainArea
                 // Only HTML resources whose URL starts with the start URL are included. ToList
                 // takes a snapshot, so the loop does not enumerate the live Links collection while
                 // a crawl may be changing it.
-                foreach (Link link in Controller.Spider.Links.Values.Where(x => x.Url.StartsWith(this.BaseUrl) && x.Resource == Resource.HTML).ToList())
+                foreach (Link link in Controller.Spider.Links.Values.Where(x => x.Url.StartsWith(this.BaseUrl) && x.Resource == Resource.Html).ToList())
                 {
                     var count = GetSlashCount(link.Url);
                     // Only pages with fewer than 5 slashes after the scheme are written. That

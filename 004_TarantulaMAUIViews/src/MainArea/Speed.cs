@@ -5,7 +5,7 @@ using Microsoft.JSInterop;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Timers;
-using TarantulaDb.PageSpeedInsightsManager;
+using static TarantulaDb.PageSpeedInsightsManager;
 using Tarantula_MAUI.Models;
 
 namespace Tarantula_MAUI.Views.MainArea

@@ -6,7 +6,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using Tarantula_MAUI.Models;
 using TarantulaDb;
-using Spider.Site;
+using static Spider.Site;
 using Tarantula_MAUI.Views.LowerLeft;
 using Tarantula_MAUI.Views.Components;
 

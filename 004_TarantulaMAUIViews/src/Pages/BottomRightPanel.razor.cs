@@ -4,9 +4,8 @@ using Microsoft.AspNetCore.Components;
 using System.Net.NetworkInformation;
 using Microsoft.JSInterop;
 using Tarantula_MAUI.Models;
-using Tarantula_MAUI.Views.LowerLeft;
 using TarantulaDb;
-using Spider.Site;
+using static Spider.Site;
 using Tarantula_MAUI.Views.LowerRight;
 using Tarantula_MAUI.Views.UpperRight;
 

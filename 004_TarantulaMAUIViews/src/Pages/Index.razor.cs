@@ -1,4 +1,3 @@
-using Tarantula.Models;
 using MethodInvocation = System.Reflection.ConstructorInfo;
 using URI = System.Uri;
 using Microsoft.AspNetCore.Components;

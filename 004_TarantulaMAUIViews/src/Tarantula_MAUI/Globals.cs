@@ -1,7 +1,7 @@
 using Google.Apis.Auth.OAuth2;
 using Newtonsoft.Json;
 using Spider;
-using Spider.Site;
+using static Spider.Site;
 using System.Reflection;
 
 namespace Tarantula_MAUI
@@ -266,7 +266,7 @@ namespace Tarantula_MAUI
             string isRespectRobotsText = Globals.Settings.Get("RespectRobotsTxt", "true").Value;
             string isGetPageSpeedData = Globals.Settings.Get(nameof(Globals.ApiSettings.IsGetPageSpeedData), "false").Value;
             string isGetPageSpeedDataForAll = Globals.Settings.Get(nameof(Globals.ApiSettings.IsGetPageSpeedDataForAll), "false").Value;
-            string isNearDuplicates = Globals.Settings.Get(nameof(Globals.CrawlSettings.NearDuplicatesDetection), "false").Value;
+            string isNearDuplicates = Globals.Settings.Get("NearDuplicatesDetection", "false").Value;
             string isCheckDuplicatesIndexable = Globals.Settings.Get(nameof(Globals.CrawlSettings.CheckDuplicatesIndexable), "false").Value;
             if (int.TryParse(Globals.Settings.Get("CrawlLimit", "500").Value, out int LimitCrawl))
             {

@@ -1,8 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using PuppeteerSharp;
-using Tarantula.Api;
-using Tarantula_MAUI.Api;
 using Tarantula_MAUI.Models;
 using Tarantula_MAUI.Views.Components;
 

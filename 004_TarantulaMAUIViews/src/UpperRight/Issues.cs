@@ -1,3 +1,4 @@
+using Page = TarantulaDb.PageManager.Page;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -5,16 +6,12 @@ using Microsoft.AspNetCore.Components.Web.Virtualization;
 using System.Timers;
 using Invoke=Tarantula_MAUI.Models.Invoke;
 using System.Text;
-using Tarantula_MAUI.Views.Models;
 using Tarantula_MAUI.Views.Components;
 using System.Collections.Concurrent;
-using TarantulaDb.LinkHeaderManager;
-using TarantulaDb.LinkManager;
-using TarantulaDb.PageImageManager;
-using TarantulaDb.PageSpeedManager;
-using TarantulaDb.PageManager;
-using Spider.Actions;
-using Tarantula_MAUI.Views.Interfaces;
+using static TarantulaDb.LinkHeaderManager;
+using static TarantulaDb.LinkManager;
+using static TarantulaDb.PageImageManager;
+using static TarantulaDb.PageManager;
 using CommunityToolkit.Maui.Storage;
 
 namespace Tarantula_MAUI.Views.UpperRight
@@ -869,12 +866,12 @@ namespace Tarantula_MAUI.Views.UpperRight
                         paginationNonIndexableCount++;
                     }
 
-                    if (kv.NoIndex && kv.Resource == Resource.JavaScript)
+                    if (kv.NoIndex && kv.Resource == Resource.Javascript)
                     {
                         jsNoIndexCount++;
                     }
 
-                    if (kv.NoFollow && kv.Resource == Resource.JavaScript)
+                    if (kv.NoFollow && kv.Resource == Resource.Javascript)
                     {
                         jsNoFollowCount++;
                     }

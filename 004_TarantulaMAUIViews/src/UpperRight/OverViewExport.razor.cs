@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Components;
-using Spider.FileTools;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -3,9 +3,6 @@ using System.Collections.Concurrent;
 using System.Linq;
 using TarantulaDb;
 using static Spider.Site;
-using static TarantulaDb.DataPopulation;
-using static TarantulaDb.DataPopulationLinks;
-using static TarantulaDb.DataPopulationImages;
 using static TarantulaDb.LinkManager;
 
 namespace Tarantula_MAUI.Views.UpperRight
@@ -37,7 +34,7 @@ namespace Tarantula_MAUI.Views.UpperRight
             {
                 // Each null-conditional with "?? 0" turns a missing spider or link map into a zero
                 // count rather than an exception.
-                imagesOverOneHundredKB = Controller.Spider?.Links?.Values?.Where(x => x.Resource == Resource.Img && x.ImageSize > 100).ToList()?.Count() ?? 0;
+                imagesOverOneHundredKB = Controller.Spider?.Links?.Values?.Where(x => x.Resource == Resource.Image && x.ImageSize > 100).ToList()?.Count() ?? 0;
                 var missAltTextData = Controller.Spider?.PageImages?.SelectMany(kv => kv.Value)?.Where(pageImage => pageImage.AltText)?.ToList() ?? new List<TarantulaDb.PageImageManager.PageImage>();
                 // Keeps only pages that reference at least one flagged image, matched by the id in
                 // Item3 of each image tuple.

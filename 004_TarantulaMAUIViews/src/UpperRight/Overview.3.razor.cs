@@ -4,7 +4,6 @@ using RightPanelData = Tarantula_MAUI.Views.UpperRight.Overview.RightPanelData;
 using System.Text;
 using CommunityToolkit.Maui.Storage;
 using Tarantula_MAUI.Models;
-using static Tarantula_MAUI.Views.Export.CsvExport;
 using static Tarantula_MAUI.Controller;
 using System.Collections.Generic;
 using Microsoft.AspNetCore.Components.Web;
@@ -31,10 +30,10 @@ namespace Tarantula_MAUI.Views.UpperRight
         /// </summary>
         private double Parcent(long urlsCount)
         {
-            if(urlsCount <= 0 || Spider.TotalLinksCount <= 0)
+            if(urlsCount <= 0 || Controller.Spider.TotalLinksCount <= 0)
                 return 0;
 
-            var parentage = ((double)urlsCount / (double)Spider.TotalLinksCount);
+            var parentage = ((double)urlsCount / (double)Controller.Spider.TotalLinksCount);
             // Rounds to a whole percent using the default midpoint-to-even rule. For example, 37
             // of 200 links gives 18.5, which is shown as 18, and 3 of 8 gives 37.5, which is shown
             // as 38.

@@ -5,7 +5,7 @@ using Spider.DataExport;
 using Spider.Enums;
 using Spider.FileTools;
 using Spider.Linq;
-using Spider.Site;
+using static Spider.Site;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

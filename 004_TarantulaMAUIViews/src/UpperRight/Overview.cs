@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http.Headers;
 using System.Web;
-using Tarantula_MAUI.WebViews;
 using TarantulaDb;
-using TarantulaDb.LinkManager;
-using TarantulaDb.PageManager;
+using static TarantulaDb.LinkManager;
+using static TarantulaDb.PageManager;
 using static Spider.Site;
 using Type = TarantulaDb.LinkManager.Type;
 
@@ -351,7 +350,7 @@ public partial class Overview : BaseComponent
             // Counts internal PageInfos entries whose key Id appears in any duplicate-title list.
             // A page therefore counts once no matter how many other pages share its title. If
             // Spider or PageInfos is null, the count is 0.
-            PageTitleDuplicate = Controller.Spider?.PageInfos?.Where(link => link.Key?.Type == Type.LINK)
+            PageTitleDuplicate = Controller.Spider?.PageInfos?.Where(link => link.Key?.Type == Type.Internal)
                 .Where(link => duplicateTitles.Any(kvp => kvp.Value.Contains(link.Key.Id)))
                 .ToDictionary(x => x.Key, x => x.Value)?.Count ?? 0;
         }
@@ -391,67 +390,67 @@ public partial class Overview : BaseComponent
             // block it for the full tally.
             lock (locker)
             {
-                // Only Type.LINK entries count as internal. Every internal row below repeats this
+                // Only Type.Internal entries count as internal. Every internal row below repeats this
                 // test, so the internal breakdown never includes external links.
-                if (link.Type == Type.LINK)
+                if (link.Type == Type.Internal)
                 {
                     internalAll++;
                 }
-                if (link.Type == Type.LINK)
+                if (link.Type == Type.Internal)
                 {
                     if (!string.IsNullOrEmpty(link.Resource.ToString()))
                     {
-                        if (link.Resource.ToString().Equals(Resource.HTML.ToString()))
+                        if (link.Resource.ToString().Equals(Resource.Html.ToString()))
                         {
                             internalHTML++;
                         }
                     }
                 }
-                if (link.Type == Type.LINK)
+                if (link.Type == Type.Internal)
                 {
                     if (!string.IsNullOrEmpty(link.Resource.ToString()))
                     {
-                        if (link.Resource.ToString().Equals(Resource.JAVASCRIPT.ToString()))
+                        if (link.Resource.ToString().Equals(Resource.Javascript.ToString()))
                         {
                             internalJavascript++;
                         }
                     }
                 }
-                if (link.Type == Type.LINK)
+                if (link.Type == Type.Internal)
                 {
                     if (!string.IsNullOrEmpty(link.Resource.ToString()))
                     {
-                        if (link.Resource.ToString().Equals(Resource.CSS.ToString()))
+                        if (link.Resource.ToString().Equals(Resource.Stylesheet.ToString()))
                         {
                             internalCSS++;
                         }
                     }
                 }
-                if (link.Type == Type.LINK)
+                if (link.Type == Type.Internal)
                 {
                     if (!string.IsNullOrEmpty(link.Resource.ToString()))
                     {
-                        if (link.Resource.ToString().Equals(Resource.IMAGE.ToString()))
+                        if (link.Resource.ToString().Equals(Resource.Image.ToString()))
                         {
                             internalImage++;
                         }
                     }
                 }
-                if (link.Type == Type.LINK)
+                if (link.Type == Type.Internal)
                 {
                     if (!string.IsNullOrEmpty(link.Resource.ToString()))
                     {
-                        if (link.Resource.ToString().Equals(Resource.PDF.ToString()))
+                        if (link.Resource.ToString().Equals(Resource.Pdf.ToString()))
                         {
                             internalPDF++;
                         }
                     }
                 }
-                if (link.Type == Type.LINK)
+                if (link.Type == Type.Internal)
                 {
                     if (!string.IsNullOrEmpty(link.Resource.ToString()))
                     {
-                        if (link.Resource.ToString().Equals(Resource.DOCUMENT.ToString()))
+                        if (link.Resource.ToString().Equals(Resource.Doc.ToString()))
                         {
                             internalDoc++;
                         }
@@ -461,79 +460,79 @@ public partial class Overview : BaseComponent
                 // kinds. So internalAll always equals the sum of HTML, JavaScript, CSS, image,
                 // PDF, document and this other count. Adding a new named kind above means adding
                 // it to this exclusion list too, or that kind is counted twice.
-                if (link.Type == Type.LINK && link.Resource != Resource.HTML && link.Resource != Resource.JAVASCRIPT && link.Resource != Resource.CSS
-                    && link.Resource != Resource.IMAGE && link.Resource != Resource.PDF && link.Resource != Resource.DOCUMENT)
+                if (link.Type == Type.Internal && link.Resource != Resource.Html && link.Resource != Resource.Javascript && link.Resource != Resource.Stylesheet
+                    && link.Resource != Resource.Image && link.Resource != Resource.Pdf && link.Resource != Resource.Doc)
                 {
                     internalOther++;
                 }
                 // External links are matched by comparing the Type names as text rather than the
                 // values. The effect is the same for enum members, since each name maps to one
                 // member.
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()))
+                if (link.Type.ToString().Equals(Type.External.ToString()))
                 {
                     externalAll++;
                 }
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()))
+                if (link.Type.ToString().Equals(Type.External.ToString()))
                 {
                     if (!string.IsNullOrEmpty(link.Resource.ToString()))
                     {
-                        if (link.Resource.ToString().Equals(Resource.HTML.ToString()))
+                        if (link.Resource.ToString().Equals(Resource.Html.ToString()))
                         {
                             externalHTML++;
                         }
                     }
                 }
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()))
+                if (link.Type.ToString().Equals(Type.External.ToString()))
                 {
                     if (!string.IsNullOrEmpty(link.Resource.ToString()))
                     {
-                        if (link.Resource.ToString().Equals(Resource.JAVASCRIPT.ToString()))
+                        if (link.Resource.ToString().Equals(Resource.Javascript.ToString()))
                         {
                             externalJavascript++;
                         }
                     }
                 }
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()))
+                if (link.Type.ToString().Equals(Type.External.ToString()))
                 {
                     if (!string.IsNullOrEmpty(link.Resource.ToString()))
                     {
-                        if (link.Resource.ToString().Equals(Resource.CSS.ToString()))
+                        if (link.Resource.ToString().Equals(Resource.Stylesheet.ToString()))
                         {
                             externalCSS++;
                         }
                     }
                 }
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()))
+                if (link.Type.ToString().Equals(Type.External.ToString()))
                 {
                     if (!string.IsNullOrEmpty(link.Resource.ToString()))
                     {
-                        if (link.Resource.ToString().Equals(Resource.IMAGE.ToString()))
+                        if (link.Resource.ToString().Equals(Resource.Image.ToString()))
                         {
                             externalImage++;
                         }
                     }
                 }
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()))
+                if (link.Type.ToString().Equals(Type.External.ToString()))
                 {
                     if (!string.IsNullOrEmpty(link.Resource.ToString()))
                     {
-                        if (link.Resource.ToString().Equals(Resource.PDF.ToString()))
+                        if (link.Resource.ToString().Equals(Resource.Pdf.ToString()))
                         {
                             externalPDF++;
                         }
                     }
                 }
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()))
+                if (link.Type.ToString().Equals(Type.External.ToString()))
                 {
                     if (!string.IsNullOrEmpty(link.Resource.ToString()))
                     {
-                        if (link.Resource.ToString().Equals(Resource.DOCUMENT.ToString()))
+                        if (link.Resource.ToString().Equals(Resource.Doc.ToString()))
                         {
                             externalDoc++;
                         }
                     }
                 }
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()))
+                if (link.Type.ToString().Equals(Type.External.ToString()))
                 {
                     if (!string.IsNullOrEmpty(link.Resource.ToString()))
                     {
@@ -549,40 +548,40 @@ public partial class Overview : BaseComponent
                 }
                 // The security total covers internal links only. The http and https rows below are
                 // parts of it.
-                if (link.Type == Type.LINK)
+                if (link.Type == Type.Internal)
                 {
                     SecurityAll++;
                 }
 
-                if (link.Type == Type.LINK && !string.IsNullOrEmpty(link.Url.ToString()) && link.Protocol.ToString().Equals("http://"))
+                if (link.Type == Type.Internal && !string.IsNullOrEmpty(link.Url.ToString()) && link.Protocol.ToString().Equals("http://"))
                 {
                     SecurityHttp++;
                 }
 
-                if (link.Type == Type.LINK && !string.IsNullOrEmpty(link.Url.ToString()) && link.Protocol.ToString().Equals("https://"))
+                if (link.Type == Type.Internal && !string.IsNullOrEmpty(link.Url.ToString()) && link.Protocol.ToString().Equals("https://"))
                 {
                     SecurityHttps++;
                 }
 
                 // Counts every internal link whose IsSecure flag is false.
-                if (link.Type == Type.LINK && !link.IsSecure)
+                if (link.Type == Type.Internal && !link.IsSecure)
                 {
                     SecurityFormUrlInsecure++;
                 }
 
-                if (link.Type == Type.LINK && link.UnSafeCrossOriginLinks)
+                if (link.Type == Type.Internal && link.UnSafeCrossOriginLinks)
                 {
                     SecurityUnsafeCrossOriginLinks++;
                 }
 
                 // The combined response-code group takes both internal and external links. Its
                 // total always equals ResponseCodeInternalAll plus ResponseCodeExternalAll.
-                if (link.Type == Type.LINK || link.Type == Type.EXTERNAL)
+                if (link.Type == Type.Internal || link.Type == Type.External)
                 {
                     ResponseCodeInternalExternalAll++;
                 }
 
-                if (link.Type == Type.LINK || link.Type == Type.EXTERNAL)
+                if (link.Type == Type.Internal || link.Type == Type.External)
                 {
                     // The casts to bool mean BlockedByRobots, RedirectionJavaScript and
                     // RedirectionMetaRefresh must hold a value. If one of these nullable flags is
@@ -593,7 +592,7 @@ public partial class Overview : BaseComponent
                         ResponseCodeInternalExternalBlockedByRobotstxt++;
                     }
                 }
-                if (link.Type == Type.LINK || link.Type == Type.EXTERNAL)
+                if (link.Type == Type.Internal || link.Type == Type.External)
                 {
                     // 444 is the status this tally reads as "no response". A link stored with 444
                     // lands in the no-response row and also in the 4xx row, because 444 lies in
@@ -604,7 +603,7 @@ public partial class Overview : BaseComponent
                     }
                 }
 
-                if (link.Type == Type.LINK || link.Type == Type.EXTERNAL)
+                if (link.Type == Type.Internal || link.Type == Type.External)
                 {
                     // Only exactly 200 counts as success. Other 2xx codes such as 204 fall into
                     // none of the status rows here.
@@ -613,7 +612,7 @@ public partial class Overview : BaseComponent
                         ResponseCodeInternalExternalSuccess++;
                     }
                 }
-                if (link.Type == Type.LINK || link.Type == Type.EXTERNAL)
+                if (link.Type == Type.Internal || link.Type == Type.External)
                 {
                     // The ranges are half-open: 3xx means 300 to 399 and 4xx means 400 to 499. For
                     // example, 301 is 3xx and 400 is 4xx.
@@ -622,14 +621,14 @@ public partial class Overview : BaseComponent
                         ResponseCodeInternalExternalRedirection3xx++;
                     }
                 }
-                if (link.Type == Type.LINK || link.Type == Type.EXTERNAL)
+                if (link.Type == Type.Internal || link.Type == Type.External)
                 {
                     if (Convert.ToInt64(link.StatusCode) >= 400 && Convert.ToInt64(link.StatusCode) < 500)
                     {
                         ResponseCodeInternalExternalClientError4xx++;
                     }
                 }
-                if (link.Type == Type.LINK || link.Type == Type.EXTERNAL)
+                if (link.Type == Type.Internal || link.Type == Type.External)
                 {
                     // The server-error row has no upper bound, so any code of 500 or more is
                     // counted, 600 included. A missing status that converts to 0 falls into no
@@ -639,14 +638,14 @@ public partial class Overview : BaseComponent
                         ResponseCodeInternalExternalServerError5xx++;
                     }
                 }
-                if (link.Type == Type.LINK || link.Type == Type.EXTERNAL)
+                if (link.Type == Type.Internal || link.Type == Type.External)
                 {
                     if ((bool)link.RedirectionJavaScript)
                     {
                         ResponseCodeInternalExternalRedirectionjavascript++;
                     }
                 }
-                if (link.Type == Type.LINK || link.Type == Type.EXTERNAL)
+                if (link.Type == Type.Internal || link.Type == Type.External)
                 {
                     if ((bool)link.RedirectionMetaRefresh)
                     {
@@ -655,84 +654,84 @@ public partial class Overview : BaseComponent
 
                 }
                 // The internal-only group uses the same rules as the combined group, restricted to
-                // Type.LINK. Changing a threshold in one group should be matched in the other two,
+                // Type.Internal. Changing a threshold in one group should be matched in the other two,
                 // or the three panels stop agreeing.
-                if (link.Type == Type.LINK)
+                if (link.Type == Type.Internal)
                 {
                     ResponseCodeInternalAll++;
                 }
 
-                if (link.Type == Type.LINK && (bool)link.BlockedByRobots)
+                if (link.Type == Type.Internal && (bool)link.BlockedByRobots)
                 {
                     ResponseCodeInternalBlockedByRobotstxt++;
                 }
-                if (link.Type == Type.LINK && (link.StatusCode == 444))
+                if (link.Type == Type.Internal && (link.StatusCode == 444))
                 {
                     ResponseCodeInternalNoResponse++;
                 }
 
-                if (link.Type == Type.LINK && (link.StatusCode == 200))
+                if (link.Type == Type.Internal && (link.StatusCode == 200))
                 {
                     ResponseCodeInternalSuccess++;
                 }
-                if (link.Type == Type.LINK && Convert.ToInt64(link.StatusCode) >= 300 && Convert.ToInt64(link.StatusCode) < 400)
+                if (link.Type == Type.Internal && Convert.ToInt64(link.StatusCode) >= 300 && Convert.ToInt64(link.StatusCode) < 400)
                 {
                     ResponseCodeInternalRedirection3xx++;
                 }
-                if (link.Type == Type.LINK && Convert.ToInt64(link.StatusCode) >= 400 && Convert.ToInt64(link.StatusCode) < 500)
+                if (link.Type == Type.Internal && Convert.ToInt64(link.StatusCode) >= 400 && Convert.ToInt64(link.StatusCode) < 500)
                 {
                     ResponseCodeInternalClientError4xx++;
                 }
-                if (link.Type == Type.LINK && Convert.ToInt64(link.StatusCode) >= 500)
+                if (link.Type == Type.Internal && Convert.ToInt64(link.StatusCode) >= 500)
                 {
                     ResponseCodeInternalServerError5xx++;
                 }
-                if (link.Type == Type.LINK && (bool)link.RedirectionJavaScript)
+                if (link.Type == Type.Internal && (bool)link.RedirectionJavaScript)
                 {
                     ResponseCodeInternalRedirectionjavascript++;
                 }
-                if (link.Type == Type.LINK && (bool)link.RedirectionMetaRefresh)
+                if (link.Type == Type.Internal && (bool)link.RedirectionMetaRefresh)
                 {
                     ResponseCodeInternalRedirectionmetarefresh++;
 
                 }
 
-                // The external-only group mirrors the internal-only group for Type.EXTERNAL links.
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()))
+                // The external-only group mirrors the internal-only group for Type.External links.
+                if (link.Type.ToString().Equals(Type.External.ToString()))
                 {
                     ResponseCodeExternalAll++;
                 }
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()) && (bool)link.BlockedByRobots)
+                if (link.Type.ToString().Equals(Type.External.ToString()) && (bool)link.BlockedByRobots)
                 {
                     ResponseCodeExternalBlockedByRobotstxt++;
                 }
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()) && (link.StatusCode == 444))
+                if (link.Type.ToString().Equals(Type.External.ToString()) && (link.StatusCode == 444))
                 {
                     ResponseCodeExternalNoResponse++;
                 }
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()) && (link.StatusCode == 200))
+                if (link.Type.ToString().Equals(Type.External.ToString()) && (link.StatusCode == 200))
                 {
                     ResponseCodeExternalSuccess++;
                 }
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()) && Convert.ToInt64(link.StatusCode) >= 300 && Convert.ToInt64(link.StatusCode) < 400)
+                if (link.Type.ToString().Equals(Type.External.ToString()) && Convert.ToInt64(link.StatusCode) >= 300 && Convert.ToInt64(link.StatusCode) < 400)
                 {
                     ResponseCodeExternalRedirection3xx++;
                 }
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()) && Convert.ToInt64(link.StatusCode) >= 400 && Convert.ToInt64(link.StatusCode) < 500)
+                if (link.Type.ToString().Equals(Type.External.ToString()) && Convert.ToInt64(link.StatusCode) >= 400 && Convert.ToInt64(link.StatusCode) < 500)
                 {
                     ResponseCodeExternalClientError4xx++;
                 }
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()) && Convert.ToInt64(link.StatusCode) >= 500)
+                if (link.Type.ToString().Equals(Type.External.ToString()) && Convert.ToInt64(link.StatusCode) >= 500)
                 {
                     ResponseCodeExternalServerError5xx++;
                 }
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()) && (bool)link.RedirectionJavaScript)
+                if (link.Type.ToString().Equals(Type.External.ToString()) && (bool)link.RedirectionJavaScript)
                 {
                     ResponseCodeExternalRedirectionjavascript++;
                 }
                 // This check reads RedirectionMetaRefresh without a cast, unlike the matching
                 // checks above.
-                if (link.Type.ToString().Equals(Type.EXTERNAL.ToString()) && link.RedirectionMetaRefresh)
+                if (link.Type.ToString().Equals(Type.External.ToString()) && link.RedirectionMetaRefresh)
                 {
                     ResponseCodeExternalRedirectionmetarefresh++;
                 }
@@ -821,25 +820,25 @@ public partial class Overview : BaseComponent
                 }
                 // The JavaScript group is keyed on the resource kind, not on Type. External script
                 // links count here as well.
-                if (link.Resource == Resource.JAVASCRIPT)
+                if (link.Resource == Resource.Javascript)
                 {
                     JavaScriptAll++;
                 }
                 // A script link counts as containing JavaScript links when its JavaScript text is
                 // non-empty. An empty string counts the same as null.
-                if (!string.IsNullOrEmpty(link.JavaScript) && link.Resource == Resource.JAVASCRIPT)
+                if (!string.IsNullOrEmpty(link.JavaScript) && link.Resource == Resource.Javascript)
                 {
                     containsJavaScriptlinks++;
                 }
-                if (link.IsJavaScriptContent && link.Resource == Resource.JAVASCRIPT)
+                if (link.IsJavaScriptContent && link.Resource == Resource.Javascript)
                 {
                     containsJavaScriptContent++;
                 }
-                if (link.NoIndex && link.Resource == Resource.JAVASCRIPT)
+                if (link.NoIndex && link.Resource == Resource.Javascript)
                 {
                     JSNoIndexOnly++;
                 }
-                if (link.NoFollow && link.Resource == Resource.JAVASCRIPT)
+                if (link.NoFollow && link.Resource == Resource.Javascript)
                 {
                     JSNoFollowOnly++;
 
@@ -847,23 +846,23 @@ public partial class Overview : BaseComponent
                 // The directive rows cover internal links only. Index plus NotIndex always equals
                 // DirectiveAll, and Follow plus NotFollow does as well, because each pair splits
                 // on one flag.
-                if (link.Type == Type.LINK)
+                if (link.Type == Type.Internal)
                 {
                     DirectiveAll++;
                 }
-                if (link.Type == Type.LINK && !link.NoIndex)
+                if (link.Type == Type.Internal && !link.NoIndex)
                 {
                     DirectiveIndex++;
                 }
-                if (link.Type == Type.LINK && link.NoIndex)
+                if (link.Type == Type.Internal && link.NoIndex)
                 {
                     DirectiveNotIndex++;
                 }
-                if (link.Type == Type.LINK && !link.NoFollow)
+                if (link.Type == Type.Internal && !link.NoFollow)
                 {
                     DirectiveFollow++;
                 }
-                if (link.Type == Type.LINK && link.NoFollow)
+                if (link.Type == Type.Internal && link.NoFollow)
                 {
                     DirectiveNotFollow++;
                 }
@@ -955,38 +954,38 @@ public partial class Overview : BaseComponent
                 // is ordinal and case-sensitive, so "strict-transport-security" in lower case
                 // would leave the page counted as missing HSTS. The other three header checks
                 // follow the same rule.
-                if (keyValuePair.Headers.All(header => !header.Header.Equals("Strict-Transport-Security")) && keyValuePair.Link.Type == Type.LINK)
+                if (keyValuePair.Headers.All(header => !header.Header.Equals("Strict-Transport-Security")) && keyValuePair.Link.Type == Type.Internal)
                 {
                     SecurityMissingHSTSHeader += 1;
                 }
-                if (keyValuePair.Headers.All(header => !header.Header.Equals("Content-Security-Policy")) && keyValuePair.Link.Type == Type.LINK)
+                if (keyValuePair.Headers.All(header => !header.Header.Equals("Content-Security-Policy")) && keyValuePair.Link.Type == Type.Internal)
                 {
                     SecurityMissingContentSecurityPolicyHeader += 1;
                 }
-                if (keyValuePair.Headers.All(header => !header.Header.Equals("X-Content-Type-Options")) && keyValuePair.Link.Type == Type.LINK)
+                if (keyValuePair.Headers.All(header => !header.Header.Equals("X-Content-Type-Options")) && keyValuePair.Link.Type == Type.Internal)
                 {
                     SecurityMissingXContentTypeOptionsHeader += 1;
                 }
-                if (keyValuePair.Headers.All(header => !header.Header.Equals("X-Frame-Options")) && keyValuePair.Link.Type == Type.LINK)
+                if (keyValuePair.Headers.All(header => !header.Header.Equals("X-Frame-Options")) && keyValuePair.Link.Type == Type.Internal)
                 {
                     SecurityMissingXFrameOptionsHeader += 1;
                 }
 
                 // The title total counts internal pages only. The missing, multiple and
                 // outside-head rows are limited to internal pages in the same way.
-                if (keyValuePair.Link.Type == Type.LINK)
+                if (keyValuePair.Link.Type == Type.Internal)
                 {
                     PageTitleAll++;
                 }
-                if (keyValuePair.Link.Type == Type.LINK && keyValuePair.Page.MultipleTitle)
+                if (keyValuePair.Link.Type == Type.Internal && keyValuePair.Page.MultipleTitle)
                 {
                     PageTitleMultiple++;
                 }
-                if (keyValuePair.Link.Type == Type.LINK && keyValuePair.Page.TitleOutsideHead)
+                if (keyValuePair.Link.Type == Type.Internal && keyValuePair.Page.TitleOutsideHead)
                 {
                     PageTitleOutsideHead++;
                 }
-                if (keyValuePair.Link.Type == Type.LINK)
+                if (keyValuePair.Link.Type == Type.Internal)
                 {
                     if (string.IsNullOrEmpty(keyValuePair?.Page?.Title))
                     {
@@ -1004,18 +1003,18 @@ public partial class Overview : BaseComponent
                     string firstValue = dictionary.FirstOrDefault().Value;
                     // The boundaries are inclusive. A 60-character title counts as over 60, and a
                     // 30-character title counts as below 30.
-                    if (!string.IsNullOrEmpty(firstValue) && firstValue.Length >= 60 && keyValuePair.Link.Type == Type.LINK)
+                    if (!string.IsNullOrEmpty(firstValue) && firstValue.Length >= 60 && keyValuePair.Link.Type == Type.Internal)
                     {
                         PageTitleOver60characters++;
                     }
-                    if (!string.IsNullOrEmpty(firstValue) && firstValue.Length <= 30 && keyValuePair.Link.Type == Type.LINK)
+                    if (!string.IsNullOrEmpty(firstValue) && firstValue.Length <= 30 && keyValuePair.Link.Type == Type.Internal)
                     {
                         PageTitleBelow30characters++;
                     }
                     // Pixel width is estimated at 10 pixels per character. So "below 200 pixels"
                     // means fewer than 20 characters. For example, 19 characters give 190 and
                     // count; 20 characters give 200 and do not.
-                    if (!string.IsNullOrEmpty(firstValue) && firstValue.Length * 10 < 200 && keyValuePair.Link.Type == Type.LINK)
+                    if (!string.IsNullOrEmpty(firstValue) && firstValue.Length * 10 < 200 && keyValuePair.Link.Type == Type.Internal)
                     {
                         PageTitleBelow200pixels++;
 
@@ -1036,15 +1035,15 @@ public partial class Overview : BaseComponent
                 }
                 // The description total counts internal pages only, and so do the multiple and
                 // outside-head rows.
-                if (keyValuePair.Link.Type == Type.LINK)
+                if (keyValuePair.Link.Type == Type.Internal)
                 {
                     MetaDescAll++;
                 }
-                if (keyValuePair.Link.Type == Type.LINK && keyValuePair.Page.MultipleMeta)
+                if (keyValuePair.Link.Type == Type.Internal && keyValuePair.Page.MultipleMeta)
                 {
                     MetaDescMultiple++;
                 }
-                if (keyValuePair.Link.Type == Type.LINK && keyValuePair.Page.MetaOutsideHead)
+                if (keyValuePair.Link.Type == Type.Internal && keyValuePair.Page.MetaOutsideHead)
                 {
                     MetaDescOutsideHead++;
                 }
@@ -1057,17 +1056,17 @@ public partial class Overview : BaseComponent
 
                     // Both character limits are inclusive. A 155-character description counts as
                     // over 155, and a 70-character one counts as below 70.
-                    if (keyValuePair.Link.Type == Type.LINK && !string.IsNullOrEmpty(firstValue) && firstValue.Length >= 155)
+                    if (keyValuePair.Link.Type == Type.Internal && !string.IsNullOrEmpty(firstValue) && firstValue.Length >= 155)
                     {
                         MetaDescOver155characters++;
                     }
-                    if (keyValuePair.Link.Type == Type.LINK && !string.IsNullOrEmpty(firstValue) && firstValue.Length <= 70)
+                    if (keyValuePair.Link.Type == Type.Internal && !string.IsNullOrEmpty(firstValue) && firstValue.Length <= 70)
                     {
                         MetaDescBelow70characters++;
                     }
                     // Uses the same 10-pixels-per-character estimate as titles. Over 985 means 99
                     // characters or more: 98 gives 980 and does not count, 99 gives 990 and does.
-                    if (keyValuePair.Link.Type == Type.LINK && !string.IsNullOrEmpty(firstValue) && firstValue.Length * 10 > 985)
+                    if (keyValuePair.Link.Type == Type.Internal && !string.IsNullOrEmpty(firstValue) && firstValue.Length * 10 > 985)
                     {
                         MetaDescOver985chars++;
 
@@ -1079,17 +1078,17 @@ public partial class Overview : BaseComponent
                     MetaDescMissing++;
                 }
 
-                if (keyValuePair.Link.Type == Type.LINK)
+                if (keyValuePair.Link.Type == Type.Internal)
                 {
                     MetaKeyAll++;
                 }
-                if (keyValuePair.Link.Type == Type.LINK && keyValuePair.Page.MultipleMetaKey)
+                if (keyValuePair.Link.Type == Type.Internal && keyValuePair.Page.MultipleMetaKey)
                 {
                     MetaKeyMultiple++;
                 }
                 // Keywords count as missing when the text is null or empty. This applies to
                 // internal pages only.
-                if (keyValuePair.Link.Type == Type.LINK && string.IsNullOrEmpty(keyValuePair.Page.MetaKeywords))
+                if (keyValuePair.Link.Type == Type.Internal && string.IsNullOrEmpty(keyValuePair.Page.MetaKeywords))
                 {
                     MetaKeyMissing++;
                 }
@@ -1118,15 +1117,15 @@ public partial class Overview : BaseComponent
                     // Multiple headings are judged from the separate Headings map keyed by link
                     // Id. A page counts when its entry holds more than one value. Internal pages
                     // without an entry are not counted.
-                    if (keyValuePair.Link.Type == Type.LINK && Headings.ContainsKey(keyValuePair.Link.Id) && Headings[keyValuePair.Link.Id].Values.Count() > 1)
+                    if (keyValuePair.Link.Type == Type.Internal && Headings.ContainsKey(keyValuePair.Link.Id) && Headings[keyValuePair.Link.Id].Values.Count() > 1)
                     {
                         HeadingMultiple++;
                     }
                 }
 
                 // The content total counts internal pages only. Each content row below also
-                // requires Type.LINK, except the exact-duplicate row.
-                if (keyValuePair.Link.Type == Type.LINK)
+                // requires Type.Internal, except the exact-duplicate row.
+                if (keyValuePair.Link.Type == Type.Internal)
                 {
                     ContentAll++;
                 }
@@ -1151,7 +1150,7 @@ public partial class Overview : BaseComponent
                     // If the grouping throws, the fallback counts this page only when its
                     // ExactDuplicates value is above 0. That adds to whatever value the counter
                     // already had.
-                    if (keyValuePair.Link.Type == Type.LINK && keyValuePair.Page.ExactDuplicates > 0)
+                    if (keyValuePair.Link.Type == Type.Internal && keyValuePair.Page.ExactDuplicates > 0)
                     {
                         ContentExactDuplicatesData++;
                     }
@@ -1159,11 +1158,11 @@ public partial class Overview : BaseComponent
 
                 // Low content means fewer than 200 words. A page with 0 words counts, and one with
                 // exactly 200 does not.
-                if (keyValuePair.Link.Type == Type.LINK && keyValuePair.Page.PageWordCount < 200)
+                if (keyValuePair.Link.Type == Type.Internal && keyValuePair.Page.PageWordCount < 200)
                 {
                     ContentLowData++;
                 }
-                if (keyValuePair.Link.Type == Type.LINK && keyValuePair.Page.IsSoft404)
+                if (keyValuePair.Link.Type == Type.Internal && keyValuePair.Page.IsSoft404)
                 {
                     ContentSoft404Data++;
                 }
@@ -1171,22 +1170,22 @@ public partial class Overview : BaseComponent
                 // 30 up to 60, and very difficult is above 0 up to 30. For example, 45 is
                 // difficult, 30 is very difficult and 60.5 is neither. A score of 0 or below falls
                 // into no band.
-                if (keyValuePair.Link.Type == Type.LINK && keyValuePair.Page.FleschReadingEaseScore <= 60.0 && keyValuePair.Page.FleschReadingEaseScore > 30.0)
+                if (keyValuePair.Link.Type == Type.Internal && keyValuePair.Page.FleschReadingEaseScore <= 60.0 && keyValuePair.Page.FleschReadingEaseScore > 30.0)
                 {
                     ContentReadabilityDifficultData++;
                 }
-                if (keyValuePair.Link.Type == Type.LINK && keyValuePair.Page.FleschReadingEaseScore <= 30.0 && keyValuePair.Page.FleschReadingEaseScore > 0.0)
+                if (keyValuePair.Link.Type == Type.Internal && keyValuePair.Page.FleschReadingEaseScore <= 30.0 && keyValuePair.Page.FleschReadingEaseScore > 0.0)
                 {
                     ContentReadabilityverydifficultData++;
                 }
-                if (keyValuePair.Link.Type == Type.LINK && keyValuePair.Page.LoremIpsum)
+                if (keyValuePair.Link.Type == Type.Internal && keyValuePair.Page.LoremIpsum)
                 {
                     ContentLoremIpsumplaceholderData++;
                 }
 
                 // Only the canonical total is limited to internal pages. The other canonical rows
                 // read every page.
-                if (keyValuePair.Link.Type == Type.LINK)
+                if (keyValuePair.Link.Type == Type.Internal)
                 {
                     CanonicalsAll++;
                 }
@@ -1304,7 +1303,7 @@ public partial class Overview : BaseComponent
                 // Meta robots is read for internal pages with non-empty MetaRobots only. The text
                 // is lower-cased, so the directive match ignores case. Each directive is found by
                 // substring, so "max-image-preview:large" matches "max-image-preview".
-                if (keyValuePair.Link.Type == Type.LINK && !string.IsNullOrEmpty(keyValuePair.Page.MetaRobots))
+                if (keyValuePair.Link.Type == Type.Internal && !string.IsNullOrEmpty(keyValuePair.Page.MetaRobots))
                 {
                     string robotsString = keyValuePair.Page.MetaRobots.ToLower();
                     // Takes the first link for each Id among this page's links. Repeated Ids in

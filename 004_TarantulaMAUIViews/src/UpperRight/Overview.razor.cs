@@ -1,19 +1,15 @@
+using Page = TarantulaDb.PageManager.Page;
 using Microsoft.AspNetCore.Components;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using TarantulaDb.LinkManager;
-using TarantulaDb.PageImageManager;
-using TarantulaDb.PageManager;
+using static TarantulaDb.LinkManager;
+using static TarantulaDb.PageImageManager;
+using static TarantulaDb.PageManager;
 using static Tarantula_MAUI.Globals;
 using Timer = System.Timers.Timer;
-using Tarantula_MAUI.Data.SummaryModals;
-using Tarantula_MAUI.Services;
-using TarantulaDb.IssueManager;
-using CommunityToolkit.Maui.Core;
-using Spider.Nodes;
-using Spider.Site;
+using static Spider.Site;
 using Link = TarantulaDb.LinkManager.Link;
 using Type = TarantulaDb.LinkManager.Type;
 

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Tarantula_MAUI.Models;
 using System.Timers;
 using System.Text;
-using CommunityToolkit.Maui.Alerts;
 using TarantulaDb;
 using static TarantulaDb.LinkManager;
 
