@@ -1,19 +1,91 @@
+using Bunit;
+using Microsoft.AspNetCore.Components;
 using Tarantula_MAUI;
+using Tarantula_MAUI.Views.Components;
+using Tarantula_MAUI.Views.Shared;
 
 namespace Tarantula.Tests;
 
 public class StartTests
 {
-    [Fact]
-    public async Task CrawlOfASmallSiteFindsItsPages()
+    private static TestSite SmallSite(int delay = 0)
     {
-        using var site = new TestSite();
+        var site = new TestSite { Delay = delay };
         site.Add("/", $"<html><head><title>Home</title></head><body><a href=\"{site.Url}a.html\">A</a> <a href=\"{site.Url}b.html\">B</a></body></html>")
             .Add("/a.html", $"<html><head><title>A</title></head><body><a href=\"{site.Url}\">Home</a></body></html>")
             .Add("/b.html", "<html><head><title>B</title></head><body>B</body></html>");
+        return site;
+    }
 
-        var spider = await TestApp.Crawl(site.Url);
+    private static async Task<IRenderedComponent<Header>> CrawlFromHeader(BunitContext ctx, string url)
+    {
+        var header = ctx.Render<Header>();
+        header.Find("input.urlsearch").Change(url);
+        await header.Find("form").SubmitAsync();
+        return header;
+    }
 
-        Assert.Equal(new[] { "/", "/a.html", "/b.html" }, spider.Pages.Values.Select(p => new Uri(spider.Links.Values.First(l => l.Id == p.LinkId).Url).AbsolutePath).OrderBy(x => x));
+    [Fact]
+    public void MainWindowOpensWithSidebarHeaderAndLicenceModal()
+    {
+        using var ctx = TestApp.NewContext();
+
+        var layout = ctx.Render<MainLayout>();
+
+        Assert.NotNull(layout.Find("#sidebarshide #internal"));
+        Assert.NotNull(layout.Find("input.urlsearch"));
+        layout.WaitForAssertion(() => Assert.Contains(Globals.Belrolia.Term("header.activateTarantulaSEO"), layout.Markup));
+    }
+
+    [Fact]
+    public async Task HeaderCrawlsAndClears()
+    {
+        using var site = SmallSite();
+        using var ctx = TestApp.NewContext();
+
+        var header = await CrawlFromHeader(ctx, site.Url);
+        await TestApp.WaitForEnd();
+        Assert.Equal(3, Controller.Spider.Pages.Count);
+
+        header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).Click();
+        Assert.True(Controller.Spider.IsCrawlClear);
+        Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "toastAlert" && (string)i.Arguments[0] == Globals.Belrolia.Term("header.alert-crawlcleared"));
+    }
+
+    [Fact]
+    public async Task EmptyUrlGivesTheMissingUrlToast()
+    {
+        using var ctx = TestApp.NewContext();
+
+        await CrawlFromHeader(ctx, "");
+
+        Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "toastAlert" && (string)i.Arguments[0] == Globals.Belrolia.Term("header.alert-missingurl"));
+    }
+
+    [Fact]
+    public async Task SecondCrawlOfTheSameSiteOpensTheExistingCrawlModal()
+    {
+        using var site = SmallSite();
+        await TestApp.Crawl(site.Url);
+        using var ctx = TestApp.NewContext();
+
+        var header = await CrawlFromHeader(ctx, site.Url);
+
+        Assert.Contains(Globals.Belrolia.Term("header.header-model.found-existing-crawl"), header.Markup);
+    }
+
+    [Fact]
+    public void SidebarAndChordsNavigateToASection()
+    {
+        using var ctx = TestApp.NewContext();
+        var layout = ctx.Render<MainLayout>();
+
+        layout.Find("#sidebarshide #external").Click();
+        Assert.EndsWith("/external", ctx.Services.GetService<NavigationManager>()!.Uri);
+
+        var wrapper = layout.Find(".layout-wrapper");
+        foreach (var key in new[] { "Control", "Shift", "I" })
+            wrapper.KeyDown(key);
+        Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "simulateAnchorClick" && (string)i.Arguments[0] == "internal");
     }
 }

@@ -58,6 +58,9 @@ public sealed class TestSite : IDisposable
     public Dictionary<string, (int Status, string Type, string Body, Dictionary<string, string> Headers)> Pages { get; } = new();
     public string Url { get; }
 
+    /// <summary>Milliseconds each answer waits, so a crawl can be paused midway.</summary>
+    public int Delay { get; set; }
+
     public TestSite()
     {
         var port = Random.Shared.Next(20000, 40000);
@@ -79,6 +82,7 @@ public sealed class TestSite : IDisposable
         {
             HttpListenerContext ctx;
             try { ctx = await _listener.GetContextAsync(); } catch { return; }
+            await Task.Delay(Delay);
             var found = Pages.TryGetValue(ctx.Request.Url!.AbsolutePath, out var page);
             ctx.Response.StatusCode = found ? page.Status : 404;
             ctx.Response.ContentType = found ? page.Type : "text/html";
