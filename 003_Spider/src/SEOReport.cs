@@ -358,7 +358,7 @@ namespace Spider
             var resources = Links.Where(x => x.Resource == Resource.Stylesheet).ToList().ToList();
             foreach (var link in resources)
             {
-                var addres = "https://validator.w3.org/nu/?doc=" + Uri.EscapeDataString(link.Url);
+                var addres = RemoteHosts.Url("https://validator.w3.org/nu/?doc=" + Uri.EscapeDataString(link.Url));
                 // No status check is made, so an error page from the validator is still scanned
                 // for the words below.
                 var response = await _client.GetAsync(addres);

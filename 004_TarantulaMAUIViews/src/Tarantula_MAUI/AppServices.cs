@@ -14,6 +14,7 @@ namespace Tarantula_MAUI
         {
             Globals.Settings = new TarantulaDb.SettingsManager(Globals.SettingsFile);
             Globals.Belrolia = new Belrolia.Belrolia("en");
+            Spider.RemoteHosts.Base = Environment.GetEnvironmentVariable("TARANTULA_SERVICES");
             services.AddScoped<Invoke>();
             services.AddSingleton<IFileSaver>(FileSaver.Default);
             return services;

@@ -27,7 +27,7 @@ namespace Tarantula_MAUI
 
             var content = new FormUrlEncodedContent(values);
 
-            var request = new HttpRequestMessage(HttpMethod.Post, BaseURLFreeVersion)
+            var request = new HttpRequestMessage(HttpMethod.Post, Spider.RemoteHosts.Url(BaseURLFreeVersion))
             {
                 Content = content
             };
@@ -65,7 +65,7 @@ namespace Tarantula_MAUI
 
             var content = new FormUrlEncodedContent(values);
 
-            var request = new HttpRequestMessage(HttpMethod.Post, BaseURL)
+            var request = new HttpRequestMessage(HttpMethod.Post, Spider.RemoteHosts.Url(BaseURL))
             {
                 Content = content
             };
@@ -241,7 +241,7 @@ namespace Tarantula_MAUI
 
             var content = new FormUrlEncodedContent(values);
 
-            var request = new HttpRequestMessage(HttpMethod.Post, BaseURLExist)
+            var request = new HttpRequestMessage(HttpMethod.Post, Spider.RemoteHosts.Url(BaseURLExist))
             {
                 Content = content
             };

@@ -32,7 +32,7 @@ namespace Tarantula_MAUI.Classes
                  };
 
                 var content = new FormUrlEncodedContent(parameters);
-                var request = new HttpRequestMessage(HttpMethod.Get, $"{BASEURL}/api/getmember") { Content = content };
+                var request = new HttpRequestMessage(HttpMethod.Get, Spider.RemoteHosts.Url($"{BASEURL}/api/getmember")) { Content = content };
                 var response = await _client.SendAsync(request);
                 var responseBody = await response.Content.ReadAsStringAsync();
                 dynamic dResult = JsonConvert.DeserializeObject(responseBody);
@@ -75,7 +75,7 @@ namespace Tarantula_MAUI.Classes
              };
 
             var content = new FormUrlEncodedContent(parameters);
-            var request = new HttpRequestMessage(HttpMethod.Post, $"{BASEURL}/api/addcredit") { Content = content };
+            var request = new HttpRequestMessage(HttpMethod.Post, Spider.RemoteHosts.Url($"{BASEURL}/api/addcredit")) { Content = content };
             var response = await _client.SendAsync(request);
             if (response.IsSuccessStatusCode)
             {
@@ -98,7 +98,7 @@ namespace Tarantula_MAUI.Classes
              };
 
             var content = new FormUrlEncodedContent(parameters);
-            var request = new HttpRequestMessage(HttpMethod.Post, $"{BASEURL}/api/getcredithistory") { Content = content };
+            var request = new HttpRequestMessage(HttpMethod.Post, Spider.RemoteHosts.Url($"{BASEURL}/api/getcredithistory")) { Content = content };
             var response = await _client.SendAsync(request);
             if (response.IsSuccessStatusCode)
             {
@@ -153,7 +153,7 @@ namespace Tarantula_MAUI.Classes
              };
 
             var content = new FormUrlEncodedContent(parameters);
-            var request = new HttpRequestMessage(HttpMethod.Post, $"{BASEURL}/api/renewcredit") { Content = content };
+            var request = new HttpRequestMessage(HttpMethod.Post, Spider.RemoteHosts.Url($"{BASEURL}/api/renewcredit")) { Content = content };
             var response = await _client.SendAsync(request);
             if (response.IsSuccessStatusCode)
             {

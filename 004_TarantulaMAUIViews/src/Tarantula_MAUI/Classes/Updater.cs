@@ -32,7 +32,7 @@ namespace Tarantula_MAUI.Classes
         {
             try
             {
-                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, UpdateUrl);
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, Spider.RemoteHosts.Url(UpdateUrl));
 
                 HttpResponseMessage response = this._client.SendAsync(request).Result;
 
