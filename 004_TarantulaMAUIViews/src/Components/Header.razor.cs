@@ -702,6 +702,7 @@ namespace Tarantula_MAUI.Views.Components
                 {
                     var result = await Controller.CheckLicense(CustEmail, License, CustName);
                     await HandleLicenseResult(result);
+                    StateHasChanged();
                 }
                 catch (Exception ex)
                 {
