@@ -84,7 +84,11 @@ namespace Tarantula_MAUI.Views.UpperRight
 
         private void Controller_CrawlEnded()
         {
-            StateHasChanged();
+            // The counts are taken again, since the last tick may have come before the last
+            // links. Raised on the crawler's thread, so the re-render goes through the renderer's
+            // dispatcher.
+            CrawlData();
+            InvokeAsync(StateHasChanged);
         }
 
         /// <summary>
