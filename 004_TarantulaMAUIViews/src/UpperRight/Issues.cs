@@ -1261,9 +1261,7 @@ namespace Tarantula_MAUI.Views.UpperRight
             AddSections(multipleConflictingCanonicalsReturn, conflictingCanonicalsCount, Term("issues-UR.canonicals-multiple-conflicting") ?? "", Category.Opportunity, Sections.Canonicals, Priority.Medium);
             AddSections(relativeCanonicalDataReturn, relativeCanonicalCount, Term("issues-UR.canonicals-canonical-is-relative") ?? "", Category.Opportunity, Sections.Canonicals, Priority.Medium);
 
-            // This row is filed under Sections.Canonicals, so SelectFilter sees that section value
-            // for it.
-            AddSections(paginationDataReturn, paginationCount, Term("issues-UR.pagination-contains-pagination") ?? "", Category.Opportunity, Sections.Canonicals, Priority.Medium);
+            AddSections(paginationDataReturn, paginationCount, Term("issues-UR.pagination-contains-pagination") ?? "", Category.Opportunity, Sections.PaginationData, Priority.Medium);
             AddSections(paginationUrlInAnchorTagDataReturn, paginationUrlInAnchorTagCount, Term("issues-UR.pagination-url-not-in-anchor-tag") ?? "", Category.Warnings, Sections.PaginationData, Priority.Low);
             AddSections(paginationNonFistPageOneDataReturn, paginationNon200Count, Term("issues-UR.pagination-non-200-pagination-url") ?? "", Category.Warnings, Sections.PaginationData, Priority.High);
             AddSections(paginationOrphanedDataReturn, paginationUnlinkedCount, Term("issues-UR.pagination-unlinked-pagination-url") ?? "", Category.Opportunity, Sections.PaginationData, Priority.High);
@@ -1426,50 +1424,60 @@ namespace Tarantula_MAUI.Views.UpperRight
             lock (locker)
             {
                 var filterType = string.Empty;
-                var filterType1 = string.Empty;
 
                 // Only response-code sections set the type: "intext", "int" or "ext". All other
                 // sections send an empty Type in the search data.
                 if (data.Sections is Sections.ResponseCodeData)
                 {
                     filterType = "intext";
-                    filterType1 = "responsecode";
                 }
                 else if (data.Sections is Sections.ResponseCodeDataInternal)
                 {
                     filterType = "int";
-                    filterType1 = "responsecode";
                 }
                 else if (data.Sections is Sections.ResponseCodeDataExternal)
                 {
                     filterType = "ext";
-                    filterType1 = "responsecode";
                 }
 
-                // A filter is only sent when the term text contains a colon. The part before the
-                // first colon becomes the filter, and the next part becomes the value, with spaces
-                // removed and lowercased. For example, "Security: HTTP URLs" gives filter
-                // "security" and value "httpurls". Anything after a second colon is ignored.
-                if (data.Type.Contains(":"))
+                // The section is the row's own section, named as the upper-left views' routes; the
+                // filter is the term text (after a colon, if it has one) with spaces removed and
+                // lowercased. For example, "Client Error (4xx)" gives "responsecode" and
+                // "clienterror(4xx)".
+                var filterType1 = data.Sections switch
                 {
-                    filterType1 = data.Type.Split(":")[0].Replace(" ", "").ToLower().Trim();
+                    Sections.SecurityData => "security",
+                    Sections.ResponseCodeData or Sections.ResponseCodeDataInternal or Sections.ResponseCodeDataExternal => "responsecode",
+                    Sections.ULR => "url",
+                    Sections.PageTitles => "titles",
+                    Sections.MetaDescriptions => "metadescription",
+                    Sections.MetaKeywords => "metakeywords",
+                    Sections.Headings => "headings",
+                    Sections.ContentData => "content",
+                    Sections.ImageData => "images",
+                    Sections.Canonicals => "canonicals",
+                    Sections.PaginationData => "pagination",
+                    Sections.HrefLangs => "hreflang",
+                    Sections.HtmlAMP => "amp",
+                    Sections.JavaScriptData => "javascript",
+                    _ => data.Sections.ToString().ToLower()
+                };
 
-                    var searchdata = new { filter = filterType1, filterValue = data.Type.Split(":")[1].Replace(" ", "").ToLower().Trim(), percentage = data.PercentageAndCount, Type = filterType };
-                    SectionValType = data.Type;
-                    // Find the index of the selected pair in the list
-                    var linkIndex = SectionData.FirstOrDefault(pair => pair.Type == data.Type);
-                    if (linkIndex?.Type != null)
-                    {
-                        // SelectedRowIndex is a position in the whole queue, including rows hidden
-                        // by the current category. The arrow-key code relies on this.
-                        SelectedRowIndex = SectionData.ToList().FindIndex(pair => pair.Type == linkIndex.Type);
+                // Sent as the RightPanelType the upper-left views and IssueDescription read back
+                // (SelectSectionType, FilterType, PercentagAndCount, CustomData).
+                var searchdata = new Tarantula_MAUI.Models.RightPanelType<string, string, KeyValuePair<int, double>, string>(filterType1, data.Type.Split(":").Last().Replace(" ", "").ToLower().Trim(), data.PercentageAndCount, filterType);
+                SectionValType = data.Type;
+                // Find the index of the selected pair in the list
+                var linkIndex = SectionData.FirstOrDefault(pair => pair.Type == data.Type);
+                if (linkIndex?.Type != null)
+                {
+                    // SelectedRowIndex is a position in the whole queue, including rows hidden
+                    // by the current category. The arrow-key code relies on this.
+                    SelectedRowIndex = SectionData.ToList().FindIndex(pair => pair.Type == linkIndex.Type);
 
-                    }
-
-                    // The payload is serialized with Newtonsoft.Json. The property names filter,
-                    // filterValue, percentage and Type are what the receiver sees.
-                    SelectedData.InvokeAsync(Newtonsoft.Json.JsonConvert.SerializeObject(searchdata));
                 }
+
+                SelectedData.InvokeAsync(Newtonsoft.Json.JsonConvert.SerializeObject(searchdata));
             }
         }   
         
