@@ -40,30 +40,23 @@ public class SiteStructure : BaseComponent
     private void Directories()
     {
         var domainUrl = Controller.Spider.StartUrl.Domain;
-        // Keeps only paths where some segment contains ".js", ".css", ".png" or ".jpg". The domain
-        // test is a substring match, so any address that merely contains the domain text is
-        // included.
+        // Keeps every non-empty path. The domain test is a substring match, so any address that
+        // merely contains the domain text is included.
         var directoriesCount = Controller.Spider.Links.Values.Where(x => x.Url.Contains(domainUrl))
             .Select(x => new Uri(x.Url).AbsolutePath.Trim('/'))
-            .Where(path => !string.IsNullOrEmpty(path) && path != "/" && path.Split('/')
-                .Any(part => part.Contains(".js") || part.Contains(".css") || part.Contains(".png") ||
-                             part.Contains(".jpg")))
+            .Where(path => !string.IsNullOrEmpty(path) && path != "/")
             .ToList();
         
         // Same filter limited to indexable links. The root's indexable and non-indexable counts
         // come from these two lists, not from walking the tree.
         var onlyIndexableDir = Controller.Spider.Links.Values.Where(x => x.Url.Contains(domainUrl) && x.Indexable)
             .Select(x => new Uri(x.Url).AbsolutePath.Trim('/'))
-            .Where(path => !string.IsNullOrEmpty(path) && path != "/" && path.Split('/')
-                .Any(part => part.Contains(".js") || part.Contains(".css") || part.Contains(".png") ||
-                             part.Contains(".jpg")))
+            .Where(path => !string.IsNullOrEmpty(path) && path != "/")
             .ToList();
         
         var onlyNoIndexableDir = Controller.Spider.Links.Values.Where(x => x.Url.Contains(domainUrl) && !x.Indexable)
             .Select(x => new Uri(x.Url).AbsolutePath.Trim('/'))
-            .Where(path => !string.IsNullOrEmpty(path) && path != "/" && path.Split('/')
-                .Any(part => part.Contains(".js") || part.Contains(".css") || part.Contains(".png") ||
-                             part.Contains(".jpg")))
+            .Where(path => !string.IsNullOrEmpty(path) && path != "/")
             .ToList();
 
         // The root holds the totals; children are built below from each path's segments.
@@ -92,11 +85,9 @@ public class SiteStructure : BaseComponent
                 bool isIndexable = false;
                 foreach (var dir2 in onlyIndexableDir)
                 {
-                    var part2 = dir2.Split('/');
-                    // A node counts as indexable if any indexable path has a segment with the same
-                    // name anywhere, not only at this depth. So a shared name such as "img" in two
-                    // branches is matched from either branch.
-                    if (part2.Contains(node.DirectoryName))
+                    // The path passing through this node counts as indexable when it is one of the
+                    // indexable paths.
+                    if (dir2 == directory)
                     {
                         node.IndexableCount++;
                         isIndexable = true;
