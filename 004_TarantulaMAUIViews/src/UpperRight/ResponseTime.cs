@@ -24,9 +24,8 @@ public class ResponseTime : BaseComponent
     private int SelectedRowIndex = -1;
     private ElementReference ResponseTimeTableRef;
     /// <summary>
-    /// Ten bands whose ends overlap: a link whose whole-second time equals a boundary, e.g. 1 for
-    /// 1000-1999 ms, matches both the 0-1 and 1-2 rows, so row counts can sum to more than the
-    /// total.
+    /// Ten one-second bands; a link falls in the band its whole-second time starts, e.g. 1 for
+    /// 1000-1999 ms is in the 1-2 row only.
     /// </summary>
     private List<(int Start, int End)> TimeIntervals = Enumerable.Range(0, 10).Select(i => (i, i + 1)).ToList();
     
@@ -67,6 +66,8 @@ public class ResponseTime : BaseComponent
     private string GenerateCSVString(List<(int Start, int End)> responseTime)
     {
         StringBuilder csv = new StringBuilder();
+        // With no crawl yet every band is written with 0.
+        IEnumerable<Link> links = Controller.Spider?.Links.Values ?? Enumerable.Empty<Link>();
         csv.AppendLine($"{Term("overview.response-timeinterval")}, {Term("overview.urls")}, {Term("overview.percent-of-total")}");
         foreach (var intrvl in responseTime)
         {
@@ -78,12 +79,12 @@ public class ResponseTime : BaseComponent
             // text rather than reading it as a date or an expression.
             timeInterval = $"' {intrvl.Start} - {intrvl.End}";
             // ResponseTime / 1000 is whole-second division when ResponseTime is an integer type,
-            // so 1999 ms counts as second 1 and lands in both the 0-1 and 1-2 bands.
-            var u = Controller.Spider.Links.Values.Where(x=>(x.ResponseTime/1000) <= intrvl.End && (x.ResponseTime/1000) >= (intrvl.Start)).Select(x=>x.Url).Count();
+            // so 1999 ms counts as second 1 and lands in the 1-2 band.
+            var u = links.Where(x=>(x.ResponseTime/1000) < intrvl.End && (x.ResponseTime/1000) >= (intrvl.Start)).Select(x=>x.Url).Count();
             
             urlsCount = u > 0 ? u : 0;
             
-            percentTotal = $"{Percentage(Controller.Spider.Links.Values.Where(x=>(x.ResponseTime/1000) <= intrvl.End && (x.ResponseTime/1000) >= (intrvl.Start)).Select(x=>x.Url).Count()):0.0}";
+            percentTotal = $"{Percentage(links.Where(x=>(x.ResponseTime/1000) < intrvl.End && (x.ResponseTime/1000) >= (intrvl.Start)).Select(x=>x.Url).Count()):0.0}";
             csv.AppendLine($"{timeInterval},{urlsCount},{percentTotal}");
         }
         return csv.ToString();
@@ -227,12 +228,12 @@ public class ResponseTime : BaseComponent
                 builder.OpenElement(42, "td");
                 // The band is filtered once for the count and again for the percentage, so each
                 // row walks all links twice per render.
-                var urlsCount = Controller.Spider.Links.Values.Where(x => (x.ResponseTime / 1000) <= interval.End && (x.ResponseTime / 1000) >= interval.Start).Select(x => x.Url).Count();
+                var urlsCount = Controller.Spider.Links.Values.Where(x => (x.ResponseTime / 1000) < interval.End && (x.ResponseTime / 1000) >= interval.Start).Select(x => x.Url).Count();
                 builder.AddContent(43, urlsCount > 0 ? urlsCount.ToString() : "0");
                 builder.CloseElement();
 
                 builder.OpenElement(45, "td");
-                builder.AddContent(46, $"{Percentage(Controller.Spider.Links.Values.Where(x => (x.ResponseTime / 1000) <= interval.End && (x.ResponseTime / 1000) >= interval.Start).Select(x => x.Url).Count()):0.0}");
+                builder.AddContent(46, $"{Percentage(Controller.Spider.Links.Values.Where(x => (x.ResponseTime / 1000) < interval.End && (x.ResponseTime / 1000) >= interval.Start).Select(x => x.Url).Count()):0.0}");
                 builder.AddMarkupContent(47, "%\n                            ");
                 builder.CloseElement();
 
