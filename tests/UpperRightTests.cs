@@ -1,0 +1,235 @@
+using AngleSharp.Dom;
+using IElement = AngleSharp.Dom.IElement;
+using Bunit;
+using Tarantula_MAUI;
+using Tarantula_MAUI.Views.Pages;
+
+namespace Tarantula.Tests;
+
+/// <summary>The upper-right panel on the routed page: Overview, Issues, Site structure, Response time and their exports.</summary>
+public class UpperRightTests
+{
+    private static readonly string Downloads = Environment.GetEnvironmentVariable("TARANTULA_DOWNLOADS");
+
+    /// <summary>Eight internal links: five pages (one 404, one nofollow, one rel=next), a stylesheet, a script and an image.</summary>
+    private static TestSite NewSite()
+    {
+        var site = new TestSite();
+        var u = site.Url;
+        return site.Add("/", $"<html><head><title>Home</title><link rel=\"stylesheet\" href=\"{u}css/site.css\"><script src=\"{u}js/app.js\"></script></head><body><h1>Home</h1><img src=\"{u}img/logo.png\">" +
+                             $"<a rel=\"next\" href=\"{u}a.html\">A</a><a href=\"{u}blog/b.html\">B</a><a rel=\"nofollow\" href=\"{u}blog/c.html\">C</a><a href=\"{u}missing.html\">M</a></body></html>")
+            .Add("/a.html", "<html><head><title>A page</title></head><body><h1>A</h1></body></html>")
+            .Add("/blog/b.html", "<html><head><title>B page</title></head><body><h1>B</h1></body></html>")
+            .Add("/blog/c.html", "<html><head><title>C page</title></head><body><h1>C</h1></body></html>")
+            .Add("/css/site.css", "body{}", "text/css")
+            .Add("/js/app.js", "var a=1;", "application/javascript")
+            .Add("/img/logo.png", "PNG", "image/png");
+    }
+
+    private static (BunitContext, IRenderedComponent<Dashboard>) Open(string option)
+    {
+        var ctx = TestApp.NewContext();
+        Globals.TimerStateChange ??= new System.Timers.Timer(300);
+        var cut = ctx.Render<Dashboard>();
+        cut.Find("#exampleFormControlSelect1").Change(option);
+        return (ctx, cut);
+    }
+
+    private static string[] Cells(IElement row) => row.QuerySelectorAll("td").Select(c => c.TextContent.Trim()).ToArray();
+
+    /// <summary>The rows of an Overview section, found under its title row.</summary>
+    private static IElement[] OverviewRows(IRenderedComponent<Dashboard> cut, string title) =>
+        cut.FindAll("#UR-Overview th").First(th => th.TextContent.Trim() == "◢ " + title).Closest("tbody").NextElementSibling.QuerySelectorAll("tr").ToArray();
+
+    private static IElement IssueRow(IRenderedComponent<Dashboard> cut, string type) => cut.FindAll("#UR-Issues tbody tr").First(r => Cells(r)[0] == type);
+
+    private static async Task<string[]> Export(IRenderedComponent<Dashboard> cut, string prefix)
+    {
+        foreach (var old in Directory.Exists(Downloads) ? Directory.GetFiles(Downloads, prefix + "*") : []) File.Delete(old);
+        await cut.Find("#containerTopBottom button[style*='absolute']").ClickAsync(new());
+        return File.ReadAllLines(Directory.GetFiles(Downloads, prefix + "*").Single());
+    }
+
+    private static Globals.GetUpperRightSelectedResult PickedRow(IRenderedComponent<Dashboard> cut) =>
+        Newtonsoft.Json.JsonConvert.DeserializeObject<Globals.GetUpperRightSelectedResult>(cut.FindComponent<BottomRightPanel>().Instance.SelectedUpperRightRow);
+
+    [Fact]
+    public async Task OverviewShowsTheSiteCountsWhenTheCrawlEnds()
+    {
+        using var site = NewSite();
+        var (ctx, cut) = Open("Overview");
+        using var _ = ctx;
+
+        await TestApp.Crawl(site.Url);
+
+        cut.WaitForAssertion(() => Assert.Equal(
+            new[] { "All 8 100%", "HTML 5 62%", "JavaScript 1 12%", "CSS 1 12%", "Images 1 12%", "PDF 0 0%", "Documents 0 0%", "Other 0 0%" },
+            OverviewRows(cut, "Internal").Select(r => string.Join(" ", Cells(r)))));
+        Assert.Equal(new[] { "Client Error (4xx)", "1", "12%" }, Cells(OverviewRows(cut, "Response Codes (Internal)").Single(r => Cells(r)[0] == "Client Error (4xx)")));
+    }
+
+    [Fact]
+    public async Task PickingAnOverviewRowSendsItsSectionAndFilter()
+    {
+        using var site = NewSite();
+        await TestApp.Crawl(site.Url);
+        var (ctx, cut) = Open("Overview");
+        using var _ = ctx;
+
+        OverviewRows(cut, "Internal")[1].Click();
+
+        var picked = PickedRow(cut);
+        Assert.Equal(("internal", "html", 5, 62.0, ""), (picked.SelectSectionType, picked.FilterType, picked.PercentagAndCount.Key, picked.PercentagAndCount.Value, picked.CustomData));
+        Assert.Contains("selected", OverviewRows(cut, "Internal")[1].ClassList);
+    }
+
+    [Fact]
+    public async Task IssuesListsIssuesWithCountsAndCategoryButtonsFilterIt()
+    {
+        using var site = NewSite();
+        await TestApp.Crawl(site.Url);
+        var (ctx, cut) = Open("Issues");
+        using var _ = ctx;
+
+        Assert.Equal(new[] { "Client Error (4xx)", "Issues", "High", "1", "12%" }, Cells(IssueRow(cut, "Client Error (4xx)")));
+        var kinds = cut.FindAll("#UR-Issues tbody tr").Select(r => Cells(r)[1]).ToList();
+        Assert.Contains("Issues", kinds); Assert.Contains("Warnings", kinds); Assert.Contains("Opportunity", kinds);
+
+        cut.FindAll("button.google-analytics-btn").First(b => b.TextContent.StartsWith("Warnings")).Click();
+
+        var warnings = cut.FindAll("#UR-Issues tbody tr").Select(r => Cells(r)[1]).ToList();
+        Assert.All(warnings, k => Assert.Equal("Warnings", k));
+        Assert.Equal($"Warnings: {warnings.Count}", cut.FindAll("button.google-analytics-btn").First(b => b.TextContent.StartsWith("Warnings")).TextContent);
+    }
+
+    [Fact]
+    public async Task PickingAnIssueShowsItsDescription()
+    {
+        using var site = NewSite();
+        await TestApp.Crawl(site.Url);
+        var (ctx, cut) = Open("Issues");
+        using var _ = ctx;
+
+        IssueRow(cut, "Client Error (4xx)").Click();
+
+        Assert.Contains(Globals.Belrolia.Term("issuedesc.responsecode:clienterror4xx"), cut.Find("#containerBottom").TextContent);
+    }
+
+    [Fact]
+    public async Task SiteStructureShowsTheFoldersWithIndexableCounts()
+    {
+        using var site = NewSite();
+        await TestApp.Crawl(site.Url);
+        var (ctx, cut) = Open("SiteStructure");
+        using var _ = ctx;
+
+        var rows = cut.FindAll("#UR-SiteStructure tbody tr").Select(r => string.Join(" ", Cells(r)).TrimStart('◢', '▶')).ToList();
+        Assert.Contains("blog 2 1 1", rows);
+        Assert.Contains("b.html 1 1 0", rows);
+        Assert.Contains("c.html 1 0 1", rows);
+        Assert.Contains("a.html 1 1 0", rows);
+    }
+
+    [Fact]
+    public async Task ResponseTimeShowsEachLinkInOneBand()
+    {
+        using var site = NewSite();
+        var spider = await TestApp.Crawl(site.Url);
+        var (ctx, cut) = Open("ResponseTime");
+        using var _ = ctx;
+
+        var rows = cut.FindAll("#UR-ResponseTime tbody tr").Select(Cells).ToList();
+        Assert.Equal(Enumerable.Range(0, 10).Select(i => $"{i} - {i + 1}"), rows.Select(r => r[0]));
+        Assert.Equal(8, rows.Sum(r => int.Parse(r[1])));
+    }
+
+    [Fact]
+    public async Task OverviewExportWritesTheRowsOfThePanel()
+    {
+        using var site = NewSite();
+        await TestApp.Crawl(site.Url);
+        var (ctx, cut) = Open("Overview");
+        using var _ = ctx;
+
+        var lines = await Export(cut, "overview");
+
+        var at = Array.IndexOf(lines, "Internal");
+        Assert.Equal(OverviewRows(cut, "Internal").Select(r => string.Join(",", Cells(r))), lines.Skip(at + 1).Take(8));
+    }
+
+    [Fact]
+    public async Task IssuesExportWritesTheRowsOfThePanel()
+    {
+        using var site = NewSite();
+        await TestApp.Crawl(site.Url);
+        var (ctx, cut) = Open("Issues");
+        using var _ = ctx;
+
+        var lines = await Export(cut, "issues_");
+
+        Assert.Equal(cut.FindAll("#UR-Issues tbody tr").Select(r => string.Join(",", Cells(r))), lines.Skip(1));
+    }
+
+    [Fact]
+    public async Task ResponseTimeExportWritesTheRowsOfThePanel()
+    {
+        using var site = NewSite();
+        await TestApp.Crawl(site.Url);
+        var (ctx, cut) = Open("ResponseTime");
+        using var _ = ctx;
+
+        var lines = await Export(cut, "response_times_");
+
+        Assert.Equal(cut.FindAll("#UR-ResponseTime tbody tr").Select(r => "' " + string.Join(",", Cells(r)).TrimEnd('%')), lines.Skip(1));
+    }
+
+    [Fact]
+    public async Task ExportingWithNoCrawlGivesTheExportMessage()
+    {
+        var spider = Controller.Spider;
+        Controller.Spider = null;
+        try
+        {
+            foreach (var option in new[] { "Overview", "Issues", "ResponseTime" })
+            {
+                var (ctx, cut) = Open(option);
+                using var _ = ctx;
+                await cut.Find("#containerTopBottom button[style*='absolute']").ClickAsync(new());
+                Assert.Single(ctx.JSInterop.Invocations, i => i.Identifier == "toastAlert" && (string)i.Arguments[0] == "Export successful");
+            }
+        }
+        finally { Controller.Spider = spider; }
+    }
+
+    // The rules the jobs rest on.
+
+    [Fact]
+    public async Task ResponseTimeBandHoldsTheLinksOfItsWholeSecondOnly()
+    {
+        using var site = NewSite();
+        var spider = await TestApp.Crawl(site.Url);
+        foreach (var (link, ms) in spider.Links.Values.Zip(new[] { 1000, 1999, 999, 999, 999, 999, 999, 999 }))
+            link.ResponseTime = ms;
+        var (ctx, cut) = Open("ResponseTime");
+        using var _ = ctx;
+
+        var counts = cut.FindAll("#UR-ResponseTime tbody tr").Select(r => int.Parse(Cells(r)[1])).ToList();
+        Assert.Equal(new[] { 6, 2 }, counts.Take(2));
+        Assert.Contains("' 1 - 2,2,25.0", await Export(cut, "response_times_"));
+    }
+
+    [Fact]
+    public async Task IssueRowsAreSentUnderTheirOwnSection()
+    {
+        using var site = NewSite();
+        await TestApp.Crawl(site.Url);
+        var (ctx, cut) = Open("Issues");
+        using var _ = ctx;
+
+        foreach (var (type, section) in new[] { ("Contains Pagination", "pagination"), ("Canonical Missing", "canonicals"), ("HTTP URLs", "security"), ("Page Title Below 30 Characters", "titles") })
+        {
+            IssueRow(cut, type).Click();
+            Assert.Equal(section, PickedRow(cut).SelectSectionType);
+        }
+    }
+}
