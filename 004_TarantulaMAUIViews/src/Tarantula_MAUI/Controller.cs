@@ -38,7 +38,17 @@ namespace Tarantula_MAUI
             issues.Site = site;
 
             site.CrawlStarted += () => CrawlStarted?.Invoke();
-            site.CrawlEnded += () => CrawlEnded?.Invoke();
+            var nearDuplicatesDetection = Globals.NearDuplicatesDetection;
+            site.CrawlEnded += () =>
+            {
+                // EndCrawl can run more than once; the near-duplicate check runs on the first.
+                if (nearDuplicatesDetection && !site.IsFoundAllNearDuplicate)
+                {
+                    site.IsFoundAllNearDuplicate = true;
+                    site.GetDuplicateContentData(site.PageInfos);
+                }
+                CrawlEnded?.Invoke();
+            };
             site.NewLink += link => NewLink?.Invoke(link);
             Spider = site;
         }

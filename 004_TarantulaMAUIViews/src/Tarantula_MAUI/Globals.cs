@@ -322,6 +322,11 @@ namespace Tarantula_MAUI
                 ApiSettings.IsGetPageSpeedDataForAll = ynIsGetPageSpeedDataForAll;
             }
 
+            if (bool.TryParse(isNearDuplicates, out bool ynIsNearDuplicates))
+            {
+                Globals.NearDuplicatesDetection = ynIsNearDuplicates;
+            }
+
             if (bool.TryParse(isCheckDuplicatesIndexable, out bool ynIsCheckDuplicatesIndexable))
             {
                 Globals.CrawlSettings.CheckDuplicatesIndexable = ynIsCheckDuplicatesIndexable;
@@ -350,6 +355,9 @@ namespace Tarantula_MAUI
 
 
         public static ApiSettings ApiSettings { get; set; } = new Spider.ApiSettings();
+
+        /// <summary>Whether a crawl ends with the near-duplicate check (Site.GetDuplicateContentData).</summary>
+        public static bool NearDuplicatesDetection { get; set; }
 
         public static string Version { get; set; } = "Tarantula SEO Spider (v4.23)";
         public static string VersionString { get; set; } = "4.23";
