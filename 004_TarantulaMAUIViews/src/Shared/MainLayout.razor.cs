@@ -399,7 +399,6 @@ public class MainLayout : LayoutComponentBase
         builder.OpenElement(20, "div");
         builder.AddAttribute(21, "class", "offcanvas offcanvas-end");
         builder.AddAttribute(22, "id", "offcanvasEnd");
-        builder.AddAttribute(23, "style", "visibility: hidden;");
         builder.AddAttribute(24, "aria-labelledby", "offcanvasEndLabel");
         builder.OpenComponent<Components.ShortCuts>(25);
         builder.CloseComponent();
