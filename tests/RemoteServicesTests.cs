@@ -86,16 +86,14 @@ public class RemoteServicesTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task CreditIsUnpaid()
+    public void CreditPageShowsTheUnpaidState()
     {
         using var ctx = TestApp.NewContext();
-        var credit = new Credit(Globals.SaleCode);
 
-        var (member, _, found) = await credit.GetMemberDetails();
+        var page = ctx.Render<Tarantula_MAUI.Views.Pages.CreditHistory>();
 
-        Assert.False(found);
-        Assert.Null(member);
-        Assert.Empty(await credit.GetCreditHistory());
+        page.WaitForAssertion(() => Assert.Equal("No member found for this licence", page.Find("#creditMessage").TextContent));
+        Assert.Contains(Globals.Belrolia.Term("no-data-found"), page.Markup);
     }
 
     [Fact]

@@ -19,7 +19,7 @@ public static class TestApp
     [ModuleInitializer]
     internal static void Init()
     {
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Root, "config")).FullName);
         Environment.SetEnvironmentVariable("TARANTULA_DOWNLOADS", Path.Combine(Root, "downloads"));
     }
 
