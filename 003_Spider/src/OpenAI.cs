@@ -129,26 +129,11 @@ namespace Spider
 
         public List<AIKeywords> GetKeywordsFromDb()
         {
-            // Once IsEnded is set, callers get an empty list instead of the stored rows.
-            if (!IsEnded)
-            {
-                return Db.AIKeywords.Gets().ToList();
-            }
-            else
-            {
-                return new List<AIKeywords>();
-            }
+            return Db.AIKeywords.Gets().ToList();
         }
         public List<RewriteKeyword> GetRewriteKeywordsFromDb()
         {
-            if (!IsEnded)
-            {
-                return Db.RewriteKeywords.Gets().ToList();
-            }
-            else
-            {
-                return new List<RewriteKeyword>();
-            }
+            return Db.RewriteKeywords.Gets().ToList();
         }
     }
 }
