@@ -23,6 +23,7 @@ public static class StandIn
         var app = builder.Build();
         Licence.Map(app);
         app.Services.GetRequiredService<Credits>().Map(app);
+        new ChatCompletions().Map(app);
         app.MapGet("/appcasts/tarantula.json", () => Results.File(Path.Combine(folder, "appcasts", "tarantula.json"), "application/json"));
         app.MapGet("/nu/", async (string doc, CssValidator validator) => Results.Text(await validator.Check(doc), "text/plain; charset=utf-8"));
         return app;
