@@ -63,7 +63,10 @@ public sealed class TestSite : IDisposable
 
     public TestSite()
     {
-        var port = Random.Shared.Next(20000, 40000);
+        var free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        var port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
         Url = $"http://127.0.0.1:{port}/";
         _listener.Prefixes.Add(Url);
         _listener.Start();
