@@ -113,7 +113,7 @@ namespace Spider
                         href = "";
                     }
 
-                    var parsedLink = ParseLink(href, rootLink);
+                    var parsedLink = ParseLink(href, curUrl);
 
                     if (element.Name == "a")
                     {
@@ -243,8 +243,8 @@ namespace Spider
 
                     parsedLink.Text = element.InnerText.Trim();
                     parsedLink.Html = element.InnerHtml.Trim();
-                    // Depth is one past rootLink's depth, not curUrl's.
-                    parsedLink.CrawlDepth = rootLink.CrawlDepth + 1;
+                    // Depth is one past the current page's depth.
+                    parsedLink.CrawlDepth = curUrl.CrawlDepth + 1;
 
                     // These only ever set the flags to true, so a value ParseLink already set is
                     // kept when the raw href does not match.
@@ -502,7 +502,7 @@ namespace Spider
                         href = "";
                     }
 
-                    var parsedLink = ParseLink(href, rootLink);
+                    var parsedLink = ParseLink(href, curUrl);
 
                     if (element.Name == "img")
                     {
@@ -619,7 +619,7 @@ namespace Spider
                         href = "";
                     }
 
-                    var parsedLink = ParseLink(href, rootLink);
+                    var parsedLink = ParseLink(href, curUrl);
 
                     if (element.Name == "video")
                     {
@@ -735,7 +735,7 @@ namespace Spider
                         href = "";
                     }
 
-                    var parsedLink = ParseLink(href, rootLink);
+                    var parsedLink = ParseLink(href, curUrl);
 
                     if (element.Name == "audio")
                     {
@@ -854,7 +854,7 @@ namespace Spider
                         href = "";
                     }
 
-                    var parsedLink = ParseLink(href, rootLink);
+                    var parsedLink = ParseLink(href, curUrl);
 
                     if (element.Name == "iframe")
                     {
@@ -973,7 +973,7 @@ namespace Spider
                         href = "";
                     }
 
-                    var parsedLink = ParseLink(href, rootLink);
+                    var parsedLink = ParseLink(href, curUrl);
 
                     if (element.Name == "link")
                     {
@@ -1087,7 +1087,7 @@ namespace Spider
                         href = "";
                     }
 
-                    var parsedLink = ParseLink(href, rootLink);
+                    var parsedLink = ParseLink(href, curUrl);
 
                     if (element.Name == "script")
                     {
@@ -1753,11 +1753,12 @@ namespace Spider
                     dom = dom.Split('#')[0];
                 }
 
-                if (!string.IsNullOrEmpty(rootPage))
+                if (!string.IsNullOrEmpty(rootPage) && !dom.StartsWith("/"))
                 {
-                    // Resolves relative input against the root page by plain concatenation. Root
-                    // Page "/blog/" with "post/1#c" gives Page "/blog/post/1" and anchor "c".
-                    dom = rootPage + dom;
+                    // Resolves relative input against the root page's folder ("#..." and "?..."
+                    // against the page itself); root-relative input keeps its own path. Root
+                    // Page "/blog/a.html" with "post/1#c" gives Page "/blog/post/1" and anchor "c".
+                    dom = ("#?".Contains(dom.FirstOrDefault()) ? rootPage : rootPage.Substring(0, rootPage.LastIndexOf('/') + 1)) + dom;
                 }
 
                 TarantulaDb.LinkManager.Link link = new TarantulaDb.LinkManager.Link();

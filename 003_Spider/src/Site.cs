@@ -335,8 +335,9 @@ namespace Spider
                 if (Settings.LimitCrawl == 0 || link.RedirectCount < Settings.LimitCrawl)
                 {
                     Link lnk = new();
-                    lnk = _parser.ParseLink(link.RedirectUrl, StartUrl);
+                    lnk = _parser.ParseLink(link.RedirectUrl, link);
                     lnk.RedirectCount = link.RedirectCount;
+                    lnk.CrawlDepth = link.CrawlDepth;
                     var (redirectLink, isRedirectAdded) = CheckAddLink(lnk);
 
                     if (isRedirectAdded)
@@ -422,10 +423,10 @@ namespace Spider
                 { page.MixedContent = true; }
 
 
-                var imgFrmPage = _parser.GetImagesFromPage(docu, StartUrl);
-                var mediaFrmPage = _parser.GetMediaFromPage(docu, StartUrl);
-                var cssFrmPage = _parser.GetCssFromPage(docu, StartUrl);
-                var (jsFrmPage, page_js, _, _) = _parser.GetJsFromPage(docu, StartUrl);
+                var imgFrmPage = _parser.GetImagesFromPage(docu, link);
+                var mediaFrmPage = _parser.GetMediaFromPage(docu, link);
+                var cssFrmPage = _parser.GetCssFromPage(docu, link);
+                var (jsFrmPage, page_js, _, _) = _parser.GetJsFromPage(docu, link);
                 var pageLinksFrmPageLinks = pageLinks;
 
 
