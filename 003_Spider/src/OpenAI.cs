@@ -32,9 +32,6 @@ namespace Spider
         }
         public async Task<string> AskAI(ActionEnum action, Link link)
         {
-            // This client is the shared Globals.Client, so the header set here applies to every
-            // request sent through it.
-            _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", "YOUR_OPENAI_API_KEY");
             string quesiton = action switch
             {
                 ActionEnum.GetKeywords => "Identify the SEO kewyords that the following html link is targeting and return them. Return 3 or more kewyords in comma seprated form. Do not include any explanation. The link of the HTML page is below. \n" + link.Url,
@@ -61,7 +58,10 @@ namespace Spider
 
                 StringContent cs = new StringContent(JsonConvert.SerializeObject(content), System.Text.Encoding.UTF8, "application/json");
 
-                var response = await _client.PostAsync("https://api.openai.com/v1/chat/completions", cs);
+                // The key goes on this request only, not on the shared Globals.Client.
+                var request = new HttpRequestMessage(HttpMethod.Post, "https://api.openai.com/v1/chat/completions") { Content = cs };
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", "YOUR_OPENAI_API_KEY");
+                var response = await _client.SendAsync(request);
 
                 // A failed status returns empty without reading the body, and nothing is stored.
                 if (response.IsSuccessStatusCode)

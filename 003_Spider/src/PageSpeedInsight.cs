@@ -74,9 +74,6 @@ namespace Spider
             Db = DataBase;
             ApiSettings = apiSettings;
             _client = Globals.Client;
-            // The header is added to the shared client, so every new instance appends another
-            // User-Agent value to the same header.
-            _client.DefaultRequestHeaders.Add("User-Agent", RobotName);
         }
         #endregion
 

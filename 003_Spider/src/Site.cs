@@ -157,11 +157,6 @@ namespace Spider
             Filename = Globals.GetValidFilename(this.StartUrl.Domain + StartUrl.Page);
             _dbFilePath = Path.Combine(dataPath, Filename + DB_FILE_EXTN);
 
-            // Added to the shared client's default headers, so every request from it, including
-            // robots.txt, carries this agent. The robots rules are matched against the same name.
-            _client.DefaultRequestHeaders.Add(
-              "User-Agent", RobotName);
-
             // An existing database file for the same domain and page is reopened so a crawl can
             // resume. Otherwise a new file is created with a single site row.
             if (IsDbExisting())
