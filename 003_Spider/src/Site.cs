@@ -630,9 +630,9 @@ namespace Spider
         {
             List<LinkHeader> lnkHeaders = new();
 
-            var headers = response.Headers.ToString().Split("\r\n");
+            var headers = response.Headers.ToString().Split(Environment.NewLine);
 
-            var respHeaders = response.Content.Headers.ToString().Split("\r\n");
+            var respHeaders = response.Content.Headers.ToString().Split(Environment.NewLine);
 
             Dictionary<string, string> cookies = new();
 
@@ -703,8 +703,8 @@ namespace Spider
             }
 
             // Request headers are read from the message that was actually sent, so the User-Agent
-            // set in the constructor appears here.
-            var requestHeader = response.RequestMessage.Headers.ToString().Split("\r\n");
+            // set on the shared client appears here.
+            var requestHeader = response.RequestMessage.Headers.ToString().Split(Environment.NewLine);
 
             foreach (var header in requestHeader)
             {
