@@ -66,6 +66,12 @@ namespace Spider
 
         public bool IsCrawlClear { get; set; }
         private object tLock = new();
+        /// <summary>
+        /// Held by a CrawlLink while it uses the shared state (the one db connection and the
+        /// collections), and let go only while its request is on the network, so up to _maxSlots
+        /// requests stay in flight.
+        /// </summary>
+        private SemaphoreSlim _stateLock = new(1, 1);
         private int _maxSlots = 4;
         private int _usedSlots = 0;
         /// <summary>
@@ -507,10 +513,15 @@ namespace Spider
 
         private async Task<HttpResponseMessage> GetPage(Link link)
         {
-
-            var response = await _client.GetAsync(link.UrlWithoutAnchor);
-
-            return response;
+            _stateLock.Release();
+            try
+            {
+                return await _client.GetAsync(link.UrlWithoutAnchor);
+            }
+            finally
+            {
+                await _stateLock.WaitAsync();
+            }
         }
 
         private async Task<HttpResponseMessage> GetHeaders(Link link
@@ -518,8 +529,15 @@ namespace Spider
         {
 
             var request = new HttpRequestMessage(HttpMethod.Head, link.UrlWithoutAnchor);
-            var response = await _client.SendAsync(request);
-            return response;
+            _stateLock.Release();
+            try
+            {
+                return await _client.SendAsync(request);
+            }
+            finally
+            {
+                await _stateLock.WaitAsync();
+            }
         }
         private async Task<(List<LinkHeader>, HttpResponseMessage)>
                FetchHeaders(
@@ -1301,6 +1319,8 @@ namespace Spider
 
             }
            
+            // On a resume, links taken before the pause may still be working on the shared state.
+            await _stateLock.WaitAsync();
 
             if (IsValidateSitemap)
             {
@@ -1358,7 +1378,7 @@ namespace Spider
                 IsCrawlFromDb = false;
 
             }
-
+            _stateLock.Release();
 
             Crawl();
             return true;
@@ -1480,6 +1500,7 @@ namespace Spider
         /// </summary>
         private async Task<bool> CrawlLink(Link link)
         {
+            await _stateLock.WaitAsync();
             try
             {
                 if (link.Resource == Resource.Html &&
@@ -1527,8 +1548,7 @@ namespace Spider
                     PendingLinksCount = 0;
                     EndCrawl();
                 }
-
-
+                _stateLock.Release();
 
                 // The slot is freed last, after a possible EndCrawl, so the dispatch loop cannot
                 // refill it while the end check is still running.
