@@ -1460,7 +1460,8 @@ namespace Spider
 
         /// <summary>
         /// Dispatch loop that keeps up to _maxSlots CrawlLink calls running. The calls are started
-        /// but not awaited. The loop spins until EndCrawl sets IsEnded or a pause is requested.
+        /// but not awaited. The loop spins until EndCrawl sets IsEnded or a pause is requested; links
+        /// already taken are then crawled in full, and a resume goes on from the queue.
         /// Slot counting happens under tLock because CrawlLink frees its slot from another thread.
         /// </summary>
         private async Task Crawl()
@@ -1567,9 +1568,6 @@ namespace Spider
         {
             try
             {
-                if (IsPause)
-                    return;
-
                 if (link.Resource == Resource.Image)
                 {
                     // When image crawling is off, the link is marked EXCLUDED and saved without
@@ -1742,9 +1740,6 @@ namespace Spider
         {
             try
             {
-                if (IsPause)
-                    return;
-
                 PageInfo data = await FetchURL(link);
 
 
@@ -1838,9 +1833,6 @@ namespace Spider
                     {
                         if (CrawlNewSitemapUrl)
                         {
-                            if (IsPause)
-                                break;
-
                             if (CheckAddLink(foundLink).Item2)
                             {
                                 PendingLinksCount++;
@@ -1857,9 +1849,6 @@ namespace Spider
                     {
                         if (CrawlNewSitemapUrl)
                         {
-                            if (IsPause)
-                                break;
-
                             var image = img;
                             var pageImage = pimg;
                             var foundLink = lnk;
@@ -1890,9 +1879,6 @@ namespace Spider
                     {
                         if (CrawlNewSitemapUrl)
                         {
-                            if (IsPause)
-                                break;
-
                             if (m != null)
                             {
                                 var (media, result) = CheckAddLink(m);
@@ -1916,9 +1902,6 @@ namespace Spider
                     {
                         if (CrawlNewSitemapUrl)
                         {
-                            if (IsPause)
-                                break;
-
                             if (c != null)
                             {
 
@@ -1938,9 +1921,6 @@ namespace Spider
                     {
                         if (CrawlNewSitemapUrl)
                         {
-                            if (IsPause)
-                                break;
-
                             if (j != null)
                             {
                                 var (lnk, result) = CheckAddLink(j);
@@ -1959,9 +1939,6 @@ namespace Spider
                     {
                         if (CrawlNewSitemapUrl)
                         {
-                            if (IsPause)
-                                break;
-
                             l.PageId = newPageId;
 
                             var link1 = l.UrlWithoutAnchor;
