@@ -2077,8 +2077,8 @@ namespace Spider
                             {
 
                                 // When robots rules are honoured, a blocked link is not stored or
-                                // queued, yet it still returns true below. Callers increment
-                                // PendingLinksCount on that true.
+                                // queued, and returns false below, so callers do not count it as
+                                // pending.
                                 if (!Settings.RespectRobotsText || !GetBlockedByRobots(lnk))
                                 {
                                     // Recorded even when robots rules are ignored, so reports can
@@ -2103,7 +2103,7 @@ namespace Spider
 
                                 }
 
-                                return (lnk, true);
+                                return (lnk, !Settings.RespectRobotsText || !GetBlockedByRobots(lnk));
 
                             }
                             // A link outside the subfolder is rejected here, and the remaining
@@ -2144,7 +2144,7 @@ namespace Spider
                                         if (lnk.Resource == Resource.Html) this.PageSpeedInsight.AddLink(lnk.Url);
                                     }
 
-                                    return (lnk, true);
+                                    return (lnk, !Settings.RespectRobotsText || !GetBlockedByRobots(lnk));
 
                                 }
                                 return (new Link(), false);
@@ -2183,7 +2183,7 @@ namespace Spider
 
                         }
 
-                        return (lnk, true);
+                        return (lnk, !Settings.RespectRobotsText || !GetBlockedByRobots(lnk));
 
                     }
                 }
@@ -2204,7 +2204,7 @@ namespace Spider
                             if (lnk.Resource == Resource.Html) this.PageSpeedInsight.AddLink(lnk.Url);
                         }
 
-                        return (lnk, true);
+                        return (lnk, !Settings.RespectRobotsText || !GetBlockedByRobots(lnk));
                     }
                 }
                 // For a duplicate, the stored instance is returned so callers can read its Id, for
@@ -2444,13 +2444,13 @@ namespace Spider
         }
 
         /// <summary>
-        /// Prefix test of "/" plus the link's Page against each Disallow path. Example: with
-        /// "/private" disallowed, "/private-x" is also blocked. Allow lines and wildcards are not
-        /// interpreted.
+        /// Prefix test of the link's Page (with one leading "/") against each Disallow path.
+        /// Example: with "/private" disallowed, "/private-x" is also blocked. Allow lines and
+        /// wildcards are not interpreted.
         /// </summary>
         private bool GetBlockedByRobots(Link link)
         {
-            string slug = "/" + link.Page;
+            string slug = "/" + link.Page.TrimStart('/');
             foreach (string disallowedLink in _disallow)
             {
                 if (slug.StartsWith(disallowedLink))
