@@ -1339,10 +1339,9 @@ namespace Spider
             if (!IsValidateSitemap)
             {
 
-                // _links is rebuilt from the stored rows, and the last row wins for a repeated
-                // URL. In a database crawl, QUEUED rows are queued again and CRAWLED rows only
-                // count toward the total.
-                _links = new();
+                // Stored rows missing from _links are added; a link already in memory keeps its
+                // instance, which the queue holds. In a database crawl, QUEUED rows are queued
+                // again and CRAWLED rows only count toward the total.
                 foreach (var link in Db.Links.GetLinks())
                 {
                     _links.AddOrUpdate(link.UrlWithoutAnchor, link,
@@ -1409,10 +1408,10 @@ namespace Spider
 
             if (links.Count() > 0)
             {
-                TotalLinksCount = links.Count();
-
-                // Example: 120 stored links of which 100 are crawled leaves 20 pending.
-                PendingLinksCount = links.Count() - crawledLinks.Count();
+                // Example: 120 stored links of which 100 are crawled and 15 queued or in flight
+                // leaves 15 pending; links left uncrawled on purpose (page size, images off) are
+                // not pending.
+                PendingLinksCount = pendingLinks.Count();
                 foreach (var link in crawledLinks)
                 {
                     if (IsPause == true)
@@ -1429,7 +1428,12 @@ namespace Spider
                     // is set at this point.
                     CheckAddLink(link);
                 }
+                // Set after the queueing above, which counts each queued link again.
+                TotalLinksCount = links.Count();
             }
+            // Cleared once the reload is done, so links found later take the normal path in
+            // CheckAddLink instead of queueing known links again.
+            IsCrawlFromDb = false;
 
 
             if (PendingLinksCount > 0)
@@ -1446,7 +1450,8 @@ namespace Spider
         private async Task CrawledHtmlFromDb(Link link, List<Link> Links)
         {
             PageInfo lnkInfo = await FetchURLFromDb(link, Links);
-            _pageInfos.Add(lnkInfo.Link, lnkInfo);
+            // Only links with a stored page are replayed, as the crawl keeps only those.
+            if (lnkInfo.Page.Id != 0) _pageInfos.Add(lnkInfo.Link, lnkInfo);
         }
 
 
