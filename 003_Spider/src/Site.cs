@@ -331,9 +331,8 @@ namespace Spider
                 link.RedirectCount += 1;
 
 
-                // The redirect chain is capped by LimitCrawl, the same setting that caps the total
-                // link count. Zero means no cap.
-                if (Settings.LimitCrawl == 0 || link.RedirectCount < Settings.LimitCrawl)
+                // The redirect chain is capped by LimitRedirectsFollowing. Zero means no cap.
+                if (Settings.LimitRedirectsFollowing == 0 || link.RedirectCount < Settings.LimitRedirectsFollowing)
                 {
                     Link lnk = new();
                     lnk = _parser.ParseLink(link.RedirectUrl, link);
@@ -1987,9 +1986,9 @@ namespace Spider
             }
             finally
             {
-                // The compared text must equal what Term("siteclass.page-size-exceeded") returns
-                // for oversize pages to be marked SKIPPED instead of CRAWLED.
-                if (link.Status != "Page size exceeded")
+                // Oversize pages carry the Term("siteclass.page-size-exceeded") status and are
+                // marked Notcrawled_SizeExceeded instead of Crawled.
+                if (link.Status != Term("siteclass.page-size-exceeded"))
                 {
                     _links[link.UrlWithoutAnchor].CrawlStatus = CrawlStatus.Crawled;
                 }
