@@ -436,6 +436,7 @@ namespace Spider
                     Link = link,
                     Css = cssFrmPage,
                     Headers = headers,
+                    Headings = _parser.GetHeadingsFromPage(docu),
                     Images = imgFrmPage,
                     IsPage = true,
                     Js = jsFrmPage,
@@ -1964,6 +1965,8 @@ namespace Spider
 
                     AddPageElements(newPageId,
                       data.PageLinks, pageImgs, data.Css, data.Js, pageMedia);
+                    Db.PageHeadings.AddPageHeadings(newPageId, data.Headings);
+                    _pageHeadings.Add(newPageId, data.Headings);
 
                     // The first page stored under a URL is kept. A later fetch of the same URL
                     // does not replace it.
