@@ -402,17 +402,12 @@ namespace Spider
                 }
 
 
-                // The parser returns the new links to queue and the in-link and out-link counts
-                // for this page in a single pass.
+                // The parser returns the new links to queue and the out-link counts for this page
+                // in a single pass. In-link counts are filled by CountInLinks when the crawl ends.
                 var (newLinks, outlinks, outlinkUq, externalOutlinks, externalOutlinkUq,
-                    containsHttpLinks, pageLinks, (externalInlinks, internalInlinks, inLinks, internalUqInlinks))
+                    containsHttpLinks, pageLinks, _)
                     = _parser.GetLinks(docu, link, StartUrl);
 
-                page.ExternalInLinksCount = externalInlinks;
-                page.InternalInLinksCount = internalInlinks;
-                page.InternalUniqueInLinksCount = internalUqInlinks;
-
-                page.InLinksCount = inLinks;
                 page.Outlinks = outlinks;
                 page.OutlinksUnique = outlinkUq;
                 page.OutlinksExternal = externalOutlinks;
@@ -1552,6 +1547,7 @@ namespace Spider
                     (_crawlQueue.Count == 0 && Settings.CrawlType == "exactUrl"))
                 {
                     PendingLinksCount = 0;
+                    CountInLinks();
                     EndCrawl();
                 }
                 _stateLock.Release();
@@ -2251,6 +2247,23 @@ namespace Spider
             _pageResources[pageId].AddRange(js);
 
             return true;
+        }
+
+        /// <summary>
+        /// Fills the in-link counts of each page in _pageInfos from the stored links of every
+        /// page, so pages replayed from the database count too. A link from a page to itself is
+        /// not counted.
+        /// </summary>
+        private void CountInLinks()
+        {
+            var linksTo = Db.PageLinks.DbConn.Table<PageLink>().ToLookup(x => x.LinkId);
+            foreach (var page in _pageInfos.Values.Select(x => x.Page))
+            {
+                var inLinks = linksTo[page.LinkId].Where(x => x.PageId != page.Id).ToList();
+                page.InLinksCount = page.InternalInLinksCount = inLinks.Count;
+                page.InternalUniqueInLinksCount = inLinks.Select(x => x.PageId).Distinct().Count();
+                Db.Pages.Update(page);
+            }
         }
 
         private int AddPageToDb(Page page)
