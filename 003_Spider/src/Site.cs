@@ -1743,32 +1743,9 @@ namespace Spider
             {
                 PageInfo data = await FetchURL(link);
 
-
-
-                // Every fetch result is kept in _pageInfos, including empty results for redirects,
-                // oversize pages and non-HTML responses. The key is the Link instance.
-                _pageInfos.Add(data.Link,
-                   data);
-
-                // Pages deeper than LimitDepth are fetched but not parsed into child records.
-                // Their links are not followed, so the crawl stops growing at that depth.
-                if (data.IsPage &&
-                    data.Link.CrawlDepth <= Settings.LimitDepth)
+                // The status is kept for every page, also for pages deeper than LimitDepth.
+                if (data.IsPage)
                 {
-                    var pageImgs =
-                        new List<PageImage>();
-
-                    var pageMedia =
-                        new List<Media>();
-
-                    data.Page.LinkId = link.Id;
-                    // The page row must be inserted before the loops below, because cookies, page
-                    // images and page links all need newPageId.
-                    int newPageId = AddPageToDb(data.Page);
-                    data.Page.Id = newPageId;
-
-
-
                     switch ((int)data.Message.StatusCode)
                     {
                         case 200:
@@ -1827,6 +1804,24 @@ namespace Spider
                             break;
                     }
                     link.StatusCode = (int)data.Message.StatusCode;
+                }
+
+                // Pages deeper than LimitDepth are fetched but not parsed into child records.
+                // Their links are not followed, so the crawl stops growing at that depth.
+                if (data.IsPage &&
+                    data.Link.CrawlDepth <= Settings.LimitDepth)
+                {
+                    var pageImgs =
+                        new List<PageImage>();
+
+                    var pageMedia =
+                        new List<Media>();
+
+                    data.Page.LinkId = link.Id;
+                    // The page row must be inserted before the loops below, because cookies, page
+                    // images and page links all need newPageId.
+                    int newPageId = AddPageToDb(data.Page);
+                    data.Page.Id = newPageId;
 
                     // CrawlNewSitemapUrl set to false turns off link discovery for this page. The
                     // page itself is still stored.
@@ -1978,10 +1973,14 @@ namespace Spider
                     lp.PageId = newPageId;
                     Db.LinkPages.Insert(lp);
 
+                    // Only stored pages are kept in _pageInfos, keyed by the Link instance, as a
+                    // load from the database rebuilds them.
+                    _pageInfos.Add(link, data);
                     GotPage?.Invoke(data);
                 }
 
-                Db.LinkHeaders.AddlinkHeaders(link.Id, data.Headers.ToList());
+                // Redirects, oversize pages and non-HTML responses return no headers.
+                Db.LinkHeaders.AddlinkHeaders(link.Id, data.Headers?.ToList() ?? new());
             }
             finally
             {
