@@ -1445,8 +1445,15 @@ namespace Spider
         private async Task CrawledHtmlFromDb(Link link, List<Link> Links)
         {
             PageInfo lnkInfo = await FetchURLFromDb(link, Links);
-            // Only links with a stored page are replayed, as the crawl keeps only those.
-            if (lnkInfo.Page.Id != 0) _pageInfos.Add(lnkInfo.Link, lnkInfo);
+            // Only links with a stored page are replayed, as the crawl keeps only those, into the
+            // same collections the crawl fills for the views.
+            if (lnkInfo.Page.Id != 0)
+            {
+                _pageInfos.Add(lnkInfo.Link, lnkInfo);
+                _pages.TryAdd(link.UrlWithoutAnchor, lnkInfo.Page);
+                _pageHeadings.Add(lnkInfo.Page.Id, lnkInfo.Headings);
+                _pageImages.Add(lnkInfo.Page.Id, Db.PageImages.Get(lnkInfo.Page.Id).ToList());
+            }
         }
 
 
