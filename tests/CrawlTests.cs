@@ -1,0 +1,211 @@
+using Microsoft.Extensions.DependencyInjection;
+using Spider;
+using Tarantula_MAUI;
+using TarantulaDb;
+using static TarantulaDb.LinkManager;
+using Page = TarantulaDb.PageManager.Page;
+using PageLink = TarantulaDb.PageLinkManager.PageLink;
+
+namespace Tarantula.Tests;
+
+/// <summary>Each test crawls with the settings below, saved as the settings view would; the defaults come back after it.</summary>
+public class CrawlTests : IDisposable
+{
+    static readonly string[] SettingKeys = { "DepthLimit", "PageSizeLimit", "RedirectsFollowingLimit", "RespectRobotsTxt" };
+
+    public CrawlTests()
+    {
+        if (Globals.Settings == null)
+            new ServiceCollection().AddTarantula();
+        Globals.Settings.Update("DepthLimit", 1);
+        Globals.Settings.Update("PageSizeLimit", 1);
+        Globals.Settings.Update("RedirectsFollowingLimit", 2);
+    }
+
+    public void Dispose()
+    {
+        foreach (var key in SettingKeys) Globals.Settings.DbConn.Execute("DELETE FROM Setting WHERE Key = ?", key);
+    }
+
+    /// <summary>
+    /// A start page with relative and root-relative links, a chain of two redirects, a path that
+    /// robots.txt disallows, an oversize page, an image and a stylesheet; /deep/ pages go one
+    /// level further each.
+    /// </summary>
+    static TestSite SmallSite()
+    {
+        var site = new TestSite();
+        site.Add("/robots.txt", "User-agent: *\nDisallow: /private/", "text/plain")
+            .Add("/", """<html><head><title>Home</title><link rel="stylesheet" href="/css/site.css"></head><body><h1>Home</h1><a href="deep/d1.html">D1</a> <a href="/old">Old</a> <a href="/private/x.html">X</a> <a href="big.html">Big</a> <img src="img/logo.png" alt="logo"></body></html>""")
+            .Add("/old", "", status: 301, headers: new() { ["Location"] = site.Url + "older" })
+            .Add("/older", "", status: 302, headers: new() { ["Location"] = site.Url + "b.html" })
+            .Add("/b.html", "<html><body>B</body></html>")
+            .Add("/big.html", "<html><body>" + new string('x', 3000) + "</body></html>")
+            .Add("/deep/d1.html", """<html><head><title>D1</title></head><body><a href="d2.html">D2</a> <a href="/">Home</a> <img src="pic.png" alt="pic"></body></html>""")
+            .Add("/deep/d2.html", """<html><head><title>D2</title></head><body><a href="d3.html">D3</a></body></html>""")
+            .Add("/deep/d3.html", "<html><body>D3</body></html>")
+            .Add("/private/x.html", "<html><body>X</body></html>")
+            .Add("/img/logo.png", "PNG", "image/png")
+            .Add("/deep/pic.png", "PNG", "image/png")
+            .Add("/css/site.css", "body{}", "text/css");
+        return site;
+    }
+
+    /// <summary>Starts a crawl as the header does and pauses it at the first link found on the start page.</summary>
+    static async Task PausedCrawl(string url)
+    {
+        Controller.InitCrawl(url);
+        Action<Link> pause = link => { if (link.Url != url) Controller.PauseCrawl(); };
+        Controller.NewLink += pause;
+        await Controller.Crawl();
+        Controller.NewLink -= pause;
+        Assert.False(Controller.Spider.IsEnded);
+    }
+
+    /// <summary>The Links, Pages and PageLinks rows by path, so that runs can be compared whatever the row ids.</summary>
+    static string[] Rows(Site spider)
+    {
+        var conn = spider.Db.Links.DbConn;
+        var links = conn.Table<Link>().ToList();
+        var pages = conn.Table<Page>().ToList();
+        return links.Select(l => $"link {l.Page} {l.CrawlStatus} {l.StatusCode} {l.CrawlDepth}")
+            .Concat(pages.Select(p => $"page {links.Single(l => l.Id == p.LinkId).Page} in {p.InLinksCount}"))
+            .Concat(conn.Table<PageLink>().ToList().Select(pl => $"pagelink {links.Single(l => l.Id == pages.Single(p => p.Id == pl.PageId).LinkId).Page} -> {links.SingleOrDefault(l => l.Id == pl.LinkId)?.Page ?? new Uri(pl.Url).AbsolutePath + " (no link)"}"))
+            .OrderBy(x => x).ToArray();
+    }
+
+    static readonly string[] SmallSiteRows =
+    {
+        "link / Crawled 200 0",
+        "link /big.html Notcrawled_SizeExceeded 0 1",
+        "link /css/site.css Crawled 200 0",
+        "link /deep/d1.html Crawled 200 1",
+        "link /deep/d2.html Crawled 200 2",
+        "link /deep/pic.png Crawled 200 0",
+        "link /img/logo.png Crawled 200 0",
+        "link /old Crawled 301 1",
+        "link /older Crawled 302 1",
+        "page / in 1",
+        "page /deep/d1.html in 1",
+        "pagelink / -> /big.html",
+        "pagelink / -> /css/site.css",
+        "pagelink / -> /deep/d1.html",
+        "pagelink / -> /img/logo.png",
+        "pagelink / -> /old",
+        "pagelink / -> /private/x.html (no link)",
+        "pagelink /deep/d1.html -> /",
+        "pagelink /deep/d1.html -> /deep/d2.html",
+        "pagelink /deep/d1.html -> /deep/pic.png",
+    };
+
+    [Fact]
+    public async Task CrawlOfASmallSiteStoresTheRightRowsAndCounts()
+    {
+        using var site = SmallSite();
+
+        var spider = await TestApp.Crawl(site.Url);
+
+        Assert.Equal(SmallSiteRows, Rows(spider));
+        Assert.Equal((9, 0), (spider.TotalLinksCount, spider.PendingLinksCount));
+        Assert.Equal(new[] { "/", "/deep/d1.html" }, spider.PageInfos.Keys.Select(l => l.Page).OrderBy(x => x));
+        Assert.Equal(new[] { ("h1", "Home") }, spider.PageHeadings[spider.Pages[site.Url].Id]);
+        Assert.Equal("Home", spider.Db.PageHeadings.Get(spider.Pages[site.Url].Id).Single().Text);
+        Assert.Equal(3, spider.Links[site.Url + "img/logo.png"].ImageSize);
+        var headers = spider.Db.LinkHeaders.Get(spider.Links[site.Url].Id).ToList();
+        Assert.Contains(headers, h => h.Header == "Content-Type" && h.Setting.Trim() == "text/html");
+        Assert.Equal("TARANTULA SEO SPIDER", headers.Single(h => h.Header == "User-Agent").Setting.Trim());
+        Assert.Empty(spider.Db.Errors.Get());
+    }
+
+    [Fact]
+    public async Task PauseThenResumeEndsWithTheSameRowsAsAWholeCrawl()
+    {
+        using var site = SmallSite();
+
+        await PausedCrawl(site.Url);
+        Controller.ResumeCrawl();
+        await Controller.Crawl();
+        await TestApp.WaitForEnd();
+
+        Assert.Equal(SmallSiteRows, Rows(Controller.Spider));
+        Assert.Equal((9, 0), (Controller.Spider.TotalLinksCount, Controller.Spider.PendingLinksCount));
+    }
+
+    [Fact]
+    public async Task LoadOfAnExistingCrawlReplaysItsPagesWithoutNewRows()
+    {
+        using var site = SmallSite();
+        var crawled = await TestApp.Crawl(site.Url);
+
+        Controller.InitCrawl(site.Url);
+        Assert.True(Controller.Spider.FoundDbExisting);
+        Controller.Spider.IsCrawlFromDb = true;
+        Controller.Spider.IsResume = true;
+        Controller.Spider.Settings.LimitCrawl = 0;
+        await Task.Run(Controller.CrawlFromDb);
+        await TestApp.WaitForEnd();
+
+        string[] Infos(Site s) => s.PageInfos.Select(x => $"{x.Key.Id} {x.Key.Url} {x.Value.Page.Id} {x.Value.Page.Title}")
+            .Concat(s.Pages.Select(x => $"page {x.Key} {x.Value.Id}"))
+            .Concat(s.PageHeadings.SelectMany(x => x.Value.Select(h => $"heading {x.Key} {h}")))
+            .Concat(s.PageImages.SelectMany(x => x.Value.Select(i => $"image {x.Key} {i.ImageId}")))
+            .OrderBy(x => x).ToArray();
+        Assert.Equal(Infos(crawled), Infos(Controller.Spider));
+        Assert.Equal(SmallSiteRows, Rows(Controller.Spider));
+        Assert.Equal((9, 0), (Controller.Spider.TotalLinksCount, Controller.Spider.PendingLinksCount));
+    }
+
+    [Fact]
+    public async Task LoadOfAPausedCrawlCrawlsWhatWasLeftOnce()
+    {
+        using var site = SmallSite();
+        await PausedCrawl(site.Url);
+        await Task.Delay(1000); // the links taken before the pause finish, as before the app is closed
+
+        Controller.InitCrawl(site.Url);
+        Controller.Spider.IsCrawlFromDb = true;
+        Controller.Spider.IsResume = true;
+        Controller.Spider.Settings.LimitCrawl = 0;
+        await Task.Run(Controller.CrawlFromDb);
+        await TestApp.WaitForEnd();
+
+        Assert.Equal(SmallSiteRows, Rows(Controller.Spider));
+        Assert.Equal((9, 0), (Controller.Spider.TotalLinksCount, Controller.Spider.PendingLinksCount));
+        Assert.Equal(new[] { "/", "/deep/d1.html" }, Controller.Spider.PageInfos.Keys.Select(l => l.Page).OrderBy(x => x));
+    }
+
+    [Fact]
+    public void RelativeLinksResolveAgainstTheCurrentPage()
+    {
+        var parser = new Parser(new Site.CrawlSettings()) { Belrolia = new Belrolia.Belrolia("en") };
+        var root = parser.ParseLink("https://site.test/");
+        var page = parser.ParseLink("https://site.test/blog/post.html", root);
+        page.CrawlDepth = 2;
+        var doc = new HtmlAgilityPack.HtmlDocument();
+        doc.LoadHtml("""<html><body><a href="next.html">Next</a> <a href="/about.html">About</a> <a href="archive/2020.html">2020</a> <img src="img/a.png"></body></html>""");
+
+        var (links, _, _, _, _, _, pageLinks, _) = parser.GetLinks(doc, page, root);
+
+        Assert.Equal(new[] { "https://site.test/blog/next.html", "https://site.test/about.html", "https://site.test/blog/archive/2020.html" }, links.Select(l => l.Url));
+        Assert.All(links, l => Assert.Equal(3, l.CrawlDepth));
+        Assert.Equal("https://site.test/blog/img/a.png", pageLinks.Last().Url);
+        Assert.Equal("https://site.test/about.html", parser.ParseLink("/about.html", root).Url);
+    }
+
+    [Fact]
+    public async Task RobotsRulesMatchTheLinksPathWhenNotRespectedToo()
+    {
+        using var site = new TestSite();
+        site.Add("/robots.txt", "User-agent: *\nDisallow: /private/", "text/plain")
+            .Add("/", """<html><body><a href="/private/x.html">X</a> <a href="open.html">Open</a></body></html>""")
+            .Add("/private/x.html", "<html><body>X</body></html>")
+            .Add("/open.html", "<html><body>Open</body></html>");
+
+        Globals.Settings.Update("RespectRobotsTxt", false);
+
+        var spider = await TestApp.Crawl(site.Url);
+
+        Assert.Equal(new[] { "/ False", "/open.html False", "/private/x.html True" },
+            spider.Db.Links.GetLinks().Select(l => $"{l.Page} {l.BlockedByRobots}").OrderBy(x => x));
+    }
+}
