@@ -66,6 +66,12 @@ namespace Spider
 
         public bool IsCrawlClear { get; set; }
         private object tLock = new();
+        /// <summary>
+        /// Held by a CrawlLink while it uses the shared state (the one db connection and the
+        /// collections), and let go only while its request is on the network, so up to _maxSlots
+        /// requests stay in flight.
+        /// </summary>
+        private SemaphoreSlim _stateLock = new(1, 1);
         private int _maxSlots = 4;
         private int _usedSlots = 0;
         /// <summary>
@@ -156,11 +162,6 @@ namespace Spider
             StartUrl = _parser.ParseLink(url);
             Filename = Globals.GetValidFilename(this.StartUrl.Domain + StartUrl.Page);
             _dbFilePath = Path.Combine(dataPath, Filename + DB_FILE_EXTN);
-
-            // Added to the shared client's default headers, so every request from it, including
-            // robots.txt, carries this agent. The robots rules are matched against the same name.
-            _client.DefaultRequestHeaders.Add(
-              "User-Agent", RobotName);
 
             // An existing database file for the same domain and page is reopened so a crawl can
             // resume. Otherwise a new file is created with a single site row.
@@ -330,13 +331,13 @@ namespace Spider
                 link.RedirectCount += 1;
 
 
-                // The redirect chain is capped by LimitCrawl, the same setting that caps the total
-                // link count. Zero means no cap.
-                if (Settings.LimitCrawl == 0 || link.RedirectCount < Settings.LimitCrawl)
+                // The redirect chain is capped by LimitRedirectsFollowing. Zero means no cap.
+                if (Settings.LimitRedirectsFollowing == 0 || link.RedirectCount < Settings.LimitRedirectsFollowing)
                 {
                     Link lnk = new();
-                    lnk = _parser.ParseLink(link.RedirectUrl, StartUrl);
+                    lnk = _parser.ParseLink(link.RedirectUrl, link);
                     lnk.RedirectCount = link.RedirectCount;
+                    lnk.CrawlDepth = link.CrawlDepth;
                     var (redirectLink, isRedirectAdded) = CheckAddLink(lnk);
 
                     if (isRedirectAdded)
@@ -401,17 +402,12 @@ namespace Spider
                 }
 
 
-                // The parser returns the new links to queue and the in-link and out-link counts
-                // for this page in a single pass.
+                // The parser returns the new links to queue and the out-link counts for this page
+                // in a single pass. In-link counts are filled by CountInLinks when the crawl ends.
                 var (newLinks, outlinks, outlinkUq, externalOutlinks, externalOutlinkUq,
-                    containsHttpLinks, pageLinks, (externalInlinks, internalInlinks, inLinks, internalUqInlinks))
+                    containsHttpLinks, pageLinks, _)
                     = _parser.GetLinks(docu, link, StartUrl);
 
-                page.ExternalInLinksCount = externalInlinks;
-                page.InternalInLinksCount = internalInlinks;
-                page.InternalUniqueInLinksCount = internalUqInlinks;
-
-                page.InLinksCount = inLinks;
                 page.Outlinks = outlinks;
                 page.OutlinksUnique = outlinkUq;
                 page.OutlinksExternal = externalOutlinks;
@@ -422,10 +418,10 @@ namespace Spider
                 { page.MixedContent = true; }
 
 
-                var imgFrmPage = _parser.GetImagesFromPage(docu, StartUrl);
-                var mediaFrmPage = _parser.GetMediaFromPage(docu, StartUrl);
-                var cssFrmPage = _parser.GetCssFromPage(docu, StartUrl);
-                var (jsFrmPage, page_js, _, _) = _parser.GetJsFromPage(docu, StartUrl);
+                var imgFrmPage = _parser.GetImagesFromPage(docu, link);
+                var mediaFrmPage = _parser.GetMediaFromPage(docu, link);
+                var cssFrmPage = _parser.GetCssFromPage(docu, link);
+                var (jsFrmPage, page_js, _, _) = _parser.GetJsFromPage(docu, link);
                 var pageLinksFrmPageLinks = pageLinks;
 
 
@@ -435,6 +431,7 @@ namespace Spider
                     Link = link,
                     Css = cssFrmPage,
                     Headers = headers,
+                    Headings = _parser.GetHeadingsFromPage(docu),
                     Images = imgFrmPage,
                     IsPage = true,
                     Js = jsFrmPage,
@@ -511,10 +508,15 @@ namespace Spider
 
         private async Task<HttpResponseMessage> GetPage(Link link)
         {
-
-            var response = await _client.GetAsync(link.UrlWithoutAnchor);
-
-            return response;
+            _stateLock.Release();
+            try
+            {
+                return await _client.GetAsync(link.UrlWithoutAnchor);
+            }
+            finally
+            {
+                await _stateLock.WaitAsync();
+            }
         }
 
         private async Task<HttpResponseMessage> GetHeaders(Link link
@@ -522,8 +524,15 @@ namespace Spider
         {
 
             var request = new HttpRequestMessage(HttpMethod.Head, link.UrlWithoutAnchor);
-            var response = await _client.SendAsync(request);
-            return response;
+            _stateLock.Release();
+            try
+            {
+                return await _client.SendAsync(request);
+            }
+            finally
+            {
+                await _stateLock.WaitAsync();
+            }
         }
         private async Task<(List<LinkHeader>, HttpResponseMessage)>
                FetchHeaders(
@@ -634,9 +643,9 @@ namespace Spider
         {
             List<LinkHeader> lnkHeaders = new();
 
-            var headers = response.Headers.ToString().Split("\r\n");
+            var headers = response.Headers.ToString().Split(Environment.NewLine);
 
-            var respHeaders = response.Content.Headers.ToString().Split("\r\n");
+            var respHeaders = response.Content.Headers.ToString().Split(Environment.NewLine);
 
             Dictionary<string, string> cookies = new();
 
@@ -707,8 +716,8 @@ namespace Spider
             }
 
             // Request headers are read from the message that was actually sent, so the User-Agent
-            // set in the constructor appears here.
-            var requestHeader = response.RequestMessage.Headers.ToString().Split("\r\n");
+            // set on the shared client appears here.
+            var requestHeader = response.RequestMessage.Headers.ToString().Split(Environment.NewLine);
 
             foreach (var header in requestHeader)
             {
@@ -1305,6 +1314,8 @@ namespace Spider
 
             }
            
+            // On a resume, links taken before the pause may still be working on the shared state.
+            await _stateLock.WaitAsync();
 
             if (IsValidateSitemap)
             {
@@ -1323,10 +1334,9 @@ namespace Spider
             if (!IsValidateSitemap)
             {
 
-                // _links is rebuilt from the stored rows, and the last row wins for a repeated
-                // URL. In a database crawl, QUEUED rows are queued again and CRAWLED rows only
-                // count toward the total.
-                _links = new();
+                // Stored rows missing from _links are added; a link already in memory keeps its
+                // instance, which the queue holds. In a database crawl, QUEUED rows are queued
+                // again and CRAWLED rows only count toward the total.
                 foreach (var link in Db.Links.GetLinks())
                 {
                     _links.AddOrUpdate(link.UrlWithoutAnchor, link,
@@ -1362,7 +1372,7 @@ namespace Spider
                 IsCrawlFromDb = false;
 
             }
-
+            _stateLock.Release();
 
             Crawl();
             return true;
@@ -1393,10 +1403,10 @@ namespace Spider
 
             if (links.Count() > 0)
             {
-                TotalLinksCount = links.Count();
-
-                // Example: 120 stored links of which 100 are crawled leaves 20 pending.
-                PendingLinksCount = links.Count() - crawledLinks.Count();
+                // Example: 120 stored links of which 100 are crawled and 15 queued or in flight
+                // leaves 15 pending; links left uncrawled on purpose (page size, images off) are
+                // not pending.
+                PendingLinksCount = pendingLinks.Count();
                 foreach (var link in crawledLinks)
                 {
                     if (IsPause == true)
@@ -1413,7 +1423,12 @@ namespace Spider
                     // is set at this point.
                     CheckAddLink(link);
                 }
+                // Set after the queueing above, which counts each queued link again.
+                TotalLinksCount = links.Count();
             }
+            // Cleared once the reload is done, so links found later take the normal path in
+            // CheckAddLink instead of queueing known links again.
+            IsCrawlFromDb = false;
 
 
             if (PendingLinksCount > 0)
@@ -1430,7 +1445,15 @@ namespace Spider
         private async Task CrawledHtmlFromDb(Link link, List<Link> Links)
         {
             PageInfo lnkInfo = await FetchURLFromDb(link, Links);
-            _pageInfos.Add(lnkInfo.Link, lnkInfo);
+            // Only links with a stored page are replayed, as the crawl keeps only those, into the
+            // same collections the crawl fills for the views.
+            if (lnkInfo.Page.Id != 0)
+            {
+                _pageInfos.Add(lnkInfo.Link, lnkInfo);
+                _pages.TryAdd(link.UrlWithoutAnchor, lnkInfo.Page);
+                _pageHeadings.Add(lnkInfo.Page.Id, lnkInfo.Headings);
+                _pageImages.Add(lnkInfo.Page.Id, Db.PageImages.Get(lnkInfo.Page.Id).ToList());
+            }
         }
 
 
@@ -1444,7 +1467,8 @@ namespace Spider
 
         /// <summary>
         /// Dispatch loop that keeps up to _maxSlots CrawlLink calls running. The calls are started
-        /// but not awaited. The loop spins until EndCrawl sets IsEnded or a pause is requested.
+        /// but not awaited. The loop spins until EndCrawl sets IsEnded or a pause is requested; links
+        /// already taken are then crawled in full, and a resume goes on from the queue.
         /// Slot counting happens under tLock because CrawlLink frees its slot from another thread.
         /// </summary>
         private async Task Crawl()
@@ -1484,6 +1508,7 @@ namespace Spider
         /// </summary>
         private async Task<bool> CrawlLink(Link link)
         {
+            await _stateLock.WaitAsync();
             try
             {
                 if (link.Resource == Resource.Html &&
@@ -1529,10 +1554,10 @@ namespace Spider
                     (_crawlQueue.Count == 0 && Settings.CrawlType == "exactUrl"))
                 {
                     PendingLinksCount = 0;
+                    CountInLinks();
                     EndCrawl();
                 }
-
-
+                _stateLock.Release();
 
                 // The slot is freed last, after a possible EndCrawl, so the dispatch loop cannot
                 // refill it while the end check is still running.
@@ -1551,9 +1576,6 @@ namespace Spider
         {
             try
             {
-                if (IsPause)
-                    return;
-
                 if (link.Resource == Resource.Image)
                 {
                     // When image crawling is off, the link is marked EXCLUDED and saved without
@@ -1726,37 +1748,11 @@ namespace Spider
         {
             try
             {
-                if (IsPause)
-                    return;
-
                 PageInfo data = await FetchURL(link);
 
-
-
-                // Every fetch result is kept in _pageInfos, including empty results for redirects,
-                // oversize pages and non-HTML responses. The key is the Link instance.
-                _pageInfos.Add(data.Link,
-                   data);
-
-                // Pages deeper than LimitDepth are fetched but not parsed into child records.
-                // Their links are not followed, so the crawl stops growing at that depth.
-                if (data.IsPage &&
-                    data.Link.CrawlDepth <= Settings.LimitDepth)
+                // The status is kept for every page, also for pages deeper than LimitDepth.
+                if (data.IsPage)
                 {
-                    var pageImgs =
-                        new List<PageImage>();
-
-                    var pageMedia =
-                        new List<Media>();
-
-                    data.Page.LinkId = link.Id;
-                    // The page row must be inserted before the loops below, because cookies, page
-                    // images and page links all need newPageId.
-                    int newPageId = AddPageToDb(data.Page);
-                    data.Page.Id = newPageId;
-
-
-
                     switch ((int)data.Message.StatusCode)
                     {
                         case 200:
@@ -1815,6 +1811,24 @@ namespace Spider
                             break;
                     }
                     link.StatusCode = (int)data.Message.StatusCode;
+                }
+
+                // Pages deeper than LimitDepth are fetched but not parsed into child records.
+                // Their links are not followed, so the crawl stops growing at that depth.
+                if (data.IsPage &&
+                    data.Link.CrawlDepth <= Settings.LimitDepth)
+                {
+                    var pageImgs =
+                        new List<PageImage>();
+
+                    var pageMedia =
+                        new List<Media>();
+
+                    data.Page.LinkId = link.Id;
+                    // The page row must be inserted before the loops below, because cookies, page
+                    // images and page links all need newPageId.
+                    int newPageId = AddPageToDb(data.Page);
+                    data.Page.Id = newPageId;
 
                     // CrawlNewSitemapUrl set to false turns off link discovery for this page. The
                     // page itself is still stored.
@@ -1822,9 +1836,6 @@ namespace Spider
                     {
                         if (CrawlNewSitemapUrl)
                         {
-                            if (IsPause)
-                                break;
-
                             if (CheckAddLink(foundLink).Item2)
                             {
                                 PendingLinksCount++;
@@ -1841,9 +1852,6 @@ namespace Spider
                     {
                         if (CrawlNewSitemapUrl)
                         {
-                            if (IsPause)
-                                break;
-
                             var image = img;
                             var pageImage = pimg;
                             var foundLink = lnk;
@@ -1874,9 +1882,6 @@ namespace Spider
                     {
                         if (CrawlNewSitemapUrl)
                         {
-                            if (IsPause)
-                                break;
-
                             if (m != null)
                             {
                                 var (media, result) = CheckAddLink(m);
@@ -1900,9 +1905,6 @@ namespace Spider
                     {
                         if (CrawlNewSitemapUrl)
                         {
-                            if (IsPause)
-                                break;
-
                             if (c != null)
                             {
 
@@ -1922,9 +1924,6 @@ namespace Spider
                     {
                         if (CrawlNewSitemapUrl)
                         {
-                            if (IsPause)
-                                break;
-
                             if (j != null)
                             {
                                 var (lnk, result) = CheckAddLink(j);
@@ -1943,9 +1942,6 @@ namespace Spider
                     {
                         if (CrawlNewSitemapUrl)
                         {
-                            if (IsPause)
-                                break;
-
                             l.PageId = newPageId;
 
                             var link1 = l.UrlWithoutAnchor;
@@ -1967,6 +1963,8 @@ namespace Spider
 
                     AddPageElements(newPageId,
                       data.PageLinks, pageImgs, data.Css, data.Js, pageMedia);
+                    Db.PageHeadings.AddPageHeadings(newPageId, data.Headings);
+                    _pageHeadings.Add(newPageId, data.Headings);
 
                     // The first page stored under a URL is kept. A later fetch of the same URL
                     // does not replace it.
@@ -1982,16 +1980,20 @@ namespace Spider
                     lp.PageId = newPageId;
                     Db.LinkPages.Insert(lp);
 
+                    // Only stored pages are kept in _pageInfos, keyed by the Link instance, as a
+                    // load from the database rebuilds them.
+                    _pageInfos.Add(link, data);
                     GotPage?.Invoke(data);
                 }
 
-                Db.LinkHeaders.AddlinkHeaders(link.Id, data.Headers.ToList());
+                // Redirects, oversize pages and non-HTML responses return no headers.
+                Db.LinkHeaders.AddlinkHeaders(link.Id, data.Headers?.ToList() ?? new());
             }
             finally
             {
-                // The compared text must equal what Term("siteclass.page-size-exceeded") returns
-                // for oversize pages to be marked SKIPPED instead of CRAWLED.
-                if (link.Status != "Page size exceeded")
+                // Oversize pages carry the Term("siteclass.page-size-exceeded") status and are
+                // marked Notcrawled_SizeExceeded instead of Crawled.
+                if (link.Status != Term("siteclass.page-size-exceeded"))
                 {
                     _links[link.UrlWithoutAnchor].CrawlStatus = CrawlStatus.Crawled;
                 }
@@ -2084,8 +2086,8 @@ namespace Spider
                             {
 
                                 // When robots rules are honoured, a blocked link is not stored or
-                                // queued, yet it still returns true below. Callers increment
-                                // PendingLinksCount on that true.
+                                // queued, and returns false below, so callers do not count it as
+                                // pending.
                                 if (!Settings.RespectRobotsText || !GetBlockedByRobots(lnk))
                                 {
                                     // Recorded even when robots rules are ignored, so reports can
@@ -2110,7 +2112,7 @@ namespace Spider
 
                                 }
 
-                                return (lnk, true);
+                                return (lnk, !Settings.RespectRobotsText || !GetBlockedByRobots(lnk));
 
                             }
                             // A link outside the subfolder is rejected here, and the remaining
@@ -2151,7 +2153,7 @@ namespace Spider
                                         if (lnk.Resource == Resource.Html) this.PageSpeedInsight.AddLink(lnk.Url);
                                     }
 
-                                    return (lnk, true);
+                                    return (lnk, !Settings.RespectRobotsText || !GetBlockedByRobots(lnk));
 
                                 }
                                 return (new Link(), false);
@@ -2190,7 +2192,7 @@ namespace Spider
 
                         }
 
-                        return (lnk, true);
+                        return (lnk, !Settings.RespectRobotsText || !GetBlockedByRobots(lnk));
 
                     }
                 }
@@ -2211,7 +2213,7 @@ namespace Spider
                             if (lnk.Resource == Resource.Html) this.PageSpeedInsight.AddLink(lnk.Url);
                         }
 
-                        return (lnk, true);
+                        return (lnk, !Settings.RespectRobotsText || !GetBlockedByRobots(lnk));
                     }
                 }
                 // For a duplicate, the stored instance is returned so callers can read its Id, for
@@ -2251,6 +2253,23 @@ namespace Spider
             _pageResources[pageId].AddRange(js);
 
             return true;
+        }
+
+        /// <summary>
+        /// Fills the in-link counts of each page in _pageInfos from the stored links of every
+        /// page, so pages replayed from the database count too. A link from a page to itself is
+        /// not counted.
+        /// </summary>
+        private void CountInLinks()
+        {
+            var linksTo = Db.PageLinks.DbConn.Table<PageLink>().ToLookup(x => x.LinkId);
+            foreach (var page in _pageInfos.Values.Select(x => x.Page))
+            {
+                var inLinks = linksTo[page.LinkId].Where(x => x.PageId != page.Id).ToList();
+                page.InLinksCount = page.InternalInLinksCount = inLinks.Count;
+                page.InternalUniqueInLinksCount = inLinks.Select(x => x.PageId).Distinct().Count();
+                Db.Pages.Update(page);
+            }
         }
 
         private int AddPageToDb(Page page)
@@ -2451,13 +2470,13 @@ namespace Spider
         }
 
         /// <summary>
-        /// Prefix test of "/" plus the link's Page against each Disallow path. Example: with
-        /// "/private" disallowed, "/private-x" is also blocked. Allow lines and wildcards are not
-        /// interpreted.
+        /// Prefix test of the link's Page (with one leading "/") against each Disallow path.
+        /// Example: with "/private" disallowed, "/private-x" is also blocked. Allow lines and
+        /// wildcards are not interpreted.
         /// </summary>
         private bool GetBlockedByRobots(Link link)
         {
-            string slug = "/" + link.Page;
+            string slug = "/" + link.Page.TrimStart('/');
             foreach (string disallowedLink in _disallow)
             {
                 if (slug.StartsWith(disallowedLink))
