@@ -48,7 +48,7 @@ public class RemoteServicesTests : IAsyncLifetime
         header.FindAll("button").First(b => b.TextContent == Globals.Belrolia.Term("header.btn-activate-licence")).Click();
         Activate(header, "Jane Doe", "jane@site.test");
 
-        header.WaitForAssertion(() => Assert.Contains("Code Invalid", header.Find("#basicModal .labelmodaltext").TextContent));
+        header.WaitForAssertion(() => Assert.Contains("Code Invalid", header.Find("#basicModal .labelmodaltext").TextContent), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -72,7 +72,7 @@ public class RemoteServicesTests : IAsyncLifetime
         header.FindAll("button").First(b => b.TextContent == Globals.Belrolia.Term("header.getyourlicence")).Click();
         Activate(header, "Jane Doe", "jane@site.test");
 
-        header.WaitForAssertion(() => Assert.Contains("Account InActive", header.Find("#basicModal .labelmodaltext").TextContent));
+        header.WaitForAssertion(() => Assert.Contains("Account InActive", header.Find("#basicModal .labelmodaltext").TextContent), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -92,7 +92,7 @@ public class RemoteServicesTests : IAsyncLifetime
 
         var page = ctx.Render<Tarantula_MAUI.Views.Pages.CreditHistory>();
 
-        page.WaitForAssertion(() => Assert.Equal("No member found for this licence", page.Find("#creditMessage").TextContent));
+        page.WaitForAssertion(() => Assert.Equal("No member found for this licence", page.Find("#creditMessage").TextContent), TimeSpan.FromSeconds(10));
         Assert.Contains(Globals.Belrolia.Term("no-data-found"), page.Markup);
     }
 

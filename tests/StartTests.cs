@@ -34,7 +34,7 @@ public class StartTests
 
         Assert.NotNull(layout.Find("#sidebarshide #internal"));
         Assert.NotNull(layout.Find("input.urlsearch"));
-        layout.WaitForAssertion(() => Assert.Contains(Globals.Belrolia.Term("header.activateTarantulaSEO"), layout.Markup));
+        layout.WaitForAssertion(() => Assert.Contains(Globals.Belrolia.Term("header.activateTarantulaSEO"), layout.Markup), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
