@@ -123,7 +123,7 @@ namespace Spider
             }, propertyId).ExecuteAsync();
 
             var properties = Db.Properties.Gets().Where(x => x.PropertyId.Equals(propertyId)).FirstOrDefault();
-            if(resp.Rows != null)
+            if(resp.Rows != null && properties != null)
             {
                 foreach (var item in resp.Rows)
                 {
@@ -135,8 +135,6 @@ namespace Spider
                     data.AverageSessionDuration = !string.IsNullOrEmpty(item.MetricValues[3].Value) ? Math.Round(Convert.ToDecimal(item.MetricValues[3].Value), 2) : 0.0m;
                     data.BounceRate = !string.IsNullOrEmpty(item.MetricValues[4].Value) ? Math.Round(Convert.ToDecimal(item.MetricValues[4].Value), 2) : 0.0m;
                     data.ScreenPageViewsPerSession = !string.IsNullOrEmpty(item.MetricValues[5].Value) ? Math.Round(Convert.ToDecimal(item.MetricValues[5].Value), 2) : 0.0m;
-                    if (IsEnded)
-                        break;
                     Db.Analytics.Insert(data);
 
 
