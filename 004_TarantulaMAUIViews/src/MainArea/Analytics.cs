@@ -161,6 +161,7 @@ namespace Tarantula_MAUI.Views.MainArea
                 if (AnalyticsResultDb.Count() > 0)
                 {
                     AnalyticsResult = AnalyticsResultDb;
+                    AnalyticsResultCopy = AnalyticsResultDb;
                     IsAnalyticsShow = true;
                 }
                 else
@@ -485,11 +486,11 @@ namespace Tarantula_MAUI.Views.MainArea
 
         private void Reset()
         {
-            // Nothing is removed while only one group exists. Otherwise the key equal to the group
-            // count minus one is removed, if a group with that key exists.
+            // Nothing is removed while only one group exists. Otherwise the last added group, the
+            // one with the highest key, is removed.
             if (KeyValuePairsOfAts.Keys.Count > 1)
             {
-                KeyValuePairsOfAts.Remove(KeyValuePairsOfAts.Keys.Count - 1);
+                KeyValuePairsOfAts.Remove(KeyValuePairsOfAts.Keys.Max());
             }
         }
 
@@ -509,8 +510,7 @@ namespace Tarantula_MAUI.Views.MainArea
             if (Controller.Spider != null && IsSearchButtonClicked)
             {
                 // Filtering always starts from the unfiltered copy, so applying new criteria never
-                // compounds with an earlier filter. Rows loaded from the database in GetDataFromDb
-                // are not placed in the copy.
+                // compounds with an earlier filter.
                 AnalyticsResult = AnalyticsResultCopy
                 .Where(link => MatchesSearchCriteria(link, KeyValuePairsOfAts))
                 .ToList();
@@ -649,12 +649,9 @@ namespace Tarantula_MAUI.Views.MainArea
                             AndResultList.Add(!fieldValue.EndsWith(criteriaValue));
                             break;
                         case "LessThan":
-                            // The comparison parses both sides as whole integers. The metric
-                            // strings come from decimals rounded to two places, such as "12.50",
-                            // so int.TryParse fails on them unless the text has no fractional
-                            // part. A failed parse rejects the whole row at once rather than only
-                            // this condition.
-                            if (int.TryParse(fieldValue, out int fieldValueInt) && int.TryParse(criteriaValue, out int criteriaValueInt))
+                            // The comparison parses both sides as decimals. A failed parse rejects
+                            // the whole row at once rather than only this condition.
+                            if (decimal.TryParse(fieldValue, out decimal fieldValueInt) && decimal.TryParse(criteriaValue, out decimal criteriaValueInt))
                             {
                                 AndResultList.Add(fieldValueInt < criteriaValueInt);
                             }
@@ -664,7 +661,7 @@ namespace Tarantula_MAUI.Views.MainArea
                             }
                             break;
                         case "GreaterThan":
-                            if (int.TryParse(fieldValue, out fieldValueInt) && int.TryParse(criteriaValue, out criteriaValueInt))
+                            if (decimal.TryParse(fieldValue, out fieldValueInt) && decimal.TryParse(criteriaValue, out criteriaValueInt))
                             {
                                 AndResultList.Add(fieldValueInt > criteriaValueInt);
                             }
@@ -771,8 +768,19 @@ namespace Tarantula_MAUI.Views.MainArea
             builder.OpenElement(112, "form");
             builder.AddAttribute(113, "class", "d-flex gap-2");
             builder.AddAttribute(114, "onsubmit", "return false");
-            builder.AddMarkupContent(115, "<div class=\"position-relative\"><input class=\"form-control me-2 search-input\" type=\"search\" placeholder=\"Search\" aria-label=\"Search\">\n" +
-                "<button type=\"button\" title=\"Advance table search\" class=\"tn mt-1 settingDesign advance-search-setting p-0\" data-bs-toggle=\"modal\" data-bs-target=\"#advancetablesearch\"><img src=\"images/Setting.png\" class=\"img-fluid searchicon\"></button></div>");
+            builder.OpenElement(115, "div");
+            builder.AddAttribute(170, "class", "position-relative");
+            builder.OpenElement(171, "input");
+            builder.AddAttribute(172, "class", "form-control me-2 search-input");
+            builder.AddAttribute(173, "type", "search");
+            builder.AddAttribute(174, "placeholder", "Search");
+            builder.AddAttribute(175, "aria-label", "Search");
+            builder.AddAttribute(176, "value", BindConverter.FormatValue(SearchInput));
+            builder.AddAttribute(177, "onchange", EventCallback.Factory.CreateBinder(this, value => SearchInput = value, SearchInput));
+            builder.SetUpdatesAttributeName("value");
+            builder.CloseElement();
+            builder.AddMarkupContent(178, "<button type=\"button\" title=\"Advance table search\" class=\"tn mt-1 settingDesign advance-search-setting p-0\" data-bs-toggle=\"modal\" data-bs-target=\"#advancetablesearch\"><img src=\"images/Setting.png\" class=\"img-fluid searchicon\"></button>");
+            builder.CloseElement();
             builder.OpenElement(116, "button");
             builder.AddAttribute(117, "class", "btn btn-outline-primary custom-btn d-flex justify-content-evenly align-items-center");
             builder.AddAttribute(118, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => MainSearch(1)));
