@@ -67,7 +67,7 @@ public partial class ImageChart : BaseComponent
             try
             {
                 // over 100 kb
-                over100Rows = (Controller.Spider?.Links?.Values?.Where(x => x.Resource == TarantulaDb.LinkManager.Resource.Image && x.ImageSize > 100))?.ToList().Count ?? 0;
+                over100Rows = (Controller.Spider?.Links?.Values?.Where(x => x.Resource == TarantulaDb.LinkManager.Resource.Image && x.ImageSize > 100 * 1024))?.ToList().Count ?? 0;
 
                 // Missing alt text
                 List<TarantulaDb.PageImageManager.PageImage> missAltTextData = Controller.Spider?.PageImages?.SelectMany(kv => kv.Value).Where(pageImage => pageImage.AltText).ToList() ?? new List<TarantulaDb.PageImageManager.PageImage>();
@@ -153,9 +153,8 @@ public partial class ImageChart : BaseComponent
                 {
                     lock (locker)
                     {
-                        // Size here is compared in bytes (102400 = 100 * 1024), while the primary
-                        // query compares ImageSize against 100 directly, so the two paths only
-                        // agree if ImageSize is in kilobytes.
+                        // Size here is compared in bytes (102400 = 100 * 1024), as the primary
+                        // query compares ImageSize.
                         if (item.Size > 102400)  //100 kb
                             over100Rows++;
                         if (item.AltText == true)

@@ -600,13 +600,13 @@ namespace Tarantula_MAUI.Views.UpperRight
             x.Key.Type == TarantulaDb.LinkManager.Type.Internal)
 .ToDictionary(x => x.Key, x => x.Value).Count ?? 0;
 
-            // The links use ImageSize above 100 with a strict bound; the row is labelled as over
-            // 100kb. Any exception in this block moves the image counts to the per-image fallback
-            // in the catch.
+            // The links use ImageSize (bytes) above 100 * 1024 with a strict bound; the row is
+            // labelled as over 100kb. Any exception in this block moves the image counts to the
+            // per-image fallback in the catch.
             try
             {
                 imageOver100kbCount = Controller.Spider?.Links?.Values?
-.Where(x => x.Resource == Resource.Image && x.ImageSize > 100)
+.Where(x => x.Resource == Resource.Image && x.ImageSize > 100 * 1024)
 .ToList().Count ?? 0;
 
                 // PageImage.AltText is a flag. Images with the flag set are then matched to pages

@@ -34,7 +34,7 @@ namespace Tarantula_MAUI.Views.UpperRight
             {
                 // Each null-conditional with "?? 0" turns a missing spider or link map into a zero
                 // count rather than an exception.
-                imagesOverOneHundredKB = Controller.Spider?.Links?.Values?.Where(x => x.Resource == Resource.Image && x.ImageSize > 100).ToList()?.Count() ?? 0;
+                imagesOverOneHundredKB = Controller.Spider?.Links?.Values?.Where(x => x.Resource == Resource.Image && x.ImageSize > 100 * 1024).ToList()?.Count() ?? 0;
                 var missAltTextData = Controller.Spider?.PageImages?.SelectMany(kv => kv.Value)?.Where(pageImage => pageImage.AltText)?.ToList() ?? new List<TarantulaDb.PageImageManager.PageImage>();
                 // Keeps only pages that reference at least one flagged image, matched by the id in
                 // Item3 of each image tuple.
