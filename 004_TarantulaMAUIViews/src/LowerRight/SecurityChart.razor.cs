@@ -172,8 +172,8 @@ namespace Tarantula_MAUI.Views.LowerRight
 
 
                 }
-                // Page totals are sums, not page counts. For example, pages with 2 and 3 insecure
-                // forms add 5 to "Form on HTTP URL".
+                // Page totals are page counts, as in the overview. For example, pages with 2 and 3
+                // insecure forms add 2 to "Form on HTTP URL".
                 foreach (var page in Pages)
                 {
                     lock (locker)
@@ -184,11 +184,11 @@ namespace Tarantula_MAUI.Views.LowerRight
                         }
                         if (page.FormHttpCount > 0)
                         {
-                            countFormHttp += page.FormHttpCount;
+                            countFormHttp++;
                         }
                         if (page.ProtocolRelativeLinksCount > 0)
                         {
-                            countProtocol += page.ProtocolRelativeLinksCount;
+                            countProtocol++;
                         }
                     }
 
