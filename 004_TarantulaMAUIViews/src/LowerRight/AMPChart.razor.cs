@@ -231,7 +231,7 @@ namespace Tarantula_MAUI.Views.LowerRight
         {
             if (IsFirstRender)
             {
-                AMPData();
+                InvokeAsync(() => { StateHasChanged(); AMPData(); });
             }
         }
 

@@ -183,7 +183,7 @@ namespace Tarantula_MAUI.Views.LowerRight
             // is not yet in the page.
             if (this.IsFirstRender)
             {
-                CanonicalsData();
+                InvokeAsync(() => { StateHasChanged(); CanonicalsData(); });
             }
         }
     }

@@ -149,15 +149,15 @@ namespace Tarantula_MAUI.Views.LowerRight
 
 
         /// <summary>
-        /// This runs on a timer thread, not through the renderer, and redraws the chart with fresh
-        /// counts on each tick.
+        /// This runs on a timer thread; it re-renders and redraws the chart with fresh counts through
+        /// InvokeAsync on each tick.
         /// </summary>
         private void Timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
 
             if (IsFirstRender)
             {
-                ContentData();
+                InvokeAsync(() => { StateHasChanged(); ContentData(); });
             }
         }
 

@@ -129,11 +129,11 @@ namespace Tarantula_MAUI.Views.LowerRight
         }
         void Timer_Elapsed(object? sender, System.Timers.ElapsedEventArgs e)
         {
-            // Runs on the timer thread, recomputing counts and redrawing the chart while the crawl
-            // progresses.
+            // Runs on the timer thread and re-renders through InvokeAsync, recomputing counts and
+            // redrawing the chart while the crawl progresses.
             if (IsFirstRender)
             {
-                DirectivesData();
+                InvokeAsync(() => { StateHasChanged(); DirectivesData(); });
             }
         }
         protected override void BuildRenderTree(RenderTreeBuilder builder)

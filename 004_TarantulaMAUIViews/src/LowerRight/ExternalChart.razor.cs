@@ -105,7 +105,7 @@ namespace Tarantula_MAUI.Views.LowerRight
             // exist.
             if (IsFirstRender)
             {
-                ExternalData();
+                InvokeAsync(() => { StateHasChanged(); ExternalData(); });
             }
         }
         protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -150,8 +150,7 @@ namespace Tarantula_MAUI.Views.LowerRight
             // drawn yet.
             if (IsFirstRender)
             {
-                GetPageInfos();
-                HeadingData();
+                InvokeAsync(() => { StateHasChanged(); GetPageInfos(); HeadingData(); });
             }
         }
         /// <summary>

@@ -115,7 +115,7 @@ namespace Tarantula_MAUI.Views.LowerRight
             // Ticks before the first render are skipped, since there is no chart target yet.
             if (IsFirstRender)
             {
-                HrefLangData();
+                InvokeAsync(() => { StateHasChanged(); HrefLangData(); });
             }
         }
         /// <summary>

@@ -215,6 +215,6 @@ public partial class ImageChart : BaseComponent
     void Timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
     {
         if (IsFirstRender == true)
-            ImageData();
+            InvokeAsync(() => { StateHasChanged(); ImageData(); });
     }
 }

@@ -105,7 +105,7 @@ public class InternalChart : BaseComponent
     {
         if (IsFirstRender)
         {
-            InternalData();
+            InvokeAsync(() => { StateHasChanged(); InternalData(); });
         }
     }
 

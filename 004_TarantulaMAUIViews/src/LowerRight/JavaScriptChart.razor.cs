@@ -126,7 +126,7 @@ public class JavaScriptChart : BaseComponent
         // yet.
         if (IsFirstRender)
         {
-            JavaScriptData();
+            InvokeAsync(() => { StateHasChanged(); JavaScriptData(); });
         }
 
     }

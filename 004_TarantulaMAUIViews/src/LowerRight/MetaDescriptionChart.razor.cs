@@ -177,7 +177,7 @@ public class MetaDescriptionChart : BaseComponent
     {
         if (IsFirstRender)
         {
-            MetaDescData();
+            InvokeAsync(() => { StateHasChanged(); MetaDescData(); });
         }
 
     }

@@ -93,7 +93,7 @@ public class MetaKeywordsChart : BaseComponent
     {
         if (IsFirstRender)
         {
-            MetaKeyData();
+            InvokeAsync(() => { StateHasChanged(); MetaKeyData(); });
         }
 
     }

@@ -184,7 +184,7 @@ namespace Tarantula_MAUI.Views.LowerRight
             // an element that does not exist yet.
             if (IsFirstRender)
             {
-                PaginationData();
+                InvokeAsync(() => { StateHasChanged(); PaginationData(); });
             }
         }
         #endregion

@@ -145,7 +145,7 @@ namespace Tarantula_MAUI.Views.LowerRight
             // Skips ticks that arrive before the first render.
             if (IsFirstRender)
             {
-                ResponseCodeData();
+                InvokeAsync(() => { StateHasChanged(); ResponseCodeData(); });
             }
         }
         #endregion

@@ -272,7 +272,7 @@ namespace Tarantula_MAUI.Views.LowerRight
             // Ticks that arrive before the first render are ignored.
             if (IsFirstRender)
             {
-                SecurityData();
+                InvokeAsync(() => { StateHasChanged(); SecurityData(); });
             }
         }
         #endregion

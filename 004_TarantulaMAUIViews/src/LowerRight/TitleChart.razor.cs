@@ -107,7 +107,7 @@ namespace Tarantula_MAUI.Views.LowerRight
 
         /// <summary>
         /// Builds the seven title counts in a fixed order and sends them to the bar chart. The
-        /// timer can call this, so it may run off the render thread.
+        /// timer calls this through InvokeAsync.
         /// </summary>
         private void TitleData()
         {
@@ -278,7 +278,7 @@ namespace Tarantula_MAUI.Views.LowerRight
         {
             if (IsFirstRender)
             {
-                TitleData();
+                InvokeAsync(() => { StateHasChanged(); TitleData(); });
             }
         }
     }

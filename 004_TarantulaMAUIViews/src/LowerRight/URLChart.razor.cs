@@ -135,7 +135,7 @@ namespace Tarantula_MAUI.Views.LowerRight
         {
             if (IsFirstRender)
             {
-                URLData();
+                InvokeAsync(() => { StateHasChanged(); URLData(); });
             }
         }
         public class RightPanelData
