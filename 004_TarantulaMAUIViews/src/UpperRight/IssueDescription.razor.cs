@@ -128,22 +128,22 @@ namespace Tarantula_MAUI.Views.UpperRight
                 case "responsecodeinternal:noresponse":
                     return Term("issuedesc.responsecodeinternal:noresponse") ?? "";
                 case "responsecodeinternal:redirection(3XX)":
-                    return Term("issuedesc.responsecodeinternal:redirection(3XX)") ?? "";
+                    return Term("issuedesc['responsecodeinternal:redirection(3XX)']") ?? "";
                 case "responsecodeinternal:clienterror(4XX)":
-                    return Term("issuedesc.responsecodeinternal:clienterror(4XX)") ?? "";
+                    return Term("issuedesc['responsecodeinternal:clienterror(4XX)']") ?? "";
                 case "responsecodeinternal:servererror(5XX)":
-                    return Term("issuedesc.responsecodeinternal:servererror(5XX)") ?? "";
+                    return Term("issuedesc['responsecodeinternal:servererror(5XX)']") ?? "";
 
                 case "responsecodeexternal:blockedbyrobots.txt":
                     return Term("issuedesc.responsecodeexternal:blockedbyrobots.txt") ?? "";
                 case "responsecodeexternal:noresponse":
                     return Term("issuedesc.responsecodeexternal:noresponse") ?? "";
                 case "responsecodeexternal:redirection(3XX)":
-                    return Term("issuedesc.responsecodeexternal:redirection(3XX)") ?? "";
+                    return Term("issuedesc['responsecodeexternal:redirection(3XX)']") ?? "";
                 case "responsecodeexternal:clienterror(4XX)":
-                    return Term("issuedesc.responsecodeexternal:clienterror(4XX)") ?? "";
+                    return Term("issuedesc['responsecodeexternal:clienterror(4XX)']") ?? "";
                 case "responsecodeexternal:servererror(5XX)":
-                    return Term("issuedesc.responsecodeexternal:servererror(5XX)") ?? "";
+                    return Term("issuedesc['responsecodeexternal:servererror(5XX)']") ?? "";
 
                 case "url:nonascii":
                     return Term("issuedesc.url:nonascii") ?? "";
@@ -363,21 +363,21 @@ namespace Tarantula_MAUI.Views.UpperRight
                 case "responsecodeinternal:blockedbyrobots.txt":
                     return Term("issuehowtofix.responsecode:blockedbyrobots.txt") ?? "";
                 case "responsecodeinternal:redirection(3XX)":
-                    return Term("issuehowtofix.responsecode:redirection(3XX)") ?? "";
+                    return Term("issuehowtofix['responsecode:redirection(3XX)']") ?? "";
                 case "responsecodeinternal:clienterror(4XX)":
-                    return Term("issuehowtofix.responsecode:clienterror(4XX)") ?? "";
+                    return Term("issuehowtofix['responsecode:clienterror(4XX)']") ?? "";
                 case "responsecodeinternal:servererror(5XX)":
-                    return Term("issuehowtofix.responsecode:servererror(5XX)") ?? "";
+                    return Term("issuehowtofix['responsecode:servererror(5XX)']") ?? "";
 
 
                 case "responsecodeexternal:blockedbyrobots.txt":
                     return Term("issuehowtofix.responsecode:blockedbyrobots.txt") ?? "";
                 case "responsecodeexternal:redirection(3XX)":
-                    return Term("issuehowtofix.responsecode:redirection(3XX)") ?? "";
+                    return Term("issuehowtofix['responsecode:redirection(3XX)']") ?? "";
                 case "responsecodeexternal:clienterror(4XX)":
-                    return Term("issuehowtofix.responsecode:clienterror(4XX)") ?? "";
+                    return Term("issuehowtofix['responsecode:clienterror(4XX)']") ?? "";
                 case "responsecodeexternal:servererror(5XX)":
-                    return Term("issuehowtofix.responsecode:servererror(5XX)") ?? "";
+                    return Term("issuehowtofix['responsecode:servererror(5XX)']") ?? "";
                 // Url Structure
                 case "url:nonascii":
                     return Term("issuehowtofix.url:nonascii") ?? "";
