@@ -88,7 +88,7 @@
         if (!target) return;
         const data = JSON.parse(json);
         const max = Math.max(1, ...data.map(d => d.Count));
-        const rowHeight = 26, labelWidth = 170, barWidth = 260;
+        const rowHeight = 26, labelWidth = 250, barWidth = 260;
         const chart = svg('svg', { width: '100%', viewBox: `0 0 ${labelWidth + barWidth + 50} ${data.length * rowHeight + 4}`, class: 'bar-chart' });
         data.forEach((d, i) => {
             const y = i * rowHeight + 2;
