@@ -5,6 +5,7 @@ using TarantulaDb;
 using static TarantulaDb.LinkManager;
 using Page = TarantulaDb.PageManager.Page;
 using PageLink = TarantulaDb.PageLinkManager.PageLink;
+using Globals = Tarantula_MAUI.Globals;
 
 namespace Tarantula.Tests;
 
