@@ -152,11 +152,12 @@ namespace Spider
             // last validated stylesheet's numbers, not a sum over all of them. It issues one HTTP
             // request per stylesheet, up to ten, one after another.
             await GetCSSError();
-            // Title is the first entry of the home page's parsed title dictionary.
-            // PageInfos.First() throws on an empty crawl, so at least one page info must exist
-            // before this runs. GetTitle must run first, because TitlesList is rebuilt there.
-            Title = TitlesList.ContainsKey(PageInfos.First().Key.Id)
-                ? TitlesList[PageInfos.First().Key.Id].Count() > 0 ? TitlesList[PageInfos.First().Key.Id].FirstOrDefault().Value.Trim() : string.Empty
+            // Title is the first entry of the home page's parsed title dictionary; an empty crawl
+            // has no home page and gets an empty title. GetTitle must run first, because
+            // TitlesList is rebuilt there.
+            var homeId = PageInfos.Keys.FirstOrDefault()?.Id ?? 0;
+            Title = TitlesList.ContainsKey(homeId)
+                ? TitlesList[homeId].Count() > 0 ? TitlesList[homeId].FirstOrDefault().Value.Trim() : string.Empty
                 : string.Empty;
             NumberOf4XXStatusCodeLinks = Links.Where(x => x.StatusCode == 404).Count();
             NumberOf4XXStatusCodeLinksIcons = NumberOf4XXStatusCodeLinks > 0 ? "assets/remove.png" : "assets/accept.png";
@@ -189,8 +190,8 @@ namespace Spider
             NumberOfResourceRestrictedFromIndexingIcon = NumberOfResourceRestrictedFromIndexing > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //IswwwNonwww
-            IswwwNonwww = Links.Where(x => x.Www == "www").Count() > 0 ? Term("yes") ?? "" : Term("no") ?? "";
-            IswwwNonwwwIcon = Links.Where(x => x.Www == "www").Count() > 0 ? "assets/accept.png" : "assets/remove.png";
+            IswwwNonwww = Links.Where(x => x.Www == "www.").Count() > 0 ? Term("yes") ?? "" : Term("no") ?? "";
+            IswwwNonwwwIcon = Links.Where(x => x.Www == "www.").Count() > 0 ? "assets/accept.png" : "assets/remove.png";
 
             IsHttps = Links.Where(x => x.IsSecure).Count() > 0 ? Term("yes") ?? "" : Term("no") ?? "";
             IsHttpsIcon = Links.Where(x => x.IsSecure).Count() > 0 ? "assets/accept.png" : "assets/remove.png";
@@ -224,7 +225,7 @@ namespace Spider
             PagesWithExcessiveNumberOfLinks = PageInfos.Where(x => x.Value.Links.Count() > 50).Count();
             PagesWithExcessiveNumberOfLinksIcon = PagesWithExcessiveNumberOfLinks > 0 ? "assets/remove.png" : "assets/accept.png";
             //NumberOfDofollowExternalLinks
-            DofollowExternalLinks = Links.Where(x => x.NoFollow && x.Type == Type.External).Count();
+            DofollowExternalLinks = Links.Where(x => !x.NoFollow && x.Type == Type.External).Count();
             DofollowExternalLinksIcon = DofollowExternalLinks > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //PagesWithMultipleCanonicalURLs
@@ -252,7 +253,7 @@ namespace Spider
             EmptyTitleTagsIcon = EmptyTitleTags > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //DuplicateTitles
-            DuplicateTitles = PageInfos.Where(x => x.Value.Page.Title == Title).Count();
+            DuplicateTitles = PageInfos.Where(x => !string.IsNullOrEmpty(x.Value.Page.Title)).GroupBy(x => x.Value.Page.Title).Where(g => g.Count() > 1).Sum(g => g.Count());
             DuplicateTitlesIcon = DuplicateTitles > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //TooLongTitles
@@ -260,10 +261,10 @@ namespace Spider
             TooLongTitlesIcon = TooLongTitles > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //EmptyMetaDescription
-            EmptyMetaDescription = PageInfos.Where(x => string.IsNullOrEmpty(x.Value.Page.MetaDescription)).Count();
+            EmptyMetaDescription = PageInfos.Where(x => string.IsNullOrEmpty(x.Value.Page.MetaDescription) || x.Value.Page.MetaDescription == "{}").Count();
             EmptyMetaDescriptionIcon = EmptyMetaDescription > 0 ? "assets/remove.png" : "assets/accept.png";
             //DuplicateMetaDescriptions
-            DuplicateMetaDescriptions = PageInfos.Where(x => x.Value.Page.MetaDescription == Title).Count();
+            DuplicateMetaDescriptions = PageInfos.Where(x => !string.IsNullOrEmpty(x.Value.Page.MetaDescription) && x.Value.Page.MetaDescription != "{}").GroupBy(x => x.Value.Page.MetaDescription).Where(g => g.Count() > 1).Sum(g => g.Count());
             DuplicateMetaDescriptionsIcon = DuplicateMetaDescriptions > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //TooLongMetaDescriptions
@@ -360,9 +361,18 @@ namespace Spider
             {
                 var addres = "https://validator.w3.org/nu/?doc=" + Uri.EscapeDataString(link.Url);
                 // No status check is made, so an error page from the validator is still scanned
-                // for the words below.
-                var response = await _client.GetAsync(addres);
-                var content = await response.Content.ReadAsStringAsync();
+                // for the words below. When the validator cannot be reached, the check stops and
+                // the report goes on without it.
+                string content;
+                try
+                {
+                    var response = await _client.GetAsync(addres);
+                    content = await response.Content.ReadAsStringAsync();
+                }
+                catch (Exception)
+                {
+                    break;
+                }
 
                 // These are case-insensitive substring counts over the whole validator response,
                 // including markup and script. They are not a count of reported messages. Each
@@ -518,7 +528,7 @@ namespace Spider
             var iterationCount = 0;
             // The filter matches DofollowExternalLinks, so the rows mirror that count. Anchor is
             // HTML-encoded, and null encodes to null, which prints as empty.
-            var query = Links.Where(x => x.NoFollow && x.Type == Type.External).ToList();
+            var query = Links.Where(x => !x.NoFollow && x.Type == Type.External).ToList();
             foreach (var item in query)
             {
                 Uri uri = new Uri(item.Url);
