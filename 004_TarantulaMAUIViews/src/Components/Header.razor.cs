@@ -1182,7 +1182,7 @@ namespace Tarantula_MAUI.Views.Components
                             XmlElement priority = doc.CreateElement("priority");
 
                             loc.InnerText = link.Url;
-                            lastmod.InnerText = link.LastModifiedDate.ToString();
+                            lastmod.InnerText = link.LastModifiedDate.ToString("yyyy-MM-dd");
                             changefreq.InnerText = GetChangeFreq(link.LastModifiedDate);
                             priority.InnerText = GetPriority(forwardCount); ;
 

@@ -158,9 +158,8 @@ namespace Tarantula_MAUI.Views.MainArea
 
                             //formatting
                             loc.InnerText = link.Url;
-                            // The lastmod value uses DateTime.ToString(), so its format follows
-                            // the current culture.
-                            lastMod.InnerText = link.LastModifiedDate.ToString();
+                            // lastmod is a W3C date (YYYY-MM-DD), as sitemaps require.
+                            lastMod.InnerText = link.LastModifiedDate.ToString("yyyy-MM-dd");
                             changeFreq.InnerText = GetChangeFreq(link.LastModifiedDate);
                             priority.InnerText = GetPriority(count);
 
