@@ -232,7 +232,7 @@ namespace Tarantula_MAUI.Views.MainArea
         {
             if (KeyValuePairOfAts.Keys.Count > 1)
             {
-                KeyValuePairOfAts.Remove(KeyValuePairOfAts.Keys.Count - 1);
+                KeyValuePairOfAts.Remove(KeyValuePairOfAts.Keys.Max());
             }
         }
 
