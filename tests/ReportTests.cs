@@ -1,0 +1,245 @@
+using System.IO.Compression;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using Tarantula_MAUI;
+using Tarantula_MAUI.Views.Components;
+using SitemapView = Tarantula_MAUI.Views.MainArea.Sitemap;
+using ErrorsView = Tarantula_MAUI.Views.MainArea.Issues;
+
+namespace Tarantula.Tests;
+
+/// <summary>Sitemap, SEO report and crawl-errors views after a crawl of a small local site.</summary>
+public class ReportTests
+{
+    private static readonly string Downloads = Directory.CreateDirectory(Environment.GetEnvironmentVariable("TARANTULA_DOWNLOADS")!).FullName;
+
+    /// <summary>Home links two pages sharing a title and description, one page without a description, a 404 and a dead external link.</summary>
+    private static TestSite SmallSite()
+    {
+        var site = new TestSite();
+        site.Add("/", $"<html><head><title>Home</title><meta name=\"description\" content=\"Home page\"></head><body><a href=\"{site.Url}a.html\">A</a> <a href=\"{site.Url}b.html\">B</a> <a href=\"{site.Url}c.html\">C</a> <a href=\"{site.Url}missing.html\">M</a> <a href=\"http://127.0.0.1:9/gone.html\">Gone</a></body></html>")
+            .Add("/a.html", "<html><head><title>Same</title><meta name=\"description\" content=\"Same text\"></head><body>A</body></html>")
+            .Add("/b.html", "<html><head><title>Same</title><meta name=\"description\" content=\"Same text\"></head><body>B</body></html>")
+            .Add("/c.html", "<html><head><title>C</title></head><body>C</body></html>");
+        return site;
+    }
+
+    /// <summary>The program's context with the refresh timer the header creates at start.</summary>
+    private static BunitContext NewContext()
+    {
+        Globals.TimerStateChange ??= new System.Timers.Timer(300);
+        return TestApp.NewContext();
+    }
+
+    private static void Branding(string name, string email, string agency)
+    {
+        Globals.Settings.Update("Name", name);
+        Globals.Settings.Update("Email", email);
+        Globals.Settings.Update("AgencyName", agency);
+    }
+
+    private static string DownloadReport(IRenderedComponent<SiteNavMenu> menu)
+    {
+        var zipPath = Path.Combine(Downloads, "SEOReport.zip");
+        File.Delete(zipPath);
+        menu.Find("#seoreport").Click();
+        menu.Find(".modal-footer .btn-primary").Click();
+        menu.WaitForAssertion(() => Assert.Empty(menu.FindAll(".modal")), TimeSpan.FromSeconds(30));
+        using var zip = ZipFile.OpenRead(zipPath);
+        Assert.NotNull(zip.GetEntry("SEOReport/assets/report.css"));
+        using var reader = new StreamReader(zip.GetEntry("SEOReport/report.html")!.Open());
+        return reader.ReadToEnd();
+    }
+
+    // Jobs
+
+    [Fact]
+    public async Task SeoReportZipHoldsTheFilledReport()
+    {
+        using var site = SmallSite();
+        using var ctx = NewContext();
+        Branding("Ann Auditor", "ann@agency.test", "Agency Test");
+        await TestApp.Crawl(site.Url);
+
+        var html = DownloadReport(ctx.Render<SiteNavMenu>());
+
+        Assert.DoesNotContain("{{", html);
+        Assert.Contains("Agency Test", html);
+        Assert.Contains("ann@agency.test", html);
+    }
+
+    [Fact]
+    public async Task WithoutBrandingTheWarningOffersSettingsOrGenerateAnyway()
+    {
+        using var site = SmallSite();
+        using var ctx = NewContext();
+        Branding("", "", "");
+        await TestApp.Crawl(site.Url);
+        var menu = ctx.Render<SiteNavMenu>();
+
+        menu.Find("#seoreport").Click();
+        Assert.Contains(Globals.Belrolia.Term("seo-report.name-email-agency-logo"), menu.Find(".modal-body").TextContent);
+        menu.FindAll(".modal-footer button")[0].Click();
+        Assert.EndsWith("/settings", ctx.Services.GetRequiredService<NavigationManager>().Uri);
+
+        menu.Find("#seoreport").Click();
+        menu.FindAll(".modal-footer button")[1].Click();
+        Assert.Contains(Globals.Belrolia.Term("seo-report.btn-download"), menu.Find(".modal-footer").TextContent);
+    }
+
+    [Fact]
+    public async Task GeneratedSitemapListsTheCrawledPagesWithW3CDates()
+    {
+        using var site = new TestSite();
+        site.Add("/", $"<html><head><title>Home</title></head><body><a href=\"{site.Url}a.html\">A</a> <a href=\"{site.Url}b.html\">B</a></body></html>")
+            .Add("/a.html", "<html><head><title>A</title></head><body>A</body></html>")
+            .Add("/b.html", "<html><head><title>B</title></head><body>B</body></html>");
+        var spider = await TestApp.Crawl(site.Url);
+        File.Delete(Path.Combine(Downloads, "sitemap.xml"));
+        using var ctx = NewContext();
+        var view = ctx.Render<SitemapView>();
+        view.WaitForAssertion(() => Assert.Contains(Globals.Belrolia.Term("sitemap.not-found"), view.Markup));
+
+        view.Find("button.ms-auto").Click();
+
+        var xml = XDocument.Load(Path.Combine(Downloads, "sitemap.xml"));
+        var ns = XNamespace.Get("http://www.sitemaps.org/schemas/sitemap/0.9");
+        var crawled = spider.Links.Values.Where(l => l.StatusCode == 200).Select(l => l.Url).OrderBy(u => u);
+        Assert.Equal(crawled, xml.Descendants(ns + "loc").Select(e => e.Value).OrderBy(u => u));
+        Assert.All(xml.Descendants(ns + "lastmod"), e => Assert.Matches(@"^\d{4}-\d{2}-\d{2}$", e.Value));
+    }
+
+    [Fact]
+    public async Task ValidatingASitemapShowsThePageTheCrawlLacks()
+    {
+        using var site = SitemapSite();
+        await TestApp.Crawl(site.Url);
+        using var ctx = NewContext();
+        var view = ctx.Render<SitemapView>();
+        view.WaitForAssertion(() => Assert.Contains("<textarea", view.Markup));
+
+        view.FindAll("button")[2].Click();
+
+        view.WaitForAssertion(() => Assert.Contains(Globals.Belrolia.Term("sitemap.popup1-text-foundurl"), view.Markup));
+        Assert.Contains(Globals.Belrolia.Term("sitemap.popup1-text-thereare") + "1" + Globals.Belrolia.Term("sitemap.popup1-text-urlsinsitemap"), view.Find(".modal-body label").TextContent);
+    }
+
+    [Fact]
+    public async Task ErrorsListShowsTheBrokenLinkAndExportsIt()
+    {
+        using var site = SmallSite();
+        await TestApp.Crawl(site.Url);
+        using var ctx = NewContext();
+        var view = ctx.Render<ErrorsView>();
+
+        view.WaitForAssertion(() => Assert.Contains("http://127.0.0.1:9/gone.html", view.Find("tbody").TextContent));
+        foreach (var old in Directory.GetFiles(Downloads, "*.csv")) File.Delete(old);
+        view.Find("button.btn-outline-primary").Click();
+
+        Assert.Contains("http://127.0.0.1:9/gone.html", File.ReadAllText(Directory.GetFiles(Downloads, "*.csv").Single()));
+    }
+
+    [Fact]
+    public async Task SearchWithNoMatchEmptiesTheErrorsList()
+    {
+        using var site = SmallSite();
+        await TestApp.Crawl(site.Url);
+        using var ctx = NewContext();
+        var view = ctx.Render<ErrorsView>();
+        view.WaitForAssertion(() => Assert.NotEmpty(view.FindAll("tbody tr")));
+
+        view.Find("input.search-input").Change("no-such-error");
+        view.Find("button.custom-btn").Click();
+
+        Assert.Empty(view.FindAll("tbody tr"));
+    }
+
+    // Rules
+
+    private static TestSite SitemapSite()
+    {
+        var site = new TestSite();
+        site.Add("/", $"<html><head><title>Home</title></head><body><a href=\"{site.Url}a.html\">A</a></body></html>")
+            .Add("/a.html", "<html><head><title>A</title></head><body>A</body></html>")
+            .Add("/extra.html", "<html><head><title>Extra</title></head><body>Extra</body></html>")
+            .Add("/sitemap.xml", $"<urlset xmlns=\"http://www.sitemaps.org/schemas/sitemap/0.9\">\n<url>\n<loc>{site.Url}</loc>\n</url>\n<url>\n<loc>{site.Url}a.html</loc>\n</url>\n<url>\n<loc>{site.Url}extra.html</loc>\n</url>\n</urlset>", "application/xml");
+        return site;
+    }
+
+    [Fact]
+    public async Task ReportCountsDuplicatesMissingDescriptionsAndDofollowLinks()
+    {
+        using var site = SmallSite();
+        using var ctx = NewContext();
+        Branding("Ann Auditor", "ann@agency.test", "Agency Test");
+        await TestApp.Crawl(site.Url);
+
+        DownloadReport(ctx.Render<SiteNavMenu>());
+
+        var report = Controller.Spider.SEOReport;
+        Assert.Equal((2, 2), (report.DuplicateTitles, report.DuplicateMetaDescriptions));
+        Assert.Equal(2, report.EmptyMetaDescription); // c.html and the 404 page
+        Assert.Equal(1, report.DofollowExternalLinks);
+    }
+
+    [Fact]
+    public async Task ReportIsProducedBeforeAnyPageIsCrawled()
+    {
+        using var site = SmallSite();
+        using var ctx = NewContext();
+        Branding("Ann Auditor", "ann@agency.test", "Agency Test");
+        Controller.InitCrawl(site.Url);
+
+        Assert.DoesNotContain("{{", DownloadReport(ctx.Render<SiteNavMenu>()));
+    }
+
+    [Fact]
+    public async Task CrawlChoiceCrawlsThePageOnlyTheSitemapLists()
+    {
+        using var site = SitemapSite();
+        await TestApp.Crawl(site.Url);
+        using var ctx = NewContext();
+        var view = ctx.Render<SitemapView>();
+        view.WaitForAssertion(() => Assert.Contains("<textarea", view.Markup));
+        view.FindAll("button")[2].Click();
+        view.WaitForAssertion(() => Assert.NotEmpty(view.FindAll(".modal")));
+
+        view.Find(".modal-footer .btn-secondary").Click();
+
+        await TestApp.WaitForEnd();
+        Assert.Equal(200, Controller.Spider.Links[$"{site.Url}extra.html"].StatusCode);
+    }
+
+    [Fact]
+    public async Task DiscardChoiceClosesThePopup()
+    {
+        using var site = SitemapSite();
+        await TestApp.Crawl(site.Url);
+        using var ctx = NewContext();
+        var view = ctx.Render<SitemapView>();
+        view.WaitForAssertion(() => Assert.Contains("<textarea", view.Markup));
+        view.FindAll("button")[2].Click();
+        view.WaitForAssertion(() => Assert.NotEmpty(view.FindAll(".modal")));
+
+        view.Find(".modal-footer .btn-primary").Click();
+
+        Assert.Empty(view.FindAll(".modal"));
+        Assert.Contains(ctx.JSInterop.Invocations["toastAlert"], i => (string)i.Arguments[1]! == Globals.Belrolia.Term("sitemap.alert-noerrorurlfound"));
+    }
+
+    [Fact]
+    public void ResetRemovesTheLastAddedSearchGroup()
+    {
+        using var ctx = NewContext();
+        var view = ctx.Render<ErrorsView>();
+        view.FindAll(".orSection .btn-primary").Last().Click(); // Or: adds group 2
+        view.FindAll(".orSection input")[1].Change("only-in-group-2");
+
+        view.Find(".btn-danger").Click();
+
+        Assert.Equal(new[] { "" }, view.FindAll(".orSection input").Select(i => i.GetAttribute("value") ?? ""));
+    }
+}
