@@ -1,5 +1,4 @@
 using System.IO.Compression;
-using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Bunit;
 using Microsoft.AspNetCore.Components;
@@ -24,6 +23,17 @@ public class ReportTests
             .Add("/a.html", "<html><head><title>Same</title><meta name=\"description\" content=\"Same text\"></head><body>A</body></html>")
             .Add("/b.html", "<html><head><title>Same</title><meta name=\"description\" content=\"Same text\"></head><body>B</body></html>")
             .Add("/c.html", "<html><head><title>C</title></head><body>C</body></html>");
+        return site;
+    }
+
+    /// <summary>Home links one page; its sitemap also lists a page nothing links to.</summary>
+    private static TestSite SitemapSite()
+    {
+        var site = new TestSite();
+        site.Add("/", $"<html><head><title>Home</title></head><body><a href=\"{site.Url}a.html\">A</a></body></html>")
+            .Add("/a.html", "<html><head><title>A</title></head><body>A</body></html>")
+            .Add("/extra.html", "<html><head><title>Extra</title></head><body>Extra</body></html>")
+            .Add("/sitemap.xml", $"<urlset xmlns=\"http://www.sitemaps.org/schemas/sitemap/0.9\">\n<url>\n<loc>{site.Url}</loc>\n</url>\n<url>\n<loc>{site.Url}a.html</loc>\n</url>\n<url>\n<loc>{site.Url}extra.html</loc>\n</url>\n</urlset>", "application/xml");
         return site;
     }
 
@@ -158,16 +168,6 @@ public class ReportTests
     }
 
     // Rules
-
-    private static TestSite SitemapSite()
-    {
-        var site = new TestSite();
-        site.Add("/", $"<html><head><title>Home</title></head><body><a href=\"{site.Url}a.html\">A</a></body></html>")
-            .Add("/a.html", "<html><head><title>A</title></head><body>A</body></html>")
-            .Add("/extra.html", "<html><head><title>Extra</title></head><body>Extra</body></html>")
-            .Add("/sitemap.xml", $"<urlset xmlns=\"http://www.sitemaps.org/schemas/sitemap/0.9\">\n<url>\n<loc>{site.Url}</loc>\n</url>\n<url>\n<loc>{site.Url}a.html</loc>\n</url>\n<url>\n<loc>{site.Url}extra.html</loc>\n</url>\n</urlset>", "application/xml");
-        return site;
-    }
 
     [Fact]
     public async Task ReportCountsDuplicatesMissingDescriptionsAndDofollowLinks()
