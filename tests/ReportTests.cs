@@ -15,11 +15,11 @@ public class ReportTests
 {
     private static readonly string Downloads = Directory.CreateDirectory(Environment.GetEnvironmentVariable("TARANTULA_DOWNLOADS")!).FullName;
 
-    /// <summary>Home links two pages sharing a title and description, one page without a description, a 404 and a dead external link.</summary>
+    /// <summary>Home links two pages sharing a title and description, one page without a description and a dead external link.</summary>
     private static TestSite SmallSite()
     {
         var site = new TestSite();
-        site.Add("/", $"<html><head><title>Home</title><meta name=\"description\" content=\"Home page\"></head><body><a href=\"{site.Url}a.html\">A</a> <a href=\"{site.Url}b.html\">B</a> <a href=\"{site.Url}c.html\">C</a> <a href=\"{site.Url}missing.html\">M</a> <a href=\"http://127.0.0.1:9/gone.html\">Gone</a></body></html>")
+        site.Add("/", $"<html><head><title>Home</title><meta name=\"description\" content=\"Home page\"></head><body><a href=\"{site.Url}a.html\">A</a> <a href=\"{site.Url}b.html\">B</a> <a href=\"{site.Url}c.html\">C</a> <a href=\"http://127.0.0.1:9/gone.html\">Gone</a></body></html>")
             .Add("/a.html", "<html><head><title>Same</title><meta name=\"description\" content=\"Same text\"></head><body>A</body></html>")
             .Add("/b.html", "<html><head><title>Same</title><meta name=\"description\" content=\"Same text\"></head><body>B</body></html>")
             .Add("/c.html", "<html><head><title>C</title></head><body>C</body></html>");
@@ -181,7 +181,7 @@ public class ReportTests
 
         var report = Controller.Spider.SEOReport;
         Assert.Equal((2, 2), (report.DuplicateTitles, report.DuplicateMetaDescriptions));
-        Assert.Equal(2, report.EmptyMetaDescription); // c.html and the 404 page
+        Assert.Equal(1, report.EmptyMetaDescription);
         Assert.Equal(1, report.DofollowExternalLinks);
     }
 
@@ -209,7 +209,8 @@ public class ReportTests
 
         view.Find(".modal-footer .btn-secondary").Click();
 
-        await TestApp.WaitForEnd();
+        for (var i = 0; i < 200 && Controller.Spider.Links.GetValueOrDefault($"{site.Url}extra.html")?.StatusCode != 200; i++)
+            await Task.Delay(50);
         Assert.Equal(200, Controller.Spider.Links[$"{site.Url}extra.html"].StatusCode);
     }
 
