@@ -94,7 +94,8 @@ public class LowerRightTests
         Globals.TimerStateChange.Enabled = true;
         try
         {
-            panel.WaitForAssertion(() => Assert.Contains("id=\"internalChart\"", panel.Markup), TimeSpan.FromSeconds(5));
+            // Another test's header may still switch the shared timer off when its start-up checks return.
+            panel.WaitForAssertion(() => { Globals.TimerStateChange.Enabled = true; Assert.Contains("id=\"internalChart\"", panel.Markup); }, TimeSpan.FromSeconds(5));
         }
         finally
         {
