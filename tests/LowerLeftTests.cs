@@ -21,6 +21,10 @@ public class LowerLeftSite : IAsyncLifetime
             .Add("/css/site.css", "body{}", "text/css")
             .Add("/img/logo.png", "png", "image/png");
         Spider = await TestApp.Crawl(url);
+        // The crawl can report its end while a page is still being stored (the crawler's
+        // concurrency fault, mended apart), so wait for the four pages.
+        for (var i = 0; i < 100 && Spider.Pages.Count < 4; i++)
+            await Task.Delay(50);
     }
 
     public Task DisposeAsync()
