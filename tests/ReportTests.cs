@@ -115,6 +115,8 @@ public class ReportTests
 
         view.Find("button.ms-auto").Click();
 
+        for (var i = 0; i < 100 && !File.Exists(Path.Combine(Downloads, "sitemap.xml")); i++)
+            await Task.Delay(100);
         var xml = XDocument.Load(Path.Combine(Downloads, "sitemap.xml"));
         var ns = XNamespace.Get("http://www.sitemaps.org/schemas/sitemap/0.9");
         var crawled = spider.Links.Values.Where(l => l.StatusCode == 200).Select(l => l.Url).OrderBy(u => u);
@@ -146,10 +148,13 @@ public class ReportTests
         var view = ctx.Render<ErrorsView>();
 
         view.WaitForAssertion(() => Assert.Contains("http://127.0.0.1:9/gone.html", view.Find("tbody").TextContent));
-        foreach (var old in Directory.GetFiles(Downloads, "*.csv")) File.Delete(old);
+        foreach (var old in Directory.GetFiles(Downloads, "issues *.csv")) File.Delete(old);
         view.Find("button.btn-outline-primary").Click();
 
-        Assert.Contains("http://127.0.0.1:9/gone.html", File.ReadAllText(Directory.GetFiles(Downloads, "*.csv").Single()));
+        string file = null;
+        for (var i = 0; i < 100 && (file = Directory.GetFiles(Downloads, "issues *.csv").SingleOrDefault()) == null; i++)
+            await Task.Delay(100);
+        Assert.Contains("http://127.0.0.1:9/gone.html", File.ReadAllText(file));
     }
 
     [Fact]

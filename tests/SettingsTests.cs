@@ -16,6 +16,7 @@ public class SettingsTests : IDisposable
         Globals.Settings.DbConn.DeleteAll<Setting>();
         Globals.Settings.DbConn.InsertAll(_saved);
         Globals.ProdCode = string.Empty;
+        Globals.IsUpgradedPopupFree = Globals.IsUpgradedPopupElite = false;
         Globals.GetCrawlSettings();
         _ctx.Dispose();
     }
