@@ -95,7 +95,12 @@ public class LowerRightTests
         try
         {
             // Another test's header may still switch the shared timer off when its start-up checks return.
-            panel.WaitForAssertion(() => { Globals.TimerStateChange.Enabled = true; Assert.Contains("id=\"internalChart\"", panel.Markup); }, TimeSpan.FromSeconds(5));
+            for (var i = 0; i < 50 && !panel.Markup.Contains("id=\"internalChart\""); i++)
+            {
+                Globals.TimerStateChange.Enabled = true;
+                await Task.Delay(100);
+            }
+            Assert.Contains("id=\"internalChart\"", panel.Markup);
         }
         finally
         {

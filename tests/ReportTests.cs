@@ -115,7 +115,7 @@ public class ReportTests
 
         view.Find("button.ms-auto").Click();
 
-        for (var i = 0; i < 100 && !File.Exists(Path.Combine(Downloads, "sitemap.xml")); i++)
+        for (var i = 0; i < 100 && !ctx.JSInterop.Invocations.Any(i => i.Identifier == "toastAlert"); i++)
             await Task.Delay(100);
         var xml = XDocument.Load(Path.Combine(Downloads, "sitemap.xml"));
         var ns = XNamespace.Get("http://www.sitemaps.org/schemas/sitemap/0.9");
@@ -151,10 +151,9 @@ public class ReportTests
         foreach (var old in Directory.GetFiles(Downloads, "issues *.csv")) File.Delete(old);
         view.Find("button.btn-outline-primary").Click();
 
-        string file = null;
-        for (var i = 0; i < 100 && (file = Directory.GetFiles(Downloads, "issues *.csv").SingleOrDefault()) == null; i++)
+        for (var i = 0; i < 100 && !ctx.JSInterop.Invocations.Any(i => i.Identifier == "downloadFile"); i++)
             await Task.Delay(100);
-        Assert.Contains("http://127.0.0.1:9/gone.html", File.ReadAllText(file));
+        Assert.Contains("http://127.0.0.1:9/gone.html", File.ReadAllText(Directory.GetFiles(Downloads, "issues *.csv").Single()));
     }
 
     [Fact]
