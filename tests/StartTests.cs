@@ -38,12 +38,18 @@ public class StartTests
     }
 
     [Fact]
-    public async Task HeaderCrawlsAndClears()
+    public async Task HeaderCrawlsPausesResumesAndClears()
     {
-        using var site = SmallSite();
+        using var site = SmallSite(delay: 300);
         using var ctx = TestApp.NewContext();
 
         var header = await CrawlFromHeader(ctx, site.Url);
+        header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.pause"))).Click();
+        await Task.Delay(1200);
+        Assert.False(Controller.Spider.IsEnded);
+        Assert.True(Controller.Spider.Pages.Count < 3);
+
+        header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.resume"))).Click();
         await TestApp.WaitForEnd();
         Assert.Equal(3, Controller.Spider.Pages.Count);
 
