@@ -1,5 +1,6 @@
 // Stand-in for the remote services the program calls and that cannot be reached from here: the
-// licence and free-licence servers, the credits server, the update server and the CSS validator.
+// licence and free-licence servers, the credits server, the update server, the CSS validator, and
+// the page-speed audit and field-data services.
 // Each is served on the path the program calls, so one base address (the TARANTULA_SERVICES
 // environment variable of the program) points them all here. Listens on 127.0.0.1:5090 unless
 // --urls says otherwise.
@@ -19,10 +20,12 @@ public static class StandIn
         builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5090");
         builder.Services.AddSingleton<Credits>();
         builder.Services.AddSingleton(new CssValidator(folder));
+        builder.Services.AddSingleton<PageSpeed>();
 
         var app = builder.Build();
         Licence.Map(app);
         app.Services.GetRequiredService<Credits>().Map(app);
+        app.Services.GetRequiredService<PageSpeed>().Map(app);
         app.MapGet("/appcasts/tarantula.json", () => Results.File(Path.Combine(folder, "appcasts", "tarantula.json"), "application/json"));
         app.MapGet("/nu/", async (string doc, CssValidator validator) => Results.Text(await validator.Check(doc), "text/plain; charset=utf-8"));
         return app;
