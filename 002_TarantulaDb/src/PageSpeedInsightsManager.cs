@@ -37,9 +37,10 @@ namespace TarantulaDb
         }
         public int Insert(PageSpeedInsights pageSpeedInsights)
         {
-            DbConn.Insert(pageSpeedInsights);
-            // The auto-increment key is written back onto the object during the insert, so this
-            // returns the new row's Id.
+            // The record is inserted with its Url only (the page speed workers fill the rest in by
+            // Update), and the insert itself returns the new row's Id: the connection is shared
+            // with the crawl, whose inserts into other tables could otherwise come in between.
+            pageSpeedInsights.Id = DbConn.ExecuteScalar<int>("INSERT INTO pageSpeedInsights (Url) VALUES (?) RETURNING Id", pageSpeedInsights.Url);
             return pageSpeedInsights.Id;
         }
         public bool Delete(PageSpeedInsights pageSpeedInsights)

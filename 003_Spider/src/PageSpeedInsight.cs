@@ -74,9 +74,6 @@ namespace Spider
             Db = DataBase;
             ApiSettings = apiSettings;
             _client = Globals.Client;
-            // The header is added to the shared client, so every new instance appends another
-            // User-Agent value to the same header.
-            _client.DefaultRequestHeaders.Add("User-Agent", RobotName);
         }
         #endregion
 
@@ -90,7 +87,8 @@ namespace Spider
         public void GetPageSpeed()
         {
             // Only the first qualifying call starts the loop. Later AddLink calls only enqueue,
-            // and the running loop picks those addresses up while the queue is non-empty.
+            // and the running loop picks those addresses up until the crawl has ended and the
+            // queue is empty.
             if (ApiSettings.IsGetPageSpeedData == true && ApiSettings.IsGetPageSpeedDataForAll == true && isFirstTime == true)
             {
                 isFirstTime = false;
@@ -113,8 +111,8 @@ namespace Spider
                         return;
                     // The row is inserted empty before any request so that it has an Id. That Id
                     // keys both the later updates and the in-memory dictionary.
-                    pageSpeedInsights.Id = Db.PageSpeedInsights.Insert(pageSpeedInsights);
                     pageSpeedInsights.Url = url;
+                    pageSpeedInsights.Id = Db.PageSpeedInsights.Insert(pageSpeedInsights);
                     TotalLinksCountPageInsight++;
 
                     await GetPageInsightsAsync(url, pageSpeedInsights);
@@ -134,7 +132,11 @@ namespace Spider
             {
                 _urlQueueAll.TryDequeue(out string url);
                 if (url == null)
+                {
+                    // The crawl may still add addresses, so the loop waits for them.
+                    await Task.Delay(100);
                     continue;
+                }
                     var pageSpeedInsights = new PageSpeedInsights();
                     // Checked after dequeuing, so an address taken from the queue at that moment
                     // is dropped without a row.
@@ -142,8 +144,8 @@ namespace Spider
                         return;
                     // The row is inserted empty before any request so that it has an Id. That Id
                     // keys both the later updates and the in-memory dictionary.
-                    pageSpeedInsights.Id = Db.PageSpeedInsights.Insert(pageSpeedInsights);
                     pageSpeedInsights.Url = url;
+                    pageSpeedInsights.Id = Db.PageSpeedInsights.Insert(pageSpeedInsights);
                     TotalLinksCountPageInsight++;
 
                     await GetPageInsightsAsync(url, pageSpeedInsights);
@@ -154,16 +156,16 @@ namespace Spider
                     _pageSpeedInsight.Add(pageSpeedInsights.Id, pageSpeedInsights);
                     FetchedLinksCountPageInsight++;
                 }
-            while (_urlQueueAll.Count > 0 && !IsEnded) ;
+            while (_urlQueueAll.Count > 0 || !IsEnded) ;
         }
         #endregion
 
         #region PageSpeedInsight Update
         private void UpdateDb(PageSpeedInsights pageSpeedInsights)
         {
-            // After the run has ended, results are still filled in on the object but are no longer
-            // written to the database.
-            if (IsEnded)
+            // After the crawl is cleared, results are still filled in on the object but are no
+            // longer written to the database.
+            if (IsCrawlCleared)
             {
                 return;
             }
@@ -179,7 +181,7 @@ namespace Spider
             {
                 // The address is escaped because it travels as a query value. Only the performance
                 // category is asked for, and only the desktop strategy.
-                string requestUrl = $"{LighthouseApiUrl}?url={Uri.EscapeDataString(url)}&key={ApiSettings.PageSpeedAPiKey}&category=performance&strategy=desktop";
+                string requestUrl = RemoteHosts.Url($"{LighthouseApiUrl}?url={Uri.EscapeDataString(url)}&key={ApiSettings.PageSpeedAPiKey}&category=performance&strategy=desktop");
                 var response = await _client.GetAsync(requestUrl);
                 if (response.IsSuccessStatusCode)
                 {
@@ -383,7 +385,7 @@ namespace Spider
 
 
                 HttpContent content = new StringContent(jsonString, Encoding.UTF8, "application/json");
-                string requestUrl = CruxApiUrl + "?key=" + ApiSettings.PageSpeedAPiKey;
+                string requestUrl = RemoteHosts.Url(CruxApiUrl + "?key=" + ApiSettings.PageSpeedAPiKey);
                 var response = await _client.PostAsync(requestUrl, content);
                 if (response.IsSuccessStatusCode)
                 {
@@ -493,7 +495,7 @@ namespace Spider
                 string jsonString = JsonConvert.SerializeObject(requestBody);
 
                 HttpContent content = new StringContent(jsonString, Encoding.UTF8, "application/json");
-                string requestUrl = CruxOriginApiUrl + "?key=" + ApiSettings.PageSpeedAPiKey;
+                string requestUrl = RemoteHosts.Url(CruxOriginApiUrl + "?key=" + ApiSettings.PageSpeedAPiKey);
                 var response = await _client.PostAsync(requestUrl, content);
 
                 if (response.IsSuccessStatusCode)
