@@ -49,6 +49,7 @@ namespace Tarantula_MAUI.Views.MainArea
             // Timer_Elapsed is hooked to the shared main-area timer, so the table refreshes while
             // a crawl runs.
             Globals.ConnectTimer(Timer_Elapsed, Globals.Areas.MainArea);
+            Controller.CrawlEnded += RefreshWhilePageSpeedRuns;
             GetSpeedLinks();
         }
 
@@ -980,8 +981,26 @@ namespace Tarantula_MAUI.Views.MainArea
             // toast fails.
             Controller.Spider.PageSpeedInsight._urlQueueCustom.Enqueue(SelectedMenuRow.Url);
             await InvokeService.ToastAlert(Term("getting-page-speed-data") ?? "", SelectedMenuRow.Url ?? "", "success");
-            if (Controller.Spider.PageSpeedInsight._urlQueueCustom.Count() == 0)
+            if (Controller.Spider.PageSpeedInsight._urlQueueCustom.Count() > 0)
                 Controller.Spider.PageSpeedInsight.GetPageSpeedDataCustom();
+            RefreshWhilePageSpeedRuns();
+        }
+
+        /// <summary>
+        /// The shared timer stops with the crawl, while page speed results are still coming in (the
+        /// rest of the crawl's queue, or a row asked for later); the view refreshes itself once, and
+        /// on until the last one is in.
+        /// </summary>
+        private async void RefreshWhilePageSpeedRuns()
+        {
+            var insight = Controller.Spider.PageSpeedInsight;
+            var isForAll = insight.ApiSettings.IsGetPageSpeedData && insight.ApiSettings.IsGetPageSpeedDataForAll;
+            do
+            {
+                await Task.Delay(300);
+                GetSpeedLinks();
+            }
+            while (!insight.IsCrawlCleared && (insight.FetchedLinksCountPageInsight < insight.TotalLinksCountPageInsight || !insight._urlQueueCustom.IsEmpty || (isForAll && !insight._urlQueueAll.IsEmpty)));
         }
         #endregion
 
