@@ -1,0 +1,176 @@
+using Bunit;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using RemoteServices;
+using Tarantula_MAUI;
+using Tarantula_MAUI.Views.Components;
+using Tarantula_MAUI.Views.MainArea;
+
+namespace Tarantula.Tests;
+
+/// <summary>
+/// The Speed view's jobs, against the page-speed audit and field-data stand-in (stubs/RemoteServices)
+/// started by each test and reached through TARANTULA_SERVICES.
+/// </summary>
+public class PageSpeedTests : IAsyncLifetime
+{
+    private static readonly string[] Keys = ["PageSpeedAPiKey", "IsGetPageSpeedData", "IsGetPageSpeedDataForAll"];
+    private readonly string _before = Environment.GetEnvironmentVariable("TARANTULA_SERVICES");
+    private readonly Dictionary<string, string> _settings = new();
+    private WebApplication _standIn;
+
+    public async Task InitializeAsync()
+    {
+        _standIn = StandIn.Create("--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default", "Warning");
+        await _standIn.StartAsync();
+        Environment.SetEnvironmentVariable("TARANTULA_SERVICES", _standIn.Urls.First());
+        new ServiceCollection().AddTarantula();
+        foreach (var key in Keys)
+            _settings[key] = Globals.Settings.Get(key, "").Value;
+    }
+
+    public async Task DisposeAsync()
+    {
+        foreach (var (key, value) in _settings)
+            Globals.Settings.Update(key, value);
+        Environment.SetEnvironmentVariable("TARANTULA_SERVICES", _before);
+        new ServiceCollection().AddTarantula();
+        await _standIn.DisposeAsync();
+    }
+
+    private static void Set(string key, bool on, bool forAll)
+    {
+        Globals.Settings.Update("PageSpeedAPiKey", key);
+        Globals.Settings.Update("IsGetPageSpeedData", on);
+        Globals.Settings.Update("IsGetPageSpeedDataForAll", forAll);
+    }
+
+    /// <summary>A home page naming a stylesheet and a script, and one more page.</summary>
+    private static TestSite Site()
+    {
+        var site = new TestSite();
+        site.Add("/", $"<html><head><title>Home</title><link rel=\"stylesheet\" href=\"{site.Url}site.css\"><script src=\"{site.Url}app.js\"></script></head><body><a href=\"{site.Url}a.html\">A</a></body></html>")
+            .Add("/a.html", "<html><head><title>A</title></head><body>A</body></html>")
+            .Add("/site.css", "body { color: red; }", "text/css")
+            .Add("/app.js", "console.log('a');", "text/javascript");
+        return site;
+    }
+
+    /// <summary>Crawls the site with page speed data on for every page, and waits for its two rows.</summary>
+    private static async Task<IRenderedComponent<Speed>> CrawlIntoSpeed(BunitContext ctx, TestSite site, string key)
+    {
+        Set(key, true, true);
+        ctx.Render<Header>();
+        var speed = ctx.Render<Speed>();
+        await TestApp.Crawl(site.Url);
+        speed.WaitForAssertion(() => Assert.Equal([site.Url, site.Url + "a.html"], speed.FindAll("#speedSection tbody tr").Select(r => r.Children[0].TextContent).Order()), TimeSpan.FromSeconds(20));
+        return speed;
+    }
+
+    private static string[] Cells(IRenderedComponent<Speed> speed, string url) =>
+        speed.FindAll("#speedSection tbody tr").Last(r => r.Children[0].TextContent == url).Children.Select(c => c.TextContent).ToArray();
+
+    private static void GetPageSpeed(IRenderedComponent<Speed> speed, string url)
+    {
+        speed.FindAll("#speedSection tbody tr").First(r => r.Children[0].TextContent == url).ContextMenu();
+        speed.Find("#contextMenu a").Click();
+    }
+
+    private static bool Toasted(BunitContext ctx, string key, string type) =>
+        ctx.JSInterop.Invocations.Any(i => i.Identifier == "toastAlert" && (string)i.Arguments[0] == Globals.Belrolia.Term(key) && (string)i.Arguments[2] == type);
+
+    [Fact]
+    public async Task CrawlListsEveryHtmlPageWithItsFigures()
+    {
+        using var site = Site();
+        using var ctx = TestApp.NewContext();
+
+        var speed = await CrawlIntoSpeed(ctx, site, "test-key");
+
+        // Requests, HTML, stylesheet and script counts of each page.
+        Assert.Equal(["3", "1", "1", "1"], new[] { 3, 6, 10, 12 }.Select(i => Cells(speed, site.Url)[i]));
+        Assert.Equal(["1", "1", "0", "0"], new[] { 3, 6, 10, 12 }.Select(i => Cells(speed, site.Url + "a.html")[i]));
+        // Both are stored with their address and figures.
+        var stored = Controller.Spider.Db.PageSpeedInsights.DbConn.Table<TarantulaDb.PageSpeedInsightsManager.PageSpeedInsights>().ToList();
+        Assert.Equal([site.Url, site.Url + "a.html"], stored.Select(p => p.Url).Order());
+        Assert.All(stored, p => Assert.NotNull(p.TotalRequests));
+    }
+
+    [Fact]
+    public async Task GetPageSpeedFetchesTheDataOfOneRow()
+    {
+        using var site = Site();
+        using var ctx = TestApp.NewContext();
+        // With no key every request is refused, so the rows come without figures.
+        var speed = await CrawlIntoSpeed(ctx, site, "");
+        Assert.Equal("", Cells(speed, site.Url)[3]);
+        Globals.ApiSettings.PageSpeedAPiKey = "test-key";
+        Globals.ApiSettings.IsGetPageSpeedDataForAll = false;
+
+        GetPageSpeed(speed, site.Url);
+
+        Assert.True(Toasted(ctx, "getting-page-speed-data", "success"));
+        speed.WaitForAssertion(() => Assert.Equal("3", Cells(speed, site.Url)[3]), TimeSpan.FromSeconds(20));
+        Assert.Equal(3, speed.FindAll("#speedSection tbody tr").Count);
+    }
+
+    [Fact]
+    public async Task GetPageSpeedWithPageSpeedDataOffGivesTheWarning()
+    {
+        using var site = Site();
+        using var ctx = TestApp.NewContext();
+        var speed = await CrawlIntoSpeed(ctx, site, "");
+        Globals.ApiSettings.IsGetPageSpeedData = false;
+
+        GetPageSpeed(speed, site.Url);
+
+        Assert.True(Toasted(ctx, "enable-pagespeedapi", "warning"));
+        Assert.Equal(2, Controller.Spider.PageSpeedInsight.TotalLinksCountPageInsight);
+    }
+
+    [Fact]
+    public async Task ExportWritesEveryRow()
+    {
+        using var site = Site();
+        using var ctx = TestApp.NewContext();
+        var speed = await CrawlIntoSpeed(ctx, site, "test-key");
+
+        await speed.Find("button.btn-outline-primary").ClickAsync(new());
+
+        var fileName = (string)ctx.JSInterop.Invocations.Single(i => i.Identifier == "downloadFile").Arguments[0];
+        var lines = File.ReadAllLines(Path.Combine(Environment.GetEnvironmentVariable("TARANTULA_DOWNLOADS"), fileName));
+        Assert.Equal(3, lines.Length);
+        Assert.Equal("3", lines.Single(l => l.StartsWith(site.Url + ",")).Split(',')[3]);
+    }
+
+    [Fact]
+    public async Task SearchKeepsTheMatchingRows()
+    {
+        using var site = Site();
+        using var ctx = TestApp.NewContext();
+        var speed = await CrawlIntoSpeed(ctx, site, "test-key");
+
+        speed.Find("input.search-input").Change("a.html");
+        speed.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("speed.header-btn-search"))).Click();
+
+        Assert.Equal(site.Url + "a.html", speed.Find("#speedSection tbody tr").Children[0].TextContent);
+        Assert.Single(speed.FindAll("#speedSection tbody tr"));
+    }
+
+    [Fact]
+    public async Task AdvancedSearchKeepsTheRowsMatchingACondition()
+    {
+        using var site = Site();
+        using var ctx = TestApp.NewContext();
+        var speed = await CrawlIntoSpeed(ctx, site, "test-key");
+
+        speed.FindAll("#advancetablesearch select")[0].Change("TotalRequests");
+        speed.FindAll("#advancetablesearch select")[1].Change("GreaterThan");
+        speed.Find("#advancetablesearch input").Change("1");
+        speed.Find("#advancetablesearch .modal-footer .btn-primary").Click();
+
+        Assert.Equal(site.Url, speed.Find("#speedSection tbody tr").Children[0].TextContent);
+        Assert.Single(speed.FindAll("#speedSection tbody tr"));
+        Assert.Equal("[TotalRequests] GreaterThan '1'", speed.Find("input.search-input").GetAttribute("value"));
+    }
+}
