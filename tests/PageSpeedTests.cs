@@ -14,7 +14,8 @@ namespace Tarantula.Tests;
 /// </summary>
 public class PageSpeedTests : IAsyncLifetime
 {
-    private static readonly string[] Keys = ["PageSpeedAPiKey", "IsGetPageSpeedData", "IsGetPageSpeedDataForAll"];
+    /// <summary>The settings the tests change, with the defaults Globals.GetCrawlSettings reads them with.</summary>
+    private static readonly Dictionary<string, string> Defaults = new() { ["PageSpeedAPiKey"] = "", ["IsGetPageSpeedData"] = "false", ["IsGetPageSpeedDataForAll"] = "false" };
     private readonly string _before = Environment.GetEnvironmentVariable("TARANTULA_SERVICES");
     private readonly Dictionary<string, string> _settings = new();
     private WebApplication _standIn;
@@ -25,14 +26,15 @@ public class PageSpeedTests : IAsyncLifetime
         await _standIn.StartAsync();
         Environment.SetEnvironmentVariable("TARANTULA_SERVICES", _standIn.Urls.First());
         new ServiceCollection().AddTarantula();
-        foreach (var key in Keys)
-            _settings[key] = Globals.Settings.Get(key, "").Value;
+        foreach (var (key, value) in Defaults)
+            _settings[key] = Globals.Settings.Get(key, value).Value;
     }
 
     public async Task DisposeAsync()
     {
         foreach (var (key, value) in _settings)
             Globals.Settings.Update(key, value);
+        Globals.GetCrawlSettings();
         Environment.SetEnvironmentVariable("TARANTULA_SERVICES", _before);
         new ServiceCollection().AddTarantula();
         await _standIn.DisposeAsync();
@@ -63,17 +65,20 @@ public class PageSpeedTests : IAsyncLifetime
         ctx.Render<Header>();
         var speed = ctx.Render<Speed>();
         await TestApp.Crawl(site.Url);
-        speed.WaitForAssertion(() => Assert.Equal([site.Url, site.Url + "a.html"], speed.FindAll("#speedSection tbody tr").Select(r => r.Children[0].TextContent).Order()), TimeSpan.FromSeconds(20));
+        speed.WaitForAssertion(() => Assert.Equal([site.Url, site.Url + "a.html"], Urls(speed).Order()), TimeSpan.FromSeconds(20));
         return speed;
     }
+
+    private static IEnumerable<string> Urls(IRenderedComponent<Speed> speed) =>
+        speed.FindAll("#speedSection tbody tr").Select(r => r.Children[0].TextContent);
 
     private static string[] Cells(IRenderedComponent<Speed> speed, string url) =>
         speed.FindAll("#speedSection tbody tr").Last(r => r.Children[0].TextContent == url).Children.Select(c => c.TextContent).ToArray();
 
-    private static void GetPageSpeed(IRenderedComponent<Speed> speed, string url)
+    private static async Task GetPageSpeed(IRenderedComponent<Speed> speed, string url)
     {
-        speed.FindAll("#speedSection tbody tr").First(r => r.Children[0].TextContent == url).ContextMenu();
-        speed.Find("#contextMenu a").Click();
+        await speed.InvokeAsync(() => speed.FindAll("#speedSection tbody tr").First(r => r.Children[0].TextContent == url).ContextMenu());
+        await speed.InvokeAsync(() => speed.Find("#contextMenu a").Click());
     }
 
     private static bool Toasted(BunitContext ctx, string key, string type) =>
@@ -107,7 +112,7 @@ public class PageSpeedTests : IAsyncLifetime
         Globals.ApiSettings.PageSpeedAPiKey = "test-key";
         Globals.ApiSettings.IsGetPageSpeedDataForAll = false;
 
-        GetPageSpeed(speed, site.Url);
+        await GetPageSpeed(speed, site.Url);
 
         Assert.True(Toasted(ctx, "getting-page-speed-data", "success"));
         speed.WaitForAssertion(() => Assert.Equal("3", Cells(speed, site.Url)[3]), TimeSpan.FromSeconds(20));
@@ -122,7 +127,7 @@ public class PageSpeedTests : IAsyncLifetime
         var speed = await CrawlIntoSpeed(ctx, site, "");
         Globals.ApiSettings.IsGetPageSpeedData = false;
 
-        GetPageSpeed(speed, site.Url);
+        await GetPageSpeed(speed, site.Url);
 
         Assert.True(Toasted(ctx, "enable-pagespeedapi", "warning"));
         Assert.Equal(2, Controller.Spider.PageSpeedInsight.TotalLinksCountPageInsight);
@@ -135,7 +140,7 @@ public class PageSpeedTests : IAsyncLifetime
         using var ctx = TestApp.NewContext();
         var speed = await CrawlIntoSpeed(ctx, site, "test-key");
 
-        await speed.Find("button.btn-outline-primary").ClickAsync(new());
+        await speed.InvokeAsync(() => speed.Find("button.btn-outline-primary").ClickAsync(new()));
 
         var fileName = (string)ctx.JSInterop.Invocations.Single(i => i.Identifier == "downloadFile").Arguments[0];
         var lines = File.ReadAllLines(Path.Combine(Environment.GetEnvironmentVariable("TARANTULA_DOWNLOADS"), fileName));
@@ -150,11 +155,10 @@ public class PageSpeedTests : IAsyncLifetime
         using var ctx = TestApp.NewContext();
         var speed = await CrawlIntoSpeed(ctx, site, "test-key");
 
-        speed.Find("input.search-input").Change("a.html");
-        speed.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("speed.header-btn-search"))).Click();
+        await speed.InvokeAsync(() => speed.Find("input.search-input").Change("a.html"));
+        await speed.InvokeAsync(() => speed.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("speed.header-btn-search"))).Click());
 
-        Assert.Equal(site.Url + "a.html", speed.Find("#speedSection tbody tr").Children[0].TextContent);
-        Assert.Single(speed.FindAll("#speedSection tbody tr"));
+        speed.WaitForAssertion(() => Assert.Equal([site.Url + "a.html"], Urls(speed)));
     }
 
     [Fact]
@@ -164,13 +168,12 @@ public class PageSpeedTests : IAsyncLifetime
         using var ctx = TestApp.NewContext();
         var speed = await CrawlIntoSpeed(ctx, site, "test-key");
 
-        speed.FindAll("#advancetablesearch select")[0].Change("TotalRequests");
-        speed.FindAll("#advancetablesearch select")[1].Change("GreaterThan");
-        speed.Find("#advancetablesearch input").Change("1");
-        speed.Find("#advancetablesearch .modal-footer .btn-primary").Click();
+        await speed.InvokeAsync(() => speed.FindAll("#advancetablesearch select")[0].Change("TotalRequests"));
+        await speed.InvokeAsync(() => speed.FindAll("#advancetablesearch select")[1].Change("GreaterThan"));
+        await speed.InvokeAsync(() => speed.Find("#advancetablesearch input").Change("1"));
+        await speed.InvokeAsync(() => speed.Find("#advancetablesearch .modal-footer .btn-primary").Click());
 
-        Assert.Equal(site.Url, speed.Find("#speedSection tbody tr").Children[0].TextContent);
-        Assert.Single(speed.FindAll("#speedSection tbody tr"));
+        speed.WaitForAssertion(() => Assert.Equal([site.Url], Urls(speed)));
         Assert.Equal("[TotalRequests] GreaterThan '1'", speed.Find("input.search-input").GetAttribute("value"));
     }
 }
