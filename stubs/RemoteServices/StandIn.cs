@@ -20,12 +20,12 @@ public static class StandIn
         builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://127.0.0.1:5090");
         builder.Services.AddSingleton<Credits>();
         builder.Services.AddSingleton(new CssValidator(folder));
-        builder.Services.AddSingleton<PageSpeed>();
+        builder.Services.AddSingleton<SpeedAudit>();
 
         var app = builder.Build();
         Licence.Map(app);
         app.Services.GetRequiredService<Credits>().Map(app);
-        app.Services.GetRequiredService<PageSpeed>().Map(app);
+        app.Services.GetRequiredService<SpeedAudit>().Map(app);
         app.MapGet("/appcasts/tarantula.json", () => Results.File(Path.Combine(folder, "appcasts", "tarantula.json"), "application/json"));
         app.MapGet("/nu/", async (string doc, CssValidator validator) => Results.Text(await validator.Check(doc), "text/plain; charset=utf-8"));
         return app;

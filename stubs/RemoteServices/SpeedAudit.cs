@@ -10,7 +10,7 @@ using HtmlAgilityPack;
 
 namespace RemoteServices;
 
-public class PageSpeed
+public class SpeedAudit
 {
     /// <summary>Fetches in one field-data round; the p75 is taken over them.</summary>
     private const int Samples = 5;
