@@ -226,9 +226,9 @@ public class UpperRightTests
         var (ctx, cut) = Open("Issues");
         using var _ = ctx;
 
-        foreach (var (type, section) in new[] { ("Contains Pagination", "pagination"), ("Canonical Missing", "canonicals"), ("HTTP URLs", "security"), ("Page Title Below 30 Characters", "titles") })
+        foreach (var (type, section) in new[] { ("pagination-contains-pagination", "pagination"), ("canonicals-missing", "canonicals"), ("http", "security"), ("titles-below-30-characters", "titles") })
         {
-            IssueRow(cut, type).Click();
+            IssueRow(cut, Globals.Belrolia.Term("issues-UR." + type)).Click();
             Assert.Equal(section, PickedRow(cut).SelectSectionType);
         }
     }

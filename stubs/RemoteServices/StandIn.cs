@@ -1,6 +1,6 @@
 // Stand-in for the remote services the program calls and that cannot be reached from here: the
 // licence and free-licence servers, the credits server, the update server, the CSS validator, and
-// the page-speed audit and field-data services.
+// the page-speed audit and field-data services, and the chat-completions service.
 // Each is served on the path the program calls, so one base address (the TARANTULA_SERVICES
 // environment variable of the program) points them all here. Listens on 127.0.0.1:5090 unless
 // --urls says otherwise.

@@ -158,7 +158,7 @@ namespace Tarantula_MAUI.Views.UpperRight
                 // This label uses a hyphen, not a colon, so it only matches if the whole key
                 // arrives in that form. Joining "url" and "repetitivepath" with a colon does not
                 // reach it.
-                case "url-repetitivepath":
+                case "url:repetitivepath":
                     return Term("issuedesc.url-repetitivepath") ?? "";
                 case "url:parameters":
                     return Term("issuedesc.url:parameters") ?? "";
@@ -296,7 +296,7 @@ namespace Tarantula_MAUI.Views.UpperRight
 
                 // The capital "O" in "noindexOnly" is part of both the label and the key. A
                 // lowercase filter value does not match this case.
-                case "javascript:noindexOnly":
+                case "javascript:noindexonly":
                     return Term("issuedesc.javascript:noindexOnly") ?? "";
                 case "javascript:nofollowonly":
                     return Term("issuedesc.javascript:nofollowonly") ?? "";
@@ -389,7 +389,7 @@ namespace Tarantula_MAUI.Views.UpperRight
                     return Term("issuehowtofix.url:space") ?? "";
                 case "url:slashes":
                     return Term("issuehowtofix.url:slashes") ?? "";
-                case "url-repetitivepath":
+                case "url:repetitivepath":
                     return Term("issuehowtofix.url-repetitivepath") ?? "";
                 case "url:parameters":
                     return Term("issuehowtofix.url:parameters") ?? "";
@@ -539,7 +539,7 @@ namespace Tarantula_MAUI.Views.UpperRight
 
 
                 // JavaScript
-                case "javascript:noindexOnly":
+                case "javascript:noindexonly":
                     return Term("issuehowtofix.javascript:noindexOnly") ?? "";
                 case "javascript:nofollowonly":
                     return Term("issuehowtofix.javascript:nofollowonly") ?? "";
