@@ -37,6 +37,16 @@ public class ReportTests
         return site;
     }
 
+    /// <summary>Crawls the site, opens the sitemap view on its sitemap and presses Validate.</summary>
+    private static async Task<IRenderedComponent<SitemapView>> ValidateSitemap(TestSite site, BunitContext ctx)
+    {
+        await TestApp.Crawl(site.Url);
+        var view = ctx.Render<SitemapView>();
+        view.WaitForAssertion(() => Assert.Contains("<textarea", view.Markup));
+        view.FindAll("button")[2].Click();
+        return view;
+    }
+
     /// <summary>The program's context with the refresh timer the header creates at start.</summary>
     private static BunitContext NewContext()
     {
@@ -128,12 +138,9 @@ public class ReportTests
     public async Task ValidatingASitemapShowsThePageTheCrawlLacks()
     {
         using var site = SitemapSite();
-        await TestApp.Crawl(site.Url);
         using var ctx = NewContext();
-        var view = ctx.Render<SitemapView>();
-        view.WaitForAssertion(() => Assert.Contains("<textarea", view.Markup));
 
-        view.FindAll("button")[2].Click();
+        var view = await ValidateSitemap(site, ctx);
 
         view.WaitForAssertion(() => Assert.Contains(Globals.Belrolia.Term("sitemap.popup1-text-foundurl"), view.Markup));
         Assert.Contains(Globals.Belrolia.Term("sitemap.popup1-text-thereare") + "1" + Globals.Belrolia.Term("sitemap.popup1-text-urlsinsitemap"), view.Find(".modal-body label").TextContent);
@@ -204,11 +211,8 @@ public class ReportTests
     public async Task CrawlChoiceCrawlsThePageOnlyTheSitemapLists()
     {
         using var site = SitemapSite();
-        await TestApp.Crawl(site.Url);
         using var ctx = NewContext();
-        var view = ctx.Render<SitemapView>();
-        view.WaitForAssertion(() => Assert.Contains("<textarea", view.Markup));
-        view.FindAll("button")[2].Click();
+        var view = await ValidateSitemap(site, ctx);
         view.WaitForAssertion(() => Assert.NotEmpty(view.FindAll(".modal")));
 
         view.Find(".modal-footer .btn-secondary").Click();
@@ -222,11 +226,8 @@ public class ReportTests
     public async Task DiscardChoiceClosesThePopup()
     {
         using var site = SitemapSite();
-        await TestApp.Crawl(site.Url);
         using var ctx = NewContext();
-        var view = ctx.Render<SitemapView>();
-        view.WaitForAssertion(() => Assert.Contains("<textarea", view.Markup));
-        view.FindAll("button")[2].Click();
+        var view = await ValidateSitemap(site, ctx);
         view.WaitForAssertion(() => Assert.NotEmpty(view.FindAll(".modal")));
 
         view.Find(".modal-footer .btn-primary").Click();
