@@ -93,5 +93,19 @@ public class StartTests
         foreach (var key in new[] { "Control", "Shift", "I" })
             wrapper.KeyDown(key);
         Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "simulateAnchorClick" && (string)i.Arguments[0] == "internal");
+
+        // A layout chord, then Escape, removes the size class the chord added.
+        foreach (var (chord, id, size) in new[] { ("U+R", "containerRight", "divstyleforkeyWidth"), ("B+L", "containerLeftbottom", "divstyleforkeyHeight") })
+        {
+            int Removed() => ctx.JSInterop.Invocations["removeClassFromElement"].Count(i => (string)i.Arguments[0] == id && (string)i.Arguments[1] == size);
+            wrapper.KeyUp("Escape");
+            foreach (var key in new[] { "Control", "Shift" }.Concat(chord.Split('+')))
+                wrapper.KeyDown(key);
+            Assert.Contains(ctx.JSInterop.Invocations["addClassToElement"], i => (string)i.Arguments[0] == id && (string)i.Arguments[1] == size);
+            var before = Removed();
+            wrapper.KeyUp("Control");
+            wrapper.KeyDown("Escape");
+            Assert.Equal(before + 1, Removed());
+        }
     }
 }

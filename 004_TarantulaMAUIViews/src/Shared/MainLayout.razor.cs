@@ -193,15 +193,12 @@ public class MainLayout : LayoutComponentBase
                 // are new classes added. Skipping the reset would leave classes from an earlier
                 // layout stacked with the new ones.
                 case "CONTROL+SHIFT+U+L":
-                    // The size class removed depends on the panel. containerRight has only the
-                    // height class removed here, so a width class added by U+R or B+R stays on it
-                    // after this reset.
                     await InvokeService.RemoveClassFromElement("containerLeft", "divstyleforkeyWidth");
                     await InvokeService.RemoveClassFromElement("containerTop", "divstyleforkeyHeight");
-                    await InvokeService.RemoveClassFromElement("containerLeftbottom", "divstyleforkeyWidth");
+                    await InvokeService.RemoveClassFromElement("containerLeftbottom", "divstyleforkeyHeight");
                     await InvokeService.RemoveClassFromElement("containerTopBottom", "divstyleforkeyHeight");
                     await InvokeService.RemoveClassFromElement("containerBottom", "divstyleforkeyHeight");
-                    await InvokeService.RemoveClassFromElement("containerRight", "divstyleforkeyHeight");
+                    await InvokeService.RemoveClassFromElement("containerRight", "divstyleforkeyWidth");
 
                     await InvokeService.RemoveClassFromElement("containerLeft", "nondisplaycard");
                     await InvokeService.RemoveClassFromElement("containerTop", "nondisplaycard");
@@ -222,10 +219,10 @@ public class MainLayout : LayoutComponentBase
                 case "CONTROL+SHIFT+U+R":
                     await InvokeService.RemoveClassFromElement("containerLeft", "divstyleforkeyWidth");
                     await InvokeService.RemoveClassFromElement("containerTop", "divstyleforkeyHeight");
-                    await InvokeService.RemoveClassFromElement("containerLeftbottom", "divstyleforkeyWidth");
+                    await InvokeService.RemoveClassFromElement("containerLeftbottom", "divstyleforkeyHeight");
                     await InvokeService.RemoveClassFromElement("containerTopBottom", "divstyleforkeyHeight");
                     await InvokeService.RemoveClassFromElement("containerBottom", "divstyleforkeyHeight");
-                    await InvokeService.RemoveClassFromElement("containerRight", "divstyleforkeyHeight");
+                    await InvokeService.RemoveClassFromElement("containerRight", "divstyleforkeyWidth");
 
                     await InvokeService.RemoveClassFromElement("containerLeft", "nondisplaycard");
                     await InvokeService.RemoveClassFromElement("containerTop", "nondisplaycard");
@@ -247,10 +244,10 @@ public class MainLayout : LayoutComponentBase
 
                     await InvokeService.RemoveClassFromElement("containerLeft", "divstyleforkeyWidth");
                     await InvokeService.RemoveClassFromElement("containerTop", "divstyleforkeyHeight");
-                    await InvokeService.RemoveClassFromElement("containerLeftbottom", "divstyleforkeyWidth");
+                    await InvokeService.RemoveClassFromElement("containerLeftbottom", "divstyleforkeyHeight");
                     await InvokeService.RemoveClassFromElement("containerTopBottom", "divstyleforkeyHeight");
                     await InvokeService.RemoveClassFromElement("containerBottom", "divstyleforkeyHeight");
-                    await InvokeService.RemoveClassFromElement("containerRight", "divstyleforkeyHeight");
+                    await InvokeService.RemoveClassFromElement("containerRight", "divstyleforkeyWidth");
 
                     await InvokeService.RemoveClassFromElement("containerLeft", "nondisplaycard");
                     await InvokeService.RemoveClassFromElement("containerTop", "nondisplaycard");
@@ -272,10 +269,10 @@ public class MainLayout : LayoutComponentBase
                 case "CONTROL+SHIFT+B+R":
                     await InvokeService.RemoveClassFromElement("containerLeft", "divstyleforkeyWidth");
                     await InvokeService.RemoveClassFromElement("containerTop", "divstyleforkeyHeight");
-                    await InvokeService.RemoveClassFromElement("containerLeftbottom", "divstyleforkeyWidth");
+                    await InvokeService.RemoveClassFromElement("containerLeftbottom", "divstyleforkeyHeight");
                     await InvokeService.RemoveClassFromElement("containerTopBottom", "divstyleforkeyHeight");
                     await InvokeService.RemoveClassFromElement("containerBottom", "divstyleforkeyHeight");
-                    await InvokeService.RemoveClassFromElement("containerRight", "divstyleforkeyHeight");
+                    await InvokeService.RemoveClassFromElement("containerRight", "divstyleforkeyWidth");
 
                     await InvokeService.RemoveClassFromElement("containerLeft", "nondisplaycard");
                     await InvokeService.RemoveClassFromElement("containerTop", "nondisplaycard");
@@ -315,10 +312,10 @@ public class MainLayout : LayoutComponentBase
                 case "ESCAPE":
                     await InvokeService.RemoveClassFromElement("containerLeft", "divstyleforkeyWidth");
                     await InvokeService.RemoveClassFromElement("containerTop", "divstyleforkeyHeight");
-                    await InvokeService.RemoveClassFromElement("containerLeftbottom", "divstyleforkeyWidth");
+                    await InvokeService.RemoveClassFromElement("containerLeftbottom", "divstyleforkeyHeight");
                     await InvokeService.RemoveClassFromElement("containerTopBottom", "divstyleforkeyHeight");
                     await InvokeService.RemoveClassFromElement("containerBottom", "divstyleforkeyHeight");
-                    await InvokeService.RemoveClassFromElement("containerRight", "divstyleforkeyHeight");
+                    await InvokeService.RemoveClassFromElement("containerRight", "divstyleforkeyWidth");
 
                     await InvokeService.RemoveClassFromElement("containerLeft", "nondisplaycard");
                     await InvokeService.RemoveClassFromElement("containerTop", "nondisplaycard");
