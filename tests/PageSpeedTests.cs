@@ -99,6 +99,8 @@ public class PageSpeedTests : IAsyncLifetime
         var stored = Controller.Spider.Db.PageSpeedInsights.DbConn.Table<TarantulaDb.PageSpeedInsightsManager.PageSpeedInsights>().ToList();
         Assert.Equal([site.Url, site.Url + "a.html"], stored.Select(p => p.Url).Order());
         Assert.All(stored, p => Assert.NotNull(p.TotalRequests));
+        // The size savings (bytes, under 1 KB here) are shown in KB with their decimals.
+        Assert.Equal(string.Format("{0:F2} KB", stored.Single(p => p.Url == site.Url).TotalSizeSavings / 1024.0), Cells(speed, site.Url)[1]);
     }
 
     [Fact]

@@ -15,14 +15,15 @@ public class ReportTests
 {
     private static readonly string Downloads = Directory.CreateDirectory(Environment.GetEnvironmentVariable("TARANTULA_DOWNLOADS")!).FullName;
 
-    /// <summary>Home links two pages sharing a title and description, one page without a description and a dead external link.</summary>
+    /// <summary>Home (a canonical link, an image with alt text and one without) links two pages sharing a title and description, one page without a description and a dead external link.</summary>
     private static TestSite SmallSite()
     {
         var site = new TestSite();
-        site.Add("/", $"<html><head><title>Home</title><meta name=\"description\" content=\"Home page\"></head><body><a href=\"{site.Url}a.html\">A</a> <a href=\"{site.Url}b.html\">B</a> <a href=\"{site.Url}c.html\">C</a> <a href=\"http://127.0.0.1:9/gone.html\">Gone</a></body></html>")
+        site.Add("/", $"<html><head><title>Home</title><meta name=\"description\" content=\"Home page\"><link rel=\"canonical\" href=\"{site.Url}\"></head><body><img src=\"{site.Url}a.png\" alt=\"A\"><img src=\"{site.Url}a.png\"><a href=\"{site.Url}a.html\">A</a> <a href=\"{site.Url}b.html\">B</a> <a href=\"{site.Url}c.html\">C</a> <a href=\"http://127.0.0.1:9/gone.html\">Gone</a></body></html>")
             .Add("/a.html", "<html><head><title>Same</title><meta name=\"description\" content=\"Same text\"></head><body>A</body></html>")
             .Add("/b.html", "<html><head><title>Same</title><meta name=\"description\" content=\"Same text\"></head><body>B</body></html>")
-            .Add("/c.html", "<html><head><title>C</title></head><body>C</body></html>");
+            .Add("/c.html", "<html><head><title>C</title></head><body>C</body></html>")
+            .Add("/a.png", "png", "image/png");
         return site;
     }
 
@@ -181,7 +182,7 @@ public class ReportTests
     // Rules
 
     [Fact]
-    public async Task ReportCountsDuplicatesMissingDescriptionsAndDofollowLinks()
+    public async Task ReportCountsDuplicatesMissingDescriptionsDofollowLinksCanonicalsAndEmptyAlts()
     {
         using var site = SmallSite();
         using var ctx = NewContext();
@@ -194,6 +195,7 @@ public class ReportTests
         Assert.Equal((2, 2), (report.DuplicateTitles, report.DuplicateMetaDescriptions));
         Assert.Equal(1, report.EmptyMetaDescription);
         Assert.Equal(1, report.DofollowExternalLinks);
+        Assert.Equal((1, 1), (report.NumberOfPageWithRelCanonical, report.EmptyAltText));
     }
 
     [Fact]

@@ -205,11 +205,11 @@ namespace Spider
             NumberOfPageWith301Icon = NumberOfPageWith301 > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //NumberOfPagesWithMetaRefresh
-            NumberOfPageWithMetaRefresh = Links.Where(x => x.Html.Contains("meta http-equiv=\"refresh\"")).Count();
+            NumberOfPageWithMetaRefresh = PageInfos.Values.Where(x => x.Page.Html.Contains("meta http-equiv=\"refresh\"")).Count();
             NumberOfPageWithMetaRefreshIcon = NumberOfPageWithMetaRefresh > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //NumberOfPagesWithRelCanonical
-            NumberOfPageWithRelCanonical = Links.Where(x => x.Html.Contains("rel=\"canonical\"")).Count();
+            NumberOfPageWithRelCanonical = PageInfos.Values.Where(x => x.Page.Html.Contains("rel=\"canonical\"")).Count();
             NumberOfPageWithRelCanonicalIcon = NumberOfPageWithRelCanonical > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //NumberOf4xxPageStatusCodeLinks
@@ -272,11 +272,11 @@ namespace Spider
             TooLongMetaDescriptionIcon = TooLongMetaDescription > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //PagesWithFrames
-            PagesWithFrames = Links.Where(x => x.Html.Contains("iframe")).Count();
+            PagesWithFrames = PageInfos.Values.Where(x => x.Page.Html.Contains("iframe")).Count();
             PagesWithFramesIcon = PagesWithFrames > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //EmptyAltText
-            EmptyAltText = Links.Where(x => x.Resource == Resource.Image && string.IsNullOrEmpty(x.Anchor)).Count();
+            EmptyAltText = PageInfos.Values.SelectMany(x => x.Images).Count(x => x.pageImage.AltText);
             EmptyAltTextIcon = EmptyAltText > 0 ? "assets/remove.png" : "assets/accept.png";
 
             PagesCanonicalRow = GetPagesCanonicalRow();
@@ -491,7 +491,7 @@ namespace Spider
             var iterationCount = 0;
             // The same substring filter as NumberOfPageWithRelCanonical, limited to ten rows. Both
             // columns show the page's own URL.
-            var canonicalRowsResults = Links.Where(x => x.Html.Contains("rel=\"canonical\"")).ToList();
+            var canonicalRowsResults = PageInfos.Where(x => x.Value.Page.Html.Contains("rel=\"canonical\"")).Select(x => x.Key).ToList();
             foreach (var item in canonicalRowsResults)
             {
                 Uri uri = new Uri(item.Url);
