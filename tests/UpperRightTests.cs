@@ -41,6 +41,8 @@ public class UpperRightTests
     private static IElement[] OverviewRows(IRenderedComponent<Dashboard> cut, string title) =>
         cut.FindAll("#UR-Overview th").First(th => th.TextContent.Trim() == "◢ " + title).Closest("tbody").NextElementSibling.QuerySelectorAll("tr").ToArray();
 
+    private static string OverviewCount(IRenderedComponent<Dashboard> cut, string title, string type) => Cells(OverviewRows(cut, title).Single(r => Cells(r)[0] == type))[1];
+
     private static IElement IssueRow(IRenderedComponent<Dashboard> cut, string type) => cut.FindAll("#UR-Issues tbody tr").First(r => Cells(r)[0] == type);
 
     private static async Task<string[]> Export(IRenderedComponent<Dashboard> cut, string prefix)
@@ -231,5 +233,22 @@ public class UpperRightTests
             IssueRow(cut, Globals.Belrolia.Term("issues-UR." + type)).Click();
             Assert.Equal(section, PickedRow(cut).SelectSectionType);
         }
+    }
+
+    // Overview and Issues rows: the URL group, same as H1, picked rows filtering the section.
+
+    [Fact]
+    public async Task UrlGroupCountsTheSitesUrlsAndSameAsH1APageWhoseTitleIsItsH1()
+    {
+        using var site = NewSite();
+        await TestApp.Crawl(site.Url);
+        var (ctx, cut) = Open("Overview");
+        using var _ = ctx;
+
+        Assert.Equal("8", OverviewCount(cut, "URL", "All"));
+        // Only Home's title equals its h1.
+        Assert.Equal("1", OverviewCount(cut, "Page Titles", "Same as H1"));
+        cut.Find("#exampleFormControlSelect1").Change("Issues");
+        Assert.Equal("1", Cells(IssueRow(cut, "Page Titles: Same as H1"))[3]);
     }
 }

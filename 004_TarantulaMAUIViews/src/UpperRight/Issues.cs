@@ -1039,12 +1039,12 @@ namespace Tarantula_MAUI.Views.UpperRight
                             }
                         }
 
-                        // The first title is compared against the Item1 headings of every page,
+                        // The first title is compared against the Item2 heading texts of every page,
                         // not just this one. The break stops once a match is found, so each page
                         // adds at most 1.
                         foreach (List<(string, string)> headings in Controller.Spider.PageHeadings.Values)
                         {
-                            if (headings != null && headings.Select(item => item.Item1).Contains(firstTitle))
+                            if (headings != null && headings.Select(item => item.Item2).Contains(firstTitle))
                             {
                                 titlesSameAsH1Count = titlesSameAsH1Count + 1;
                                 break;

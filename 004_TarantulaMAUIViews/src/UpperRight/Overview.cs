@@ -736,45 +736,45 @@ public partial class Overview : BaseComponent
                     ResponseCodeExternalRedirectionmetarefresh++;
                 }
 
-                // The URL group only counts links whose Url contains the text of
-                // Controller.Spider.Filename. The match is an ordinal, case-sensitive substring
+                // The URL group only counts links whose Url contains the crawled site's domain
+                // (StartUrl.Domain). The match is an ordinal, case-sensitive substring
                 // test. A null Url would throw here, because Contains is called on it directly.
-                if (link.Url.Contains(Controller.Spider.Filename.ToString()))
+                if (link.Url.Contains(Controller.Spider.StartUrl.Domain))
                 {
                     URLAll++;
 
                 }
-                if (link.Url.Contains(Controller.Spider.Filename.ToString()) && (bool)link.HasNonAscii)
+                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && (bool)link.HasNonAscii)
                 {
                     URLNonascii++;
                 }
-                if (link.Url.Contains(Controller.Spider.Filename.ToString()) && (bool)link.HasUnderscore)
+                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && (bool)link.HasUnderscore)
                 {
                     URLUnderscores++;
                 }
-                if (link.Url.Contains(Controller.Spider.Filename.ToString()) && (bool)link.HasUppercase)
+                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && (bool)link.HasUppercase)
                 {
                     URLUppercase++;
                 }
-                if (link.Url.Contains(Controller.Spider.Filename.ToString()) && link.HasDoubleSlash)
+                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && link.HasDoubleSlash)
                 {
                     URLSlashes++;
                 }
-                if (link.Url.Contains(Controller.Spider.Filename.ToString()) && (bool)link.HasSpace)
+                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && (bool)link.HasSpace)
                 {
                     URLSpace++;
                 }
-                if (link.Url.Contains(Controller.Spider.Filename.ToString()) && (bool)link.HasParameters)
+                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && (bool)link.HasParameters)
                 {
                     URLParameters++;
                 }
-                if (link.Url.Contains(Controller.Spider.Filename.ToString()) && link.RepetitivePath)
+                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && link.RepetitivePath)
                 {
                     URLrepetitivePath++;
                 }
                 // The length limit is strict. A URL of exactly 115 characters is not counted; one
                 // of 116 is.
-                if (link.Url.Contains(Controller.Spider.Filename.ToString()))
+                if (link.Url.Contains(Controller.Spider.StartUrl.Domain))
                 {
                     if (link.Url?.Length > 115)
                     {
@@ -1020,12 +1020,12 @@ public partial class Overview : BaseComponent
 
 
                     }
-                    // Compares the page's first title against the heading text (Item1) of every
+                    // Compares the page's first title against the heading text (Item2) of every
                     // page's heading list, not only this page's. The break stops after the first
                     // match, so a page adds at most one.
                     foreach (var innerList in Controller.Spider.PageHeadings.Values)
                     {
-                        if (innerList != null && innerList.Select(item => item.Item1).Contains(firstValue))
+                        if (innerList != null && innerList.Select(item => item.Item2).Contains(firstValue))
                         {
                             PageTitleSameAsH1++;
                             break;
