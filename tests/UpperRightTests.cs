@@ -26,11 +26,11 @@ public class UpperRightTests
             .Add("/img/logo.png", "PNG", "image/png");
     }
 
-    private static (BunitContext, IRenderedComponent<Dashboard>) Open(string option)
+    private static (BunitContext, IRenderedComponent<Dashboard>) Open(string option, string section = null)
     {
         var ctx = TestApp.NewContext();
         Globals.TimerStateChange ??= new System.Timers.Timer(300);
-        var cut = ctx.Render<Dashboard>();
+        var cut = ctx.Render<Dashboard>(p => p.Add(x => x.Type, section));
         cut.Find("#exampleFormControlSelect1").Change(option);
         return (ctx, cut);
     }
@@ -42,6 +42,9 @@ public class UpperRightTests
         cut.FindAll("#UR-Overview th").First(th => th.TextContent.Trim() == "◢ " + title).Closest("tbody").NextElementSibling.QuerySelectorAll("tr").ToArray();
 
     private static string OverviewCount(IRenderedComponent<Dashboard> cut, string title, string type) => Cells(OverviewRows(cut, title).Single(r => Cells(r)[0] == type))[1];
+
+    /// <summary>The addresses the upper-left section table shows.</summary>
+    private static IEnumerable<string> SectionUrls(IRenderedComponent<Dashboard> cut, string tableId) => cut.FindAll($"#{tableId} tbody tr").Select(r => Cells(r)[1]);
 
     private static IElement IssueRow(IRenderedComponent<Dashboard> cut, string type) => cut.FindAll("#UR-Issues tbody tr").First(r => Cells(r)[0] == type);
 
@@ -250,5 +253,23 @@ public class UpperRightTests
         Assert.Equal("1", OverviewCount(cut, "Page Titles", "Same as H1"));
         cut.Find("#exampleFormControlSelect1").Change("Issues");
         Assert.Equal("1", Cells(IssueRow(cut, "Page Titles: Same as H1"))[3]);
+    }
+
+    [Fact]
+    public async Task PickedExternalResponseCodeAndIssueRowsFilterTheSection()
+    {
+        using var other = new TestSite().Add("/", "<html><body>Other</body></html>");
+        using var site = NewSite().Add("/a.html", $"<html><head><title>A page</title></head><body><h1>A</h1><h1>A2</h1><a href=\"{other.Url}\">O</a></body></html>");
+        await TestApp.Crawl(site.Url);
+        var (ctx, cut) = Open("Overview", "responsecode");
+        using var _ = ctx;
+
+        OverviewRows(cut, "Response Codes (External)").Single(r => Cells(r)[0] == "Success (2xx)").Click();
+        Assert.Equal(new[] { other.Url }, SectionUrls(cut, "responseCodeSection"));
+
+        var (ctx2, issues) = Open("Issues", "headings");
+        using var __ = ctx2;
+        IssueRow(issues, "H1: Multiple").Click();
+        Assert.Equal(new[] { site.Url + "a.html" }, SectionUrls(issues, "headingsSection"));
     }
 }

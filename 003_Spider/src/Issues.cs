@@ -1260,7 +1260,7 @@ public class Issues
     AddSections(MetaKeywordsMultiple, MultipleMetaKeyCount, Term("issues-UR.meta-keywords-multiple") ?? "", Category.Opportunity, Sections.MetaKeywords, Priority.Low);
     AddSections(HeadingsMissing, HeadingMissing, Term("issues-UR.headings-missing") ?? "", Category.Issues, Sections.Headings, Priority.High);
     AddSections(HeadingsOver70Characters, HeadingOver70CharactersCount, Term("issues-UR.headings-over-70-characters") ?? "", Category.Opportunity, Sections.Headings, Priority.Medium);
-    AddSections(HeadingsMultiple, HeadingMultipleCount, Term("issues-UR.headings-multiple") ?? "", Category.Opportunity, Sections.Headings, Priority.Low);
+    AddSections(HeadingsMultiple, HeadingMultipleCount, Term("issues-UR.headings-h1-multiple") ?? "", Category.Opportunity, Sections.Headings, Priority.Low);
     AddSections(Content, ContentEDCount, Term("issues-UR.content-exact-duplicates") ?? "", Category.Issues, Sections.ContentData, Priority.High);
     AddSections(ContentLow, ContentLowCount, Term("issues-UR.content-low-content-pages") ?? "", Category.Opportunity, Sections.ContentData, Priority.Medium);
     AddSections(ContentSoft, ContentSoftCount, Term("issues-UR.content-soft-404-pages") ?? "", Category.Opportunity, Sections.ContentData, Priority.Medium);

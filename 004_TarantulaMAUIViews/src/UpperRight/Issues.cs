@@ -1243,7 +1243,7 @@ namespace Tarantula_MAUI.Views.UpperRight
 
             AddSections(headingMissingDataReturn, headingMissingCount, Term("issues-UR.headings-missing") ?? "", Category.Issues, Sections.Headings, Priority.High);
             AddSections(headingMissing1AboveSubHeadingsReturn, headingOver70CharactersCount, Term("issues-UR.headings-over-70-characters") ?? "", Category.Opportunity, Sections.Headings, Priority.Medium);
-            AddSections(headingMultipleDataReturn, headingMultipleCount, Term("issues-UR.headings-multiple") ?? "", Category.Opportunity, Sections.Headings, Priority.Low);
+            AddSections(headingMultipleDataReturn, headingMultipleCount, Term("issues-UR.headings-h1-multiple") ?? "", Category.Opportunity, Sections.Headings, Priority.Low);
 
             AddSections(exactDuplicatesDataReturn, exactDuplicatesCount, Term("issues-UR.content-exact-duplicates") ?? "", Category.Issues, Sections.ContentData, Priority.High);
             AddSections(lowContentReturn, lowContentCount, Term("issues-UR.content-low-content-pages") ?? "", Category.Opportunity, Sections.ContentData, Priority.Medium);
