@@ -158,8 +158,12 @@ public class UpperRightTests
 
         var lines = await Export(cut, "overview");
 
-        var at = Array.IndexOf(lines, "Internal");
-        Assert.Equal(OverviewRows(cut, "Internal").Select(r => string.Join(",", Cells(r))), lines.Skip(at + 1).Take(8));
+        // Each block is headed by its own section title (Pagination's too, not "URL").
+        foreach (var title in new[] { "Internal", "Pagination" })
+        {
+            var rows = OverviewRows(cut, title);
+            Assert.Equal(rows.Select(r => string.Join(",", Cells(r))), lines.Skip(Array.IndexOf(lines, title) + 1).Take(rows.Length));
+        }
     }
 
     [Fact]

@@ -99,7 +99,7 @@ namespace Tarantula_MAUI.Views.UpperRight
             sb.AppendLine($"{Term("overview.canonicals")}");
             sb = GetExportData(CanonicalLink, sb);
             sb.AppendLine("");
-            sb.AppendLine($"{Term("overview.url")}");
+            sb.AppendLine($"{Term("overview.pagination")}");
             sb = GetExportData(Pagination, sb);
             sb.AppendLine("");
             sb.AppendLine($"{Term("overview.directives")}");
