@@ -1039,12 +1039,12 @@ namespace Tarantula_MAUI.Views.UpperRight
                             }
                         }
 
-                        // The first title is compared against the Item1 headings of every page,
+                        // The first title is compared against the Item2 heading texts of every page,
                         // not just this one. The break stops once a match is found, so each page
                         // adds at most 1.
                         foreach (List<(string, string)> headings in Controller.Spider.PageHeadings.Values)
                         {
-                            if (headings != null && headings.Select(item => item.Item1).Contains(firstTitle))
+                            if (headings != null && headings.Select(item => item.Item2).Contains(firstTitle))
                             {
                                 titlesSameAsH1Count = titlesSameAsH1Count + 1;
                                 break;
@@ -1243,7 +1243,7 @@ namespace Tarantula_MAUI.Views.UpperRight
 
             AddSections(headingMissingDataReturn, headingMissingCount, Term("issues-UR.headings-missing") ?? "", Category.Issues, Sections.Headings, Priority.High);
             AddSections(headingMissing1AboveSubHeadingsReturn, headingOver70CharactersCount, Term("issues-UR.headings-over-70-characters") ?? "", Category.Opportunity, Sections.Headings, Priority.Medium);
-            AddSections(headingMultipleDataReturn, headingMultipleCount, Term("issues-UR.headings-multiple") ?? "", Category.Opportunity, Sections.Headings, Priority.Low);
+            AddSections(headingMultipleDataReturn, headingMultipleCount, Term("issues-UR.headings-h1-multiple") ?? "", Category.Opportunity, Sections.Headings, Priority.Low);
 
             AddSections(exactDuplicatesDataReturn, exactDuplicatesCount, Term("issues-UR.content-exact-duplicates") ?? "", Category.Issues, Sections.ContentData, Priority.High);
             AddSections(lowContentReturn, lowContentCount, Term("issues-UR.content-low-content-pages") ?? "", Category.Opportunity, Sections.ContentData, Priority.Medium);
