@@ -47,6 +47,20 @@ public class LowerRightTests
     }
 
     [Fact]
+    public async Task UrlChartCountsTheCrawledSitesUrls()
+    {
+        using var site = new TestSite();
+        site.Add("/", $"<html><head><title>Home</title></head><body><a href=\"{site.Url}a_b.html\">A</a></body></html>")
+            .Add("/a_b.html", "<html><head><title>A</title></head><body>A</body></html>");
+        await TestApp.Crawl(site.Url);
+        using var ctx = TestApp.NewContext();
+
+        Panel(ctx, "url");
+
+        Assert.Equal(1, Chart(ctx, "createBarChart").Bars["Underscores"]);
+    }
+
+    [Fact]
     public async Task InternalDonutCountsResourcesAndTotal()
     {
         using var site = new TestSite();

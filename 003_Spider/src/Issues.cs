@@ -12,7 +12,7 @@ namespace Spider;
 /// <summary>
 /// Builds the audit summary for one crawl. Fill Site (and Belrolia, which Term uses) before calling
 /// GetAllSectionData: the method reads Site.Links, Site.Pages, Site.PageInfos, Site.PageImages,
-/// Site.PageHeadings, Site.Filename and Site.TotalLinksCount, and it writes its totals to
+/// Site.PageHeadings, Site.StartUrl and Site.TotalLinksCount, and it writes its totals to
 /// Site.Issues rather than to this instance.
 /// </summary>
 public class Issues
@@ -588,56 +588,56 @@ public class Issues
         {
           external_meta_redirection = external_meta_redirection + 1;
         }
-        // Only links whose Url contains Site.Filename get the URL checks. Site is dereferenced
+        // Only links whose Url contains the site's domain get the URL checks. Site is dereferenced
         // here without a null check, so a null Site throws even though GetLinks allows it.
-        if (link.Url.Contains(Site.Filename.ToString()))
+        if (link.Url.Contains(Site.StartUrl.Domain))
         {
           CountFilenameUrls = CountFilenameUrls + 1;
         }
-        if (link.Url.Contains(Site.Filename.ToString()) &&
+        if (link.Url.Contains(Site.StartUrl.Domain) &&
         link.HasNonAscii)
         {
           CountHasNonAscii = CountHasNonAscii + 1;
           SEOReport.WarningsCount++;
           IssuesLinkData.AddOrUpdate(link, SEOReport, (key, oldValue) => SEOReport);
         }
-        if (link.Url.Contains(Site.Filename.ToString()) &&
+        if (link.Url.Contains(Site.StartUrl.Domain) &&
         link.HasUnderscore)
         {
           CountHasUnderscore = CountHasUnderscore + 1;
         }
-        if (link.Url.Contains(Site.Filename.ToString()) &&
+        if (link.Url.Contains(Site.StartUrl.Domain) &&
         link.HasUppercase)
         {
           CountHasUppercase = CountHasUppercase + 1;
           SEOReport.WarningsCount++;
           IssuesLinkData.AddOrUpdate(link, SEOReport, (key, oldValue) => SEOReport);
         }
-        if (link.Url.Contains(Site.Filename.ToString()) &&
+        if (link.Url.Contains(Site.StartUrl.Domain) &&
         link.HasDoubleSlash)
         {
           CountHasDoubleSlash = CountHasDoubleSlash + 1;
         }
-        if (link.Url.Contains(Site.Filename.ToString()) &&
+        if (link.Url.Contains(Site.StartUrl.Domain) &&
         link.HasSpace)
         {
           CountHasSpace = CountHasSpace + 1;
           SEOReport.IssuesCount++;
           IssuesLinkData.AddOrUpdate(link, SEOReport, (key, oldValue) => SEOReport);
         }
-        if (link.Url.Contains(Site.Filename.ToString()) &&
+        if (link.Url.Contains(Site.StartUrl.Domain) &&
         link.HasParameters)
         {
           CountHasParameters = CountHasParameters + 1;
           SEOReport.WarningsCount++;
           IssuesLinkData.AddOrUpdate(link, SEOReport, (key, oldValue) => SEOReport);
         }
-        if (link.Url.Contains(Site.Filename.ToString()) &&
+        if (link.Url.Contains(Site.StartUrl.Domain) &&
         link.RepetitivePath)
         {
           CountRepetitivePath = CountRepetitivePath + 1;
         }
-        if (link.Url.Contains(Site.Filename.ToString()))
+        if (link.Url.Contains(Site.StartUrl.Domain))
         {
           // This tests the raw Url length. A 116-character URL counts and a 115-character URL does
           // not.
@@ -853,9 +853,9 @@ public class Issues
           // is not limited to internal links.
           foreach (var heading in Site.PageHeadings.Values)
           {
-            // The lambda's item is the heading tuple and hides the loop's item. Item1 is the
-            // compared value.
-            if (heading?.Select(item => item.Item1).Contains(title) == true)
+            // The lambda's item is the heading tuple and hides the loop's item. Item2, the
+            // heading text, is the compared value.
+            if (heading?.Select(item => item.Item2).Contains(title) == true)
             {
               TitlesH1Count = TitlesH1Count + 1;
               break;

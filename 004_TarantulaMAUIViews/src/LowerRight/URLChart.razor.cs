@@ -64,47 +64,47 @@ namespace Tarantula_MAUI.Views.LowerRight
 
                 RightPanelData NonASCII = new RightPanelData();
                 NonASCII.Type = "NonASCII";
-                // Only links whose URL contains the spider's Filename are counted. The same filter
+                // Only links whose URL contains the crawled site's domain are counted. The same filter
                 // applies to every category below.
-                int NonASCII_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.Filename.ToString()) && x.HasNonAscii == true ).ToList().Count;
+                int NonASCII_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.StartUrl.Domain) && x.HasNonAscii == true ).ToList().Count;
                 NonASCII.Count = NonASCII_count;
                 URL.Add(NonASCII);
 
                 RightPanelData Underscores = new RightPanelData();
                 Underscores.Type = "Underscores";
-                int Underscores_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.Filename.ToString()) && x.HasUnderscore == true).ToList().Count;
+                int Underscores_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.StartUrl.Domain) && x.HasUnderscore == true).ToList().Count;
                 Underscores.Count = Underscores_count;
                 URL.Add(Underscores);
 
                 RightPanelData Uppercase = new RightPanelData();
                 Uppercase.Type = "Uppercase";
-                int Uppercase_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.Filename.ToString()) && x.HasUppercase == true).ToList().Count;
+                int Uppercase_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.StartUrl.Domain) && x.HasUppercase == true).ToList().Count;
                 Uppercase.Count = Uppercase_count;
                 URL.Add(Uppercase);
 
                 // This entry shows double slashes, despite the variable name.
                 RightPanelData Space = new RightPanelData();
                 Space.Type = "Slashes";
-                int Space_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.Filename.ToString()) && x.HasDoubleSlash == true).ToList().Count;
+                int Space_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.StartUrl.Domain) && x.HasDoubleSlash == true).ToList().Count;
                 Space.Count = Space_count;
                 URL.Add(Space);
 
                 // This entry shows spaces in URLs.
                 RightPanelData Nospace = new RightPanelData();
                 Nospace.Type = "Space";
-                int Nospace_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.Filename.ToString()) && x.HasSpace == true).ToList().Count;
+                int Nospace_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.StartUrl.Domain) && x.HasSpace == true).ToList().Count;
                 Nospace.Count = Nospace_count;
                 URL.Add(Nospace);
 
                 RightPanelData Parameters = new RightPanelData();
                 Parameters.Type = "Parameters";
-                int Parameters_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.Filename.ToString()) && x.HasParameters == true).ToList().Count;
+                int Parameters_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.StartUrl.Domain) && x.HasParameters == true).ToList().Count;
                 Parameters.Count = Parameters_count;
                 URL.Add(Parameters);
 
                 RightPanelData Repetitive_Path = new RightPanelData();
                 Repetitive_Path.Type = "Repetitive Path";
-                int Repetitive_Path_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.Filename.ToString()) && x.RepetitivePath == true).ToList().Count;
+                int Repetitive_Path_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.StartUrl.Domain) && x.RepetitivePath == true).ToList().Count;
                 Repetitive_Path.Count = Repetitive_Path_count;
                 URL.Add(Repetitive_Path);
 
@@ -112,7 +112,7 @@ namespace Tarantula_MAUI.Views.LowerRight
                 Over_115_Characters.Type = "Over 115 Characters";
                 // The bound is strict: a 116-character URL counts and a 115-character URL does
                 // not.
-                int Over_115_Characters_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.Filename.ToString()) && x.Url.Length > 115).ToList().Count;
+                int Over_115_Characters_count = clonedLinks.Where(x => x.Url.Contains(Controller.Spider.StartUrl.Domain) && x.Url.Length > 115).ToList().Count;
                 Over_115_Characters.Count = Over_115_Characters_count;
                 URL.Add(Over_115_Characters);
 

@@ -792,44 +792,44 @@ namespace Tarantula_MAUI.Views.UpperRight
                         }
                     }
 
-                    // URL rows only count links whose Url contains the Spider's Filename. Each row
+                    // URL rows only count links whose Url contains the crawled site's domain. Each row
                     // below repeats the same filter.
-                    if (kv.Url.Contains(Controller.Spider.Filename) && kv.HasNonAscii)
+                    if (kv.Url.Contains(Controller.Spider.StartUrl.Domain) && kv.HasNonAscii)
                     {
                         urlNonAscciiCount++;
                     }
 
-                    if (kv.Url.Contains(Controller.Spider.Filename) && kv.HasUnderscore)
+                    if (kv.Url.Contains(Controller.Spider.StartUrl.Domain) && kv.HasUnderscore)
                     {
                         urlUnderscizebollsCount++;
                     }
 
-                    if (kv.Url.Contains(Controller.Spider.Filename) && kv.HasUppercase)
+                    if (kv.Url.Contains(Controller.Spider.StartUrl.Domain) && kv.HasUppercase)
                     {
                         urlUppercaseCount++;
                     }
 
-                    if (kv.Url.Contains(Controller.Spider.Filename) && kv.HasDoubleSlash)
+                    if (kv.Url.Contains(Controller.Spider.StartUrl.Domain) && kv.HasDoubleSlash)
                     {
                         urlSlashesCount++;
                     }
 
-                    if (kv.Url.Contains(Controller.Spider.Filename) && kv.HasSpace)
+                    if (kv.Url.Contains(Controller.Spider.StartUrl.Domain) && kv.HasSpace)
                     {
                         urlSpaceCount++;
                     }
 
-                    if (kv.Url.Contains(Controller.Spider.Filename) && kv.HasParameters)
+                    if (kv.Url.Contains(Controller.Spider.StartUrl.Domain) && kv.HasParameters)
                     {
                         urlParametersCount++;
                     }
 
-                    if (kv.Url.Contains(Controller.Spider.Filename) && kv.RepetitivePath)
+                    if (kv.Url.Contains(Controller.Spider.StartUrl.Domain) && kv.RepetitivePath)
                     {
                         urlRepetutivePathCount++;
                     }
 
-                    if (kv.Url.Contains(Controller.Spider.Filename))
+                    if (kv.Url.Contains(Controller.Spider.StartUrl.Domain))
                     {
                         // The bound is strict, so a URL of 116 characters counts and one of 115
                         // does not.
