@@ -381,7 +381,7 @@ namespace Spider
                     var syllableCount = GetSyllableCount(Words);
                     var sentences = Regex.Split(inText, @"[.!?][\s]+");
                     page.SentenceCount = sentences.Length;
-                    double averageWordsPerSentence = page.PageWordCount / page.SentenceCount;
+                    double averageWordsPerSentence = page.AverageWordsPerSentence = page.PageWordCount / page.SentenceCount;
                     double averageSyllablesPerWord = page.PageWordCount > 0 ? syllableCount / page.PageWordCount : 0;
                     double fleschReadingEase = 206.835 - (1.015 * averageWordsPerSentence) - (84.6 * averageSyllablesPerWord);
                     // The score is clamped to the range 0 to 100 before it is stored.
@@ -649,7 +649,7 @@ namespace Spider
 
             Dictionary<string, string> cookies = new();
 
-            // Split on ':' drops the colons, so the parts are joined again before the name is cut
+            // Each header is split at its first ':' into name and value, and the cookie name is cut
             // at the first '='. Example: "Set-Cookie: a=b; path=/" gives key " a" trimmed to "a"
             // and value "b; path=/". Dictionary.Add throws if two cookies share a name.
             void AddHeaderCookie(IEnumerable<string> parts)
@@ -667,7 +667,7 @@ namespace Spider
             {
                 if (header.Length > 0)
                 {
-                    var h = header.Split(':');
+                    var h = header.Split(':', 2);
                     lnkHeaders.Add(new()
                     {
                         Header = h[0],
@@ -692,7 +692,7 @@ namespace Spider
             {
                 if (header.Length > 0)
                 {
-                    var h = header.Split(':');
+                    var h = header.Split(':', 2);
 
                     lnkHeaders.Add(new()
                     {
@@ -723,7 +723,7 @@ namespace Spider
             {
                 if (header.Length > 0)
                 {
-                    var h = header.Split(':');
+                    var h = header.Split(':', 2);
 
                     lnkHeaders.Add(new()
                     {
@@ -789,6 +789,8 @@ namespace Spider
             page = GetPageHeadings(docu, page);
 
             page = GetPageHrefUrlsAndLang(docu, page);
+            // The Hreflang view, chart and issues read the alternates from the link.
+            link.HrefUrls = page.HrefURL == "{}" ? "" : page.HrefURL;
 
 
             // A meta language tag takes priority over the html lang attribute. With neither
@@ -892,7 +894,7 @@ namespace Spider
             page.ProtocolRelativeLinksCount = protocolRelativeLinksCount;
 
 
-            var isAmp = docu.DocumentNode.SelectSingleNode("//html[contains(@amp, '')] | " +"//meta[@name='viewport' and contains(@content, 'width=device-width,minimum-scale=1')]");
+            var isAmp = docu.DocumentNode.SelectSingleNode("//html[@amp] | " +"//meta[@name='viewport' and contains(@content, 'width=device-width,minimum-scale=1')]");
             if (isAmp != null)
             {
                 page.IsAmp = true;
@@ -956,7 +958,7 @@ namespace Spider
         /// <summary>
         /// Each description content is split on commas, and every non-empty piece becomes "Meta
         /// Description n". One description that contains commas therefore yields several entries.
-        /// The JSON is always written, as "{}" when there are none.
+        /// With none, the text is left empty, as readers count it missing.
         /// </summary>
         private Page GetPageMetaDescriptions(HtmlAgilityPack.HtmlDocument docu, Page page)
         {
@@ -998,10 +1000,10 @@ namespace Spider
                 }
 
             }
-            page.MetaDescription = JsonConvert.SerializeObject(metaDescInformation);
+            page.MetaDescription = metaDescInformation.Count > 0 ? JsonConvert.SerializeObject(metaDescInformation) : "";
 
-            // The counter starts at 1, so a single piece already sets MultipleMeta.
-            page.MultipleMeta = metDescCount > 1 ? true : false;
+            // More than one description tag sets MultipleMeta; commas in one tag do not.
+            page.MultipleMeta = metaDescNodes?.Count > 1;
 
             return page;
         }
@@ -1039,7 +1041,7 @@ namespace Spider
 
             }
 
-            page.MetaKeywords = JsonConvert.SerializeObject(metaKeyInformation);
+            page.MetaKeywords = metaKeyInformation.Count > 0 ? JsonConvert.SerializeObject(metaKeyInformation) : "";
 
             page.MultipleMetaKey = metKeyCount > 2 ? true : false;
             return page;
@@ -1141,18 +1143,18 @@ namespace Spider
         }
 
         /// <summary>
-        /// Canonical details are recorded only when there are two or more canonical link tags. With
-        /// none or exactly one, every canonical flag and CanonicalLink stay unset.
+        /// Canonical details are recorded when there are one or more canonical link tags, and
+        /// MultipleCanonicals only for two or more. With none, every flag and CanonicalLink stay unset.
         /// </summary>
         private Page GetPageCanonicals(HtmlAgilityPack.HtmlDocument docu, Page page, Link link)
         {
             Dictionary<string, string> canonicalInformation = new();
             var canonicalNodes = docu.DocumentNode.SelectNodes("//link[@rel='canonical']");
 
-            if (canonicalNodes != null && canonicalNodes.Count > 1)
+            if (canonicalNodes != null)
             {
                 page.Canonical = true;
-                page.MultipleCanonicals = true;
+                page.MultipleCanonicals = canonicalNodes.Count > 1;
 
 
                 // Blank hrefs are ignored and the comparison ignores case. Only two different
@@ -2246,11 +2248,9 @@ namespace Spider
             Db.PageMedias.AddPageMedias(pageId, media);
             _pageMedias.Add(pageId, media);
 
-            Db.PageResources.AddPageResources(pageId, css);
-            _pageResources.Add(pageId, css);
-
-            Db.PageResources.AddPageResources(pageId, js);
-            _pageResources[pageId].AddRange(js);
+            var resources = css.Concat(js).ToList();
+            Db.PageResources.AddPageResources(pageId, resources);
+            _pageResources.Add(pageId, resources);
 
             return true;
         }
