@@ -1,3 +1,4 @@
+using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using Spider;
 using Tarantula_MAUI;
@@ -191,6 +192,42 @@ public class CrawlTests : IDisposable
         Assert.All(links, l => Assert.Equal(3, l.CrawlDepth));
         Assert.Equal("https://site.test/blog/img/a.png", pageLinks.Last().Url);
         Assert.Equal("https://site.test/about.html", parser.ParseLink("/about.html", root).Url);
+    }
+
+    /// <summary>
+    /// Home has one canonical, an hreflang alternate, one description with a comma, a stylesheet,
+    /// a script and a Last-Modified header; /a.html has no description. Each value is read where
+    /// its tab, view or chart reads it.
+    /// </summary>
+    [Fact]
+    public async Task CrawlStoresPageDataAsItsReadersReadIt()
+    {
+        using var site = new TestSite();
+        site.Add("/", $"""<html><head><link rel="canonical" href="{site.Url}"><link rel="alternate" hreflang="fr" href="{site.Url}fr/"><meta name="description" content="Home, sweet home"><link rel="stylesheet" href="/s.css"><script src="/app.js"></script></head><body>One two three. Four five six. <a href="a.html">A</a></body></html>""",
+                headers: new() { ["Last-Modified"] = "Sun, 13 Dec 2026 21:00:00 GMT" })
+            .Add("/a.html", "<html><head></head><body>A</body></html>")
+            .Add("/s.css", "body{}", "text/css")
+            .Add("/app.js", "var a;", "application/javascript");
+
+        var spider = await TestApp.Crawl(site.Url);
+        var home = spider.Pages[site.Url];
+        var info = spider.PageInfos.Values.Single(i => i.Page.Id == home.Id);
+
+        Assert.Equal(new[] { site.Url + "s.css", site.Url + "app.js" }, spider.PageResources[home.Id].Select(l => l.Url));
+        Assert.Equal((1, 1, 2), (info.Css.Count, info.Js.Count, spider.Db.PageResources.Get(home.Id).Count()));
+        var headers = spider.Db.LinkHeaders.Get(spider.Links[site.Url].Id);
+        Assert.Equal("Sun, 13 Dec 2026 21:00:00 GMT", headers.Single(h => h.Header == "Last-Modified").Setting.Trim());
+        Assert.Equal((true, false), (home.Canonical, home.MultipleCanonicals));
+        Assert.Contains(site.Url, home.CanonicalLink);
+        Assert.True(home.AverageWordsPerSentence > 0);
+        Assert.All(spider.Pages.Values, p => Assert.False(p.IsAmp));
+
+        Globals.TimerStateChange ??= new System.Timers.Timer(Globals.REFRESH_WAIT);
+        using var ctx = TestApp.NewContext();
+        Assert.Contains(site.Url + "fr/", ctx.Render<Tarantula_MAUI.Views.MainArea.Hreflang>().FindAll("tbody tr").Single(tr => tr.Children[1].TextContent.Trim() == site.Url).TextContent);
+        ctx.Render<Tarantula_MAUI.Views.Pages.BottomRightPanel>(p => p.Add(x => x.Type, "metadescription").Add(x => x.SelectBottomRightPanel, "Overview"));
+        var bars = Newtonsoft.Json.Linq.JArray.Parse((string)ctx.JSInterop.Invocations.Last(i => i.Identifier == "createBarChart").Arguments[1]);
+        Assert.Equal((1, 0), ((int)bars.Single(b => (string)b["Type"] == "Missing")["Count"], (int)bars.Single(b => (string)b["Type"] == "Multiple")["Count"]));
     }
 
     [Fact]
