@@ -59,6 +59,22 @@ public class StartTests
     }
 
     [Fact]
+    public async Task ACrawledUrlThatIsPartOfASavedOneJoinsTheRecentSites()
+    {
+        using var site = SmallSite();
+        using var ctx = TestApp.NewContext();
+
+        await CrawlFromHeader(ctx, site.Url + "slow/0.html");
+        await TestApp.WaitForEnd();
+        await CrawlFromHeader(ctx, site.Url + "slow/");
+        await TestApp.WaitForEnd();
+
+        var sites = ctx.Render<Header>().FindAll(".SpanSearchli span").Select(span => span.TextContent).ToList();
+        Assert.Contains(site.Url + "slow/0.html", sites);
+        Assert.Contains(site.Url + "slow/", sites);
+    }
+
+    [Fact]
     public async Task EmptyUrlGivesTheMissingUrlToast()
     {
         using var ctx = TestApp.NewContext();

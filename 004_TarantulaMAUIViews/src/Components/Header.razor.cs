@@ -500,8 +500,7 @@ namespace Tarantula_MAUI.Views.Components
         }
 
         /// <summary>
-        /// Appends the current site to the sites file. The check is a substring match on the whole
-        /// file text, so a site that is contained in a stored entry is not appended again.
+        /// Appends the current site to the sites file, unless it is already one of its entries.
         /// </summary>
         private void SaveSiteToLocalStorage()
         {
@@ -509,7 +508,7 @@ namespace Tarantula_MAUI.Views.Components
             string value = File.ReadAllText(filePath);
             if (!string.IsNullOrEmpty(value))
             {
-                if (!value.Contains(SearchSite))
+                if (!value.Split(',').Contains(SearchSite))
                 {
                     value += "," + SearchSite;
                 }
