@@ -2,6 +2,7 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Tarantula_MAUI;
 using Tarantula_MAUI.Views.Components;
+using Tarantula_MAUI.Views.Pages;
 using Tarantula_MAUI.Views.Shared;
 
 namespace Tarantula.Tests;
@@ -35,6 +36,29 @@ public class StartTests
         Assert.NotNull(layout.Find("#sidebarshide #internal"));
         Assert.NotNull(layout.Find("input.urlsearch"));
         layout.WaitForAssertion(() => Assert.Contains(Globals.Belrolia.Term("header.activateTarantulaSEO"), layout.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    /// <summary>Address and status code of each row the Internal section table shows.</summary>
+    private static string[] InternalRows(IRenderedComponent<Dashboard> dashboard)
+    {
+        return dashboard.FindAll("#internalSection tbody tr").Select(tr => $"{tr.Children[1].TextContent} {tr.Children[3].TextContent}").OrderBy(x => x).ToArray();
+    }
+
+    [Fact]
+    public async Task TheOpenSectionTableShowsTheFinalRowsWhenTheCrawlEnds()
+    {
+        using var site = SmallSite(delay: 200);
+        site.Add("/b.html", $"<html><body><a href=\"{site.Url}c.html\">C</a> <a href=\"{site.Url}gone.html\">Gone</a></body></html>").Add("/c.html", "", status: 301, headers: new() { ["Location"] = site.Url });
+        using var ctx = TestApp.NewContext();
+
+        await CrawlFromHeader(ctx, site.Url);
+        var dashboard = ctx.Render<Dashboard>(p => p.Add(x => x.Type, "internal"));
+        // No tick comes now, as when the last one comes before the last rows: only the end can refresh the table.
+        Globals.TimerStateChange.Enabled = false;
+        await TestApp.WaitForEnd();
+
+        var final = new[] { $"{site.Url} 200", $"{site.Url}a.html 200", $"{site.Url}b.html 200", $"{site.Url}c.html 301", $"{site.Url}gone.html 404" };
+        dashboard.WaitForAssertion(() => Assert.Equal(final, InternalRows(dashboard)), TimeSpan.FromSeconds(2));
     }
 
     [Fact]
