@@ -136,10 +136,11 @@ namespace Tarantula_MAUI.Views.Components
             IsHideClearBtn = false;
             IsHidePauseBtn = true;
             IsHideResumeBtn = true;
-            // Sitemap validation results are only read once the crawl has finished.
+            // Sitemap validation results are only read once the crawl has finished (not cleared:
+            // Spider is null then).
             // GetValidateUrls fills ValidLinks and ErrorSitemapUrlsCount, which the checks below
             // use.
-            if (Controller.Spider.IsValidateSitemap)
+            if (Controller.Spider?.IsValidateSitemap == true)
             {
                 Controller.Spider.GetValidateUrls();
                 // The regenerate popup needs at least one valid link to write and at least one
@@ -432,14 +433,15 @@ namespace Tarantula_MAUI.Views.Components
         }
 
         /// <summary>
-        /// Clears the crawl, then turns the timer on for one second if the spider had ended. This
-        /// lets a tick redraw the emptied progress, after which the timer is switched off again.
+        /// Clears the crawl (Spider is null afterwards), then turns the timer on for one second if
+        /// the spider had ended. This lets a tick redraw the emptied progress and views, after which
+        /// the timer is switched off again.
         /// </summary>
         public async Task ClearCrawl()
         {
             Controller.ClearCrawl();
 
-            if (Controller.Spider.IsEnded)
+            if (Controller.Spider?.IsEnded ?? true)
             {
                 Globals.TimerStateChange.Enabled = true;
             }

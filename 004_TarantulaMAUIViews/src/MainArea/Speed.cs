@@ -993,7 +993,10 @@ namespace Tarantula_MAUI.Views.MainArea
         /// </summary>
         private async void RefreshWhilePageSpeedRuns()
         {
-            var insight = Controller.Spider.PageSpeedInsight;
+            // A cleared crawl leaves no Spider and nothing to wait for.
+            var insight = Controller.Spider?.PageSpeedInsight;
+            if (insight == null)
+                return;
             var isForAll = insight.ApiSettings.IsGetPageSpeedData && insight.ApiSettings.IsGetPageSpeedDataForAll;
             do
             {

@@ -77,14 +77,17 @@ namespace Tarantula_MAUI
         }
 
         /// <summary>
-        /// Stops the crawl and its page speed work; the views then show no site.
+        /// Stops the crawl and its page speed work; the views then show no site, as before a first
+        /// crawl, since Spider is null by the time CrawlEnded reaches them. The db file stays.
         /// </summary>
         public static void ClearCrawl()
         {
-            Spider.IsPause = true;
-            Spider.IsCrawlClear = true;
-            Spider.PageSpeedInsight.IsCrawlCleared = true;
-            Spider.EndCrawl();
+            var site = Spider;
+            Spider = null;
+            site.IsPause = true;
+            site.IsCrawlClear = true;
+            site.PageSpeedInsight.IsCrawlCleared = true;
+            site.EndCrawl();
         }
 
         public static async Task<(bool IsLicense, string ProductCode, string Orderid, bool IsInternetConnected)> IsHaveLicense()
