@@ -2,6 +2,7 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Tarantula_MAUI;
 using Tarantula_MAUI.Views.Components;
+using Tarantula_MAUI.Views.Pages;
 using Tarantula_MAUI.Views.Shared;
 
 namespace Tarantula.Tests;
@@ -37,6 +38,29 @@ public class StartTests
         layout.WaitForAssertion(() => Assert.Contains(Globals.Belrolia.Term("header.activateTarantulaSEO"), layout.Markup), TimeSpan.FromSeconds(10));
     }
 
+    /// <summary>Address and status code of each row the Internal section table shows.</summary>
+    private static string[] InternalRows(IRenderedComponent<Dashboard> dashboard)
+    {
+        return dashboard.FindAll("#internalSection tbody tr").Select(tr => $"{tr.Children[1].TextContent} {tr.Children[3].TextContent}").OrderBy(x => x).ToArray();
+    }
+
+    [Fact]
+    public async Task TheOpenSectionTableShowsTheFinalRowsWhenTheCrawlEnds()
+    {
+        using var site = SmallSite(delay: 200);
+        site.Add("/b.html", $"<html><body><a href=\"{site.Url}c.html\">C</a> <a href=\"{site.Url}gone.html\">Gone</a></body></html>").Add("/c.html", "", status: 301, headers: new() { ["Location"] = site.Url });
+        using var ctx = TestApp.NewContext();
+
+        await CrawlFromHeader(ctx, site.Url);
+        var dashboard = ctx.Render<Dashboard>(p => p.Add(x => x.Type, "internal"));
+        // No tick comes now, as when the last one comes before the last rows: only the end can refresh the table.
+        Globals.TimerStateChange.Enabled = false;
+        await TestApp.WaitForEnd();
+
+        var final = new[] { $"{site.Url} 200", $"{site.Url}a.html 200", $"{site.Url}b.html 200", $"{site.Url}c.html 301", $"{site.Url}gone.html 404" };
+        dashboard.WaitForAssertion(() => Assert.Equal(final, InternalRows(dashboard)), TimeSpan.FromSeconds(2));
+    }
+
     [Fact]
     public async Task HeaderCrawlsPausesResumesAndClears()
     {
@@ -44,6 +68,7 @@ public class StartTests
         using var ctx = TestApp.NewContext();
 
         var header = await CrawlFromHeader(ctx, site.Url);
+        var dashboard = ctx.Render<Dashboard>(p => p.Add(x => x.Type, "internal"));
         header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.pause"))).Click();
         await Task.Delay(1200);
         Assert.False(Controller.Spider.IsEnded);
@@ -53,9 +78,39 @@ public class StartTests
         await TestApp.WaitForEnd();
         Assert.Equal(3, Controller.Spider.Pages.Count);
 
+        dashboard.FindAll("#internalSection tbody tr")[0].Click();
+        Assert.Contains(site.Url, dashboard.Find("#ButtonlPanel").TextContent);
+
         header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).Click();
-        Assert.True(Controller.Spider.IsCrawlClear);
         Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "toastAlert" && (string)i.Arguments[0] == Globals.Belrolia.Term("header.alert-crawlcleared"));
+        // The table, the Overview counts, the lower-left panel and the chart are as before a first crawl.
+        dashboard.WaitForAssertion(() => Assert.DoesNotContain(site.Url, dashboard.Markup), TimeSpan.FromSeconds(2));
+        Assert.Equal("0", dashboard.FindAll("#UR-Overview td")[1].TextContent);
+        Assert.Contains(Globals.Belrolia.Term("startcrawl"), dashboard.Find("#uLPanel").TextContent);
+        Assert.Contains(Globals.Belrolia.Term("startacrawl"), dashboard.Find("#containerBottom").TextContent);
+
+        // A new crawl of the site still offers Load, and fills the table again.
+        await header.Find("form").SubmitAsync();
+        Assert.Contains(Globals.Belrolia.Term("header.header-model.found-existing-crawl"), header.Markup);
+        header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.header-model.start"))).Click();
+        await TestApp.WaitForEnd();
+        dashboard.WaitForAssertion(() => Assert.Equal(3, InternalRows(dashboard).Length), TimeSpan.FromSeconds(2));
+    }
+
+    [Fact]
+    public async Task ACrawledUrlThatIsPartOfASavedOneJoinsTheRecentSites()
+    {
+        using var site = SmallSite();
+        using var ctx = TestApp.NewContext();
+
+        await CrawlFromHeader(ctx, site.Url + "slow/0.html");
+        await TestApp.WaitForEnd();
+        await CrawlFromHeader(ctx, site.Url + "slow/");
+        await TestApp.WaitForEnd();
+
+        var sites = ctx.Render<Header>().FindAll(".SpanSearchli span").Select(span => span.TextContent).ToList();
+        Assert.Contains(site.Url + "slow/0.html", sites);
+        Assert.Contains(site.Url + "slow/", sites);
     }
 
     [Fact]
