@@ -69,19 +69,19 @@ public class StartTests
 
         var header = await CrawlFromHeader(ctx, site.Url);
         var dashboard = ctx.Render<Dashboard>(p => p.Add(x => x.Type, "internal"));
-        header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.pause"))).Click();
+        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.pause"))).Click());
         await Task.Delay(1200);
         Assert.False(Controller.Spider.IsEnded);
         Assert.True(Controller.Spider.Pages.Count < 3);
 
-        header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.resume"))).Click();
+        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.resume"))).Click());
         await TestApp.WaitForEnd();
         Assert.Equal(3, Controller.Spider.Pages.Count);
 
-        dashboard.FindAll("#internalSection tbody tr")[0].Click();
+        await dashboard.InvokeAsync(() => dashboard.FindAll("#internalSection tbody tr")[0].Click());
         Assert.Contains(site.Url, dashboard.Find("#ButtonlPanel").TextContent);
 
-        header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).Click();
+        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).Click());
         Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "toastAlert" && (string)i.Arguments[0] == Globals.Belrolia.Term("header.alert-crawlcleared"));
         // The table, the Overview counts, the lower-left panel and the chart are as before a first crawl.
         dashboard.WaitForAssertion(() => Assert.DoesNotContain(site.Url, dashboard.Markup), TimeSpan.FromSeconds(2));
@@ -92,7 +92,7 @@ public class StartTests
         // A new crawl of the site still offers Load, and fills the table again.
         await header.Find("form").SubmitAsync();
         Assert.Contains(Globals.Belrolia.Term("header.header-model.found-existing-crawl"), header.Markup);
-        header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.header-model.start"))).Click();
+        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.header-model.start"))).Click());
         await TestApp.WaitForEnd();
         dashboard.WaitForAssertion(() => Assert.Equal(3, InternalRows(dashboard).Length), TimeSpan.FromSeconds(2));
     }
