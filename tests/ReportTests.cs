@@ -55,6 +55,17 @@ public class ReportTests
         return TestApp.NewContext();
     }
 
+    /// <summary>Waits up to ten seconds for a JS call of the view, reading the calls on its renderer, where the view makes them.</summary>
+    private static async Task WaitForCall<T>(IRenderedComponent<T> view, BunitContext ctx, string identifier) where T : IComponent
+    {
+        var called = false;
+        for (var i = 0; i < 100 && !called; i++)
+        {
+            await Task.Delay(100);
+            await view.InvokeAsync(() => called = ctx.JSInterop.Invocations.Any(call => call.Identifier == identifier));
+        }
+    }
+
     private static void Branding(string name, string email, string agency)
     {
         Globals.Settings.Update("Name", name);
@@ -126,8 +137,7 @@ public class ReportTests
 
         view.Find("button.ms-auto").Click();
 
-        for (var i = 0; i < 100 && !ctx.JSInterop.Invocations.Any(i => i.Identifier == "toastAlert"); i++)
-            await Task.Delay(100);
+        await WaitForCall(view, ctx, "toastAlert");
         var xml = XDocument.Load(Path.Combine(Downloads, "sitemap.xml"));
         var ns = XNamespace.Get("http://www.sitemaps.org/schemas/sitemap/0.9");
         var crawled = spider.Links.Values.Where(l => l.StatusCode == 200).Select(l => l.Url).OrderBy(u => u);
@@ -157,10 +167,9 @@ public class ReportTests
 
         view.WaitForAssertion(() => Assert.Contains("http://127.0.0.1:9/gone.html", view.Find("tbody").TextContent));
         foreach (var old in Directory.GetFiles(Downloads, "issues *.csv")) File.Delete(old);
-        view.Find("button.btn-outline-primary").Click();
+        await view.InvokeAsync(() => view.Find("button.btn-outline-primary").Click());
 
-        for (var i = 0; i < 100 && !ctx.JSInterop.Invocations.Any(i => i.Identifier == "downloadFile"); i++)
-            await Task.Delay(100);
+        await WaitForCall(view, ctx, "downloadFile");
         Assert.Contains("http://127.0.0.1:9/gone.html", File.ReadAllText(Directory.GetFiles(Downloads, "issues *.csv").Single()));
     }
 
@@ -173,8 +182,8 @@ public class ReportTests
         var view = ctx.Render<ErrorsView>();
         view.WaitForAssertion(() => Assert.NotEmpty(view.FindAll("tbody tr")));
 
-        view.Find("input.search-input").Change("no-such-error");
-        view.Find("button.custom-btn").Click();
+        await view.InvokeAsync(() => view.Find("input.search-input").Change("no-such-error"));
+        await view.InvokeAsync(() => view.Find("button.custom-btn").Click());
 
         Assert.Empty(view.FindAll("tbody tr"));
     }
