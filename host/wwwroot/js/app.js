@@ -64,12 +64,19 @@
         document.addEventListener('click', () => { menu.style.display = 'none'; }, { once: true });
     };
 
-    // Shows only the rows of the table whose text holds the search box's value.
+    // Shows only the rows of the table whose text holds the search box's value, also the rows the
+    // table draws or redraws afterwards (lazily drawn tables add and reuse rows as they scroll).
     window.searchTable = tableId => {
         const text = (byId('searchInput')?.value ?? '').toLowerCase();
-        byId(tableId)?.querySelectorAll('tbody tr').forEach(row => {
+        const table = byId(tableId);
+        if (!table) return;
+        const apply = () => table.querySelectorAll('tbody tr').forEach(row => {
             row.style.display = row.textContent.toLowerCase().includes(text) ? '' : 'none';
         });
+        apply();
+        table.searchObserver?.disconnect();
+        table.searchObserver = new MutationObserver(apply);
+        table.searchObserver.observe(table, { childList: true, subtree: true, characterData: true });
     };
     window.searchOverview = () => window.searchTable('UR-Overview');
 
