@@ -13,8 +13,8 @@ public class LowerLeftSite : IAsyncLifetime
     public async Task InitializeAsync()
     {
         var url = Site.Url;
-        Site.Add("/", $"<html><head><title>Home page</title><meta name=\"description\" content=\"Home description\"><link rel=\"stylesheet\" href=\"{url}css/site.css\"></head>" +
-                      $"<body><a href=\"{url}a.html\">Go to A</a> <a href=\"{url}b.html\">B</a> <a href=\"{url}c.html\">C</a> <img src=\"{url}img/logo.png\" alt=\"Logo alt\"></body></html>")
+        Site.Add("/", $"<html><head><title>Home page</title><meta name=\"description\" content=\"Home description\"><meta name=\"keywords\" content=\"garden, tools, spade\"><link rel=\"stylesheet\" href=\"{url}css/site.css\"></head>" +
+                      $"<body><a href=\"{url}a.html\">Go to A</a> <a href=\"{url}b.html\">B</a> <a href=\"{url}c.html\">C</a> <img src=\"{url}img/logo.png\" alt=\"Logo alt\"> <a href=\"{url}\">Top</a></body></html>")
             .Add("/a.html", $"<html><head><title>Page A</title></head><body><a href=\"{url}\">Back home</a></body></html>")
             .Add("/b.html", "<html><head><title>Twin</title></head><body>Twin page</body></html>")
             .Add("/c.html", "<html><head><title>Twin</title></head><body>Twin page</body></html>")
@@ -71,6 +71,7 @@ public class LowerLeftTests : IClassFixture<LowerLeftSite>
         var panel = PickAndOpen(ctx, "a.html", "Details");
 
         Assert.Contains("Page A", panel.FindComponent<Details>().Markup);
+        Assert.Contains("garden, tools, spade", PickAndOpen(ctx, "", "Details").FindComponent<Details>().Markup);
     }
 
     [Fact]
@@ -80,6 +81,8 @@ public class LowerLeftTests : IClassFixture<LowerLeftSite>
         var panel = PickAndOpen(ctx, "a.html", "Inlinks");
 
         Assert.Contains("Go to A", panel.FindComponent<Inlinks>().Markup);
+        // The home page's link to itself is no inlink, as the Details count has it.
+        Assert.DoesNotContain("Top", PickAndOpen(ctx, "", "Inlinks").FindComponent<Inlinks>().Markup);
     }
 
     [Fact]

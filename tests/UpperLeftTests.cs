@@ -17,7 +17,7 @@ public class UpperLeftTests
     private static async Task<TestSite> CrawlSite()
     {
         var site = new TestSite();
-        site.Add("/", $"<html><head><title>Home</title></head><body><a href=\"{site.Url}a.html\">A</a> <a href=\"{site.Url}b.html\">B</a></body></html>")
+        site.Add("/", $"<html><head><title>Home</title><link rel=\"canonical\" href=\"{site.Url}\"><link rel=\"alternate\" hreflang=\"de\" href=\"{site.Url}a.html\"></head><body><a href=\"{site.Url}a.html\">A</a> <a href=\"{site.Url}b.html\">B</a></body></html>")
             .Add("/a.html", $"<html><head><title>A</title></head><body><a href=\"{site.Url}\">Home</a></body></html>")
             .Add("/b.html", "<html><head></head><body>B</body></html>")
             .Add("/robots.txt", "User-agent: *\nDisallow: /private/\nAllow: /private/open", "text/plain");
@@ -46,6 +46,9 @@ public class UpperLeftTests
 
         Assert.Equal(new[] { site.Url, $"{site.Url}a.html", $"{site.Url}b.html" }, Addresses(Render(ctx, "internal")));
         Assert.Contains("No data found", Render(ctx, "javascript").Markup);
+        // The stored JSON maps show as their URLs.
+        Assert.Contains(site.Url, Render(ctx, "canonicals").FindAll("tbody tr").Select(tr => tr.Children[2].TextContent.Trim()));
+        Assert.Contains($"{site.Url}a.html", Render(ctx, "hreflang").FindAll("tbody tr").Select(tr => tr.Children[2].TextContent.Trim()));
     }
 
     [Fact]
