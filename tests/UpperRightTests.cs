@@ -242,21 +242,34 @@ public class UpperRightTests
         }
     }
 
-    // Overview and Issues rows: the URL group, same as H1, picked rows filtering the section.
+    // Overview and Issues rows: the URL group, same as H1, the H1 rows, picked rows filtering the section.
 
     [Fact]
-    public async Task UrlGroupCountsTheSitesUrlsAndSameAsH1APageWhoseTitleIsItsH1()
+    public async Task UrlGroupCountsTheSitesUrlsAndSameAsH1AndTheH1RowsReadEachPagesOwnH1s()
     {
-        using var site = NewSite();
+        // Home's and A's titles are their h1, and A has two. B's title is Home's h1, but B has only
+        // an h2 of 70 characters and an h3. C and the 404 page have no heading.
+        using var site = NewSite().Add("/a.html", "<html><head><title>A page</title></head><body><h1>A page</h1><h1>A2</h1></body></html>")
+            .Add("/blog/b.html", $"<html><head><title>Home</title></head><body><h2>{new string('b', 70)}</h2><h3>B</h3></body></html>")
+            .Add("/blog/c.html", "<html><head><title>C page</title></head><body>C</body></html>");
         await TestApp.Crawl(site.Url);
         var (ctx, cut) = Open("Overview");
         using var _ = ctx;
 
         Assert.Equal("8", OverviewCount(cut, "URL", "All"));
-        // Only Home's title equals its h1.
-        Assert.Equal("1", OverviewCount(cut, "Page Titles", "Same as H1"));
+        Assert.Equal("2", OverviewCount(cut, "Page Titles", "Same as H1"));
+        Assert.Equal(new[] { "5", "3", "0", "1" }, new[] { "All", "H1 Missing", "H1 Over 70 Characters", "Multiple H1" }.Select(type => OverviewCount(cut, "Headings", type)));
+        ctx.Render<BottomRightPanel>(p => p.Add(x => x.Type, "headings").Add(x => x.SelectBottomRightPanel, "Overview"));
+        var bars = Newtonsoft.Json.Linq.JArray.Parse((string)ctx.JSInterop.Invocations["createBarChart"].Last(i => (string)i.Arguments[0] == "chartHeadings").Arguments[1]);
+        Assert.Equal(new[] { 3, 0, 1 }, bars.Select(b => (int)b["Count"]));
         cut.Find("#exampleFormControlSelect1").Change("Issues");
-        Assert.Equal("1", Cells(IssueRow(cut, "Page Titles: Same as H1"))[3]);
+        Assert.Equal(new[] { "2", "3", "1" }, new[] { "Page Titles: Same as H1", "H1: Missing", "H1: Multiple" }.Select(type => Cells(IssueRow(cut, type))[3]));
+        Assert.DoesNotContain(cut.FindAll("#UR-Issues tbody tr"), r => Cells(r)[0] == "H1: Over 70 Characters");
+        // The crawler's own issues, which the SEO report reads.
+        var issues = Controller.Spider.Issues;
+        issues.GetAllSectionData();
+        Assert.Equal(new[] { 2, 3, 0, 1 }, new[] { "titles-same-as-h1", "headings-missing", "headings-over-70-characters", "headings-h1-multiple" }
+            .Select(key => issues.SectionData.Single(r => r.Type == Globals.Belrolia.Term("issues-UR." + key)).PercentageAndCount.Key));
     }
 
     [Fact]

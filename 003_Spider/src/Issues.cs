@@ -848,18 +848,11 @@ public class Issues
               TitlesBelow20PixelsCount = TitlesBelow20PixelsCount + 1;
             }
           }
-          // Counts at most one match for each PageInfo, stopping at the first heading list
-          // anywhere on the site that contains this title, and not only this page's headings. It
-          // is not limited to internal links.
-          foreach (var heading in Site.PageHeadings.Values)
+          // Counts the page when its title is one of its own H1 texts, as the Titles view's
+          // filter does. It is not limited to internal links.
+          if (!string.IsNullOrEmpty(title) && H1s(item.Page.Heading).Contains(title))
           {
-            // The lambda's item is the heading tuple and hides the loop's item. Item2, the
-            // heading text, is the compared value.
-            if (heading?.Select(item => item.Item2).Contains(title) == true)
-            {
-              TitlesH1Count = TitlesH1Count + 1;
-              break;
-            }
+            TitlesH1Count = TitlesH1Count + 1;
           }
         }
         if (item.Link.Type.ToString().Equals(TarantulaDb.LinkManager.Type.Internal.ToString()))
@@ -942,33 +935,28 @@ public class Issues
             }
           }
         }
-        // The heading counts include external links, unlike the title and meta checks above.
-        if (!string.IsNullOrEmpty(item.Page.Heading))
+        // The heading counts read the page's H1 texts, as the Headings view does, and include
+        // external links, unlike the title and meta checks above. A page with none is missing.
+        var headings = H1s(item.Page.Heading);
+        var head = headings.FirstOrDefault();
+        if (!string.IsNullOrEmpty(head))
         {
-          var headings = JsonConvert.DeserializeObject<Dictionary<string, string>>(item.Page.Heading);
-          var head = headings.FirstOrDefault().Value;
-          if (!string.IsNullOrEmpty(head))
-          {
-            HeadingFoundCount = HeadingFoundCount + 1;
-          }
-          if (string.IsNullOrEmpty(head))
-          {
-            HeadingMissing++;
-            SEOReport.IssuesCount++;
-            IssuesLinkData.AddOrUpdate(item.Link, SEOReport, (key, oldValue) => SEOReport);
-          }
-          if (!string.IsNullOrEmpty(head) && head.Length >= 70)
-          {
-            HeadingOver70CharactersCount = HeadingOver70CharactersCount + 1;
-          }
+          HeadingFoundCount = HeadingFoundCount + 1;
+        }
+        if (string.IsNullOrEmpty(head))
+        {
+          HeadingMissing++;
+          SEOReport.IssuesCount++;
+          IssuesLinkData.AddOrUpdate(item.Link, SEOReport, (key, oldValue) => SEOReport);
+        }
+        if (!string.IsNullOrEmpty(head) && head.Length >= 70)
+        {
+          HeadingOver70CharactersCount = HeadingOver70CharactersCount + 1;
+        }
 
-          // The count is assigned, not added. The panel shows the heading count of the last page
-          // that has headings, not a sum across pages.
-          if ((headings?.Count != null) && headings.Count() > 0)
-          {
-            int count = headings.Count();
-            HeadingMultipleCount = count;
-          }
+        if (headings.Count > 1)
+        {
+          HeadingMultipleCount = HeadingMultipleCount + 1;
         }
         // Also assigned rather than added. The row shows ExactDuplicates from the last internal
         // page that has any.
@@ -1322,6 +1310,13 @@ public class Issues
     objData.Sections = sections;
     objData.Priority = priority;
     SectionData.Add(objData);
+  }
+
+  /// <summary>The texts of a page's H1 headings (keys "h1-1", "h1-4"...), as the views read them.</summary>
+  private static List<string> H1s(string? heading)
+  {
+    return string.IsNullOrEmpty(heading) ? new List<string>()
+      : JsonConvert.DeserializeObject<Dictionary<string, string>>(heading)!.Where(h => h.Key.StartsWith("h1-", StringComparison.OrdinalIgnoreCase)).Select(h => h.Value).ToList();
   }
 
   private RightPanelData GetData(RightPanelData dataReturn, int count, string type)

@@ -89,43 +89,40 @@ namespace Tarantula_MAUI.Views.LowerRight
                 // To track the number of pages with multiple headings
                 int pagesWithMultipleHeadings = 0;
                 // The counts below read the live Controller.Spider.PageInfos, not the snapshot,
-                // and only count links of Type.Internal. Headings is filled from the snapshot, so
-                // pages added since are left out of the two Headings-based counts.
+                // and only count links of Type.Internal. Each reads the page's h1 entries of
+                // Heading, as the Headings view does.
                 if (PageInfos != null)
                 {
-                    // Calculate the number of pages where Heading is null or empty
+                    // Calculate the number of pages with no H1 text (none, or an empty first one)
                     pagesWithNoHeading = Controller.Spider?.PageInfos?
-                    .Where(x => x.Key.Type == TarantulaDb.LinkManager.Type.Internal && string.IsNullOrEmpty(x.Value?.Page?.Heading))
+                    .Where(x => x.Key.Type == TarantulaDb.LinkManager.Type.Internal && string.IsNullOrEmpty(MainArea.SectionData.H1s(x.Value?.Page?.Heading).FirstOrDefault()))
                     .ToDictionary(x => x.Key, x => x.Value)
                     .Count() ?? 0;
 
-                    // Calculate the number of pages where a heading exceeds 70 characters
+                    // Calculate the number of pages whose first H1 has 70 characters or more
                     pagesWithHeadingsOver70 = Controller.Spider?.PageInfos?
-                    .Where(x => x.Key.Type == TarantulaDb.LinkManager.Type.Internal && Headings.ContainsKey(x.Key.Id) && Headings[x.Key.Id]
-                    .FirstOrDefault().Value?.Trim().Length >= 70)
+                    .Where(x => x.Key.Type == TarantulaDb.LinkManager.Type.Internal && MainArea.SectionData.H1s(x.Value?.Page?.Heading)
+                    .FirstOrDefault()?.Length >= 70)
                     .ToDictionary(x => x.Key, x => x.Value)
                     .Count() ?? 0;
 
-                    // Calculate the number of pages with multiple headings (more than 1 part)
+                    // Calculate the number of pages with more than one H1
                     pagesWithMultipleHeadings = Controller.Spider?.PageInfos?
-                    .Where(x => x.Key.Type == TarantulaDb.LinkManager.Type.Internal && Headings.ContainsKey(x.Key.Id) && Headings[x.Key.Id].Values.Count() > 1)
+                    .Where(x => x.Key.Type == TarantulaDb.LinkManager.Type.Internal && MainArea.SectionData.H1s(x.Value?.Page?.Heading).Count > 1)
                     .ToDictionary(x => x.Key, x => x.Value)
                     .Count() ?? 0;
                 }
 
                 // Update Missing data with the calculated count
                 Missing.Type = "Missing";
-                // A page with a null or empty Heading string counts here and never in the two
-                // Headings-based counts. Its merged dictionary stays empty, so no value reaches 70
-                // characters and the count is never above 1.
+                // A page with no H1, or whose first H1 has no text, counts here.
                 Missing.Count = pagesWithNoHeading;
                 PageHeading.Add(Missing);
 
                 // Update Over70 data with the calculated count
                 Over70.Type = "Over 70 characters";
-                // Only the first dictionary entry is measured, after trimming, and exactly 70
-                // characters already counts. For example, "…" with 72 characters that include 2
-                // trailing spaces trims to 70 and is counted.
+                // Only the first H1 is measured, untrimmed as the Headings view shows it, and
+                // exactly 70 characters already counts.
                 Over70.Count = pagesWithHeadingsOver70;
                 PageHeading.Add(Over70);
 

@@ -533,24 +533,19 @@ namespace Tarantula_MAUI.Views.UpperRight
 
             try
             {
-                // Only the first heading entry is measured, and only in trimmed form. If the first
-                // value is null, the comparison is false and the page is not counted.
+                // The H1 rows read the page's h1 entries of Heading, as the Headings view does.
+                // Only the first H1 is measured. A page with none is not counted.
                 headingOver70CharactersCount = Controller.Spider?.PageInfos?
 .Where(x => x.Key != null &&
             x.Key.Type == TarantulaDb.LinkManager.Type.Internal &&
-            Headings.ContainsKey(x.Key.Id) &&
-            Headings[x.Key.Id] is Dictionary<string, string> metaDictionary &&
-            metaDictionary.FirstOrDefault().Value?.Trim().Length >= 70)
+            MainArea.SectionData.H1s(x.Value.Page.Heading).FirstOrDefault()?.Length >= 70)
 .ToDictionary(x => x.Key, x => x.Value).Count ?? 0;
 
-                // Counts internal pages whose heading dictionary holds more than one entry. The
-                // dictionary merges across refreshes in GetHeading, so an entry stays after later
-                // data drops it.
+                // Counts internal pages with more than one H1.
                 headingMultipleCount = Controller.Spider?.PageInfos?
 .Where(x => x.Key != null &&
             x.Key.Type == TarantulaDb.LinkManager.Type.Internal &&
-            Headings.ContainsKey(x.Key.Id) &&
-            Headings[x.Key.Id].Values.Count() > 1)
+            MainArea.SectionData.H1s(x.Value.Page.Heading).Count > 1)
 .ToDictionary(x => x.Key, x => x.Value).Count ?? 0;
             }
             catch (Exception ex)
@@ -1039,16 +1034,11 @@ namespace Tarantula_MAUI.Views.UpperRight
                             }
                         }
 
-                        // The first title is compared against the Item2 heading texts of every page,
-                        // not just this one. The break stops once a match is found, so each page
-                        // adds at most 1.
-                        foreach (List<(string, string)> headings in Controller.Spider.PageHeadings.Values)
+                        // The first title is compared with this page's H1 texts, as the Titles
+                        // view's filter does.
+                        if (!string.IsNullOrEmpty(firstTitle) && MainArea.SectionData.H1s(kd.Page.Heading).Contains(firstTitle))
                         {
-                            if (headings != null && headings.Select(item => item.Item2).Contains(firstTitle))
-                            {
-                                titlesSameAsH1Count = titlesSameAsH1Count + 1;
-                                break;
-                            }
+                            titlesSameAsH1Count = titlesSameAsH1Count + 1;
                         }
                     }
 
@@ -1082,18 +1072,13 @@ namespace Tarantula_MAUI.Views.UpperRight
                         metaKeywordsMissingCount = metaKeywordsMissingCount + 1;
                     }
 
-                    // Only a non-null Heading string is parsed. The first value is trimmed, so a
-                    // heading of only spaces counts as missing.
+                    // An internal page whose first H1 text is null or empty counts as missing, as
+                    // the Headings view's filter reads it; a page with no H1 at all counts too.
                     if (kd != null)
                     {
-                        if (kd.Page?.Heading != null)
+                        if (kd.Link.Type == TarantulaDb.LinkManager.Type.Internal && string.IsNullOrEmpty(MainArea.SectionData.H1s(kd.Page.Heading).FirstOrDefault()))
                         {
-                            var firstHeadingDic = Globals.DeserializeToDictionary(kd.Page.Heading);
-                            var firstHeading = firstHeadingDic.FirstOrDefault().Value.Trim();
-                            if (string.IsNullOrEmpty(firstHeading))
-                            {
-                                headingMissingCount = headingMissingCount + 1;
-                            }
+                            headingMissingCount = headingMissingCount + 1;
                         }
 
                     }

@@ -1020,16 +1020,11 @@ public partial class Overview : BaseComponent
 
 
                     }
-                    // Compares the page's first title against the heading text (Item2) of every
-                    // page's heading list, not only this page's. The break stops after the first
-                    // match, so a page adds at most one.
-                    foreach (var innerList in Controller.Spider.PageHeadings.Values)
+                    // Compares the page's first title with this page's H1 texts, as the Titles
+                    // view's filter does.
+                    if (!string.IsNullOrEmpty(firstValue) && MainArea.SectionData.H1s(keyValuePair.Page.Heading).Contains(firstValue))
                     {
-                        if (innerList != null && innerList.Select(item => item.Item2).Contains(firstValue))
-                        {
-                            PageTitleSameAsH1++;
-                            break;
-                        }
+                        PageTitleSameAsH1++;
                     }
 
                 }
@@ -1092,18 +1087,14 @@ public partial class Overview : BaseComponent
                 {
                     MetaKeyMissing++;
                 }
-                // Heading is serialized key/value text, and only its first entry's value is read.
-                // Pages with an empty Heading string skip this whole block. So a page with no
-                // heading text at all adds to neither HeadingAll nor HeadingMissing.
-                if (!string.IsNullOrEmpty(keyValuePair.Page.Heading))
+                // The H1 rows read the page's h1 entries of Heading, as the Headings view does:
+                // every internal page counts in HeadingAll, one with no H1 text as missing.
+                if (keyValuePair.Link.Type == Type.Internal)
                 {
-                    Dictionary<string, string> dictionary = Globals.DeserializeToDictionary(keyValuePair.Page.Heading);
-                    string firstValue = dictionary.FirstOrDefault().Value;
+                    List<string> h1s = MainArea.SectionData.H1s(keyValuePair.Page.Heading);
+                    string firstValue = h1s.FirstOrDefault();
 
-                    if (!string.IsNullOrEmpty(firstValue))
-                    {
-                        HeadingAll++;
-                    }
+                    HeadingAll++;
                     if (string.IsNullOrEmpty(firstValue))
                     {
                         HeadingMissing++;
@@ -1114,10 +1105,7 @@ public partial class Overview : BaseComponent
                         HeadingOver70characters++;
 
                     }
-                    // Multiple headings are judged from the separate Headings map keyed by link
-                    // Id. A page counts when its entry holds more than one value. Internal pages
-                    // without an entry are not counted.
-                    if (keyValuePair.Link.Type == Type.Internal && Headings.ContainsKey(keyValuePair.Link.Id) && Headings[keyValuePair.Link.Id].Values.Count() > 1)
+                    if (h1s.Count > 1)
                     {
                         HeadingMultiple++;
                     }
