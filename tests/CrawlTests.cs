@@ -195,17 +195,18 @@ public class CrawlTests : IDisposable
     }
 
     /// <summary>
-    /// Home has one canonical, an hreflang alternate, one description with a comma, a stylesheet,
-    /// a script and a Last-Modified header; /a.html has no description. Each value is read where
-    /// its tab, view or chart reads it.
+    /// Home has one canonical, an hreflang alternate, one description with a comma, two keywords
+    /// tags, a stylesheet, a script and a Last-Modified header; /a.html has no description, one
+    /// keywords tag of three words, a canonical to Home and two sentences of four words and six
+    /// syllables. Each value is read where its tab, view or chart reads it.
     /// </summary>
     [Fact]
     public async Task CrawlStoresPageDataAsItsReadersReadIt()
     {
         using var site = new TestSite();
-        site.Add("/", $"""<html><head><link rel="canonical" href="{site.Url}"><link rel="alternate" hreflang="fr" href="{site.Url}fr/"><meta name="description" content="Home, sweet home"><link rel="stylesheet" href="/s.css"><script src="/app.js"></script></head><body>One two three. Four five six. <a href="a.html">A</a></body></html>""",
+        site.Add("/", $"""<html><head><link rel="canonical" href="{site.Url}"><link rel="alternate" hreflang="fr" href="{site.Url}fr/"><meta name="description" content="Home, sweet home"><meta name="keywords" content="home"><meta name="keywords" content="sweet"><link rel="stylesheet" href="/s.css"><script src="/app.js"></script></head><body>One two three. Four five six. <a href="a.html">A</a></body></html>""",
                 headers: new() { ["Last-Modified"] = "Sun, 13 Dec 2026 21:00:00 GMT" })
-            .Add("/a.html", "<html><head></head><body>A</body></html>")
+            .Add("/a.html", $"""<html><head><meta name="keywords" content="garden, tools, spade"><link rel="canonical" href="{site.Url}"></head><body>Happy cat. Happy dog.</body></html>""")
             .Add("/s.css", "body{}", "text/css")
             .Add("/app.js", "var a;", "application/javascript");
 
@@ -220,6 +221,11 @@ public class CrawlTests : IDisposable
         Assert.Equal((true, false), (home.Canonical, home.MultipleCanonicals));
         Assert.Contains(site.Url, home.CanonicalLink);
         Assert.True(home.AverageWordsPerSentence > 0);
+        var a = spider.Pages[site.Url + "a.html"];
+        Assert.Equal((true, false), (home.MultipleMetaKey, a.MultipleMetaKey));
+        Assert.Equal((false, true), (home.Canonicalized, a.Canonicalized));
+        // 206.835 - 1.015 * 4/2 words per sentence - 84.6 * 6/4 syllables per word.
+        Assert.Equal(77.905, a.FleschReadingEaseScore, 6);
         Assert.All(spider.Pages.Values, p => Assert.False(p.IsAmp));
 
         Globals.TimerStateChange ??= new System.Timers.Timer(Globals.REFRESH_WAIT);

@@ -381,8 +381,9 @@ namespace Spider
                     var syllableCount = GetSyllableCount(Words);
                     var sentences = Regex.Split(inText, @"[.!?][\s]+");
                     page.SentenceCount = sentences.Length;
-                    double averageWordsPerSentence = page.AverageWordsPerSentence = page.PageWordCount / page.SentenceCount;
-                    double averageSyllablesPerWord = page.PageWordCount > 0 ? syllableCount / page.PageWordCount : 0;
+                    page.AverageWordsPerSentence = page.PageWordCount / page.SentenceCount;
+                    double averageWordsPerSentence = (double)page.PageWordCount / page.SentenceCount;
+                    double averageSyllablesPerWord = page.PageWordCount > 0 ? (double)syllableCount / page.PageWordCount : 0;
                     double fleschReadingEase = 206.835 - (1.015 * averageWordsPerSentence) - (84.6 * averageSyllablesPerWord);
                     // The score is clamped to the range 0 to 100 before it is stored.
                     fleschReadingEase = Math.Max(0, Math.Min(100, fleschReadingEase));
@@ -1009,8 +1010,8 @@ namespace Spider
         }
 
         /// <summary>
-        /// Keywords are split on commas the same way. The counter starts at 1, so "&gt; 2" means at
-        /// least two keywords were found.
+        /// Keywords are split on commas the same way. More than one keywords tag sets
+        /// MultipleMetaKey; commas in one tag do not.
         /// </summary>
         private Page GetPageMetaKeywords(HtmlAgilityPack.HtmlDocument docu, Page page)
         {
@@ -1043,7 +1044,7 @@ namespace Spider
 
             page.MetaKeywords = metaKeyInformation.Count > 0 ? JsonConvert.SerializeObject(metaKeyInformation) : "";
 
-            page.MultipleMetaKey = metKeyCount > 2 ? true : false;
+            page.MultipleMetaKey = metaKeyNodes?.Count > 1;
             return page;
         }
 
@@ -1182,6 +1183,9 @@ namespace Spider
 
                 page.SelfReferencingCanonical = canonicalInformation.Values.Any(canonicalLink =>
                          string.Equals(canonicalLink, link.Url, StringComparison.OrdinalIgnoreCase));
+                // Canonicalised: a canonical points to another URL than the page's own.
+                page.Canonicalized = canonicalInformation.Values.Any(canonicalLink => !string.IsNullOrEmpty(canonicalLink) &&
+                         !string.Equals(canonicalLink, link.Url, StringComparison.OrdinalIgnoreCase));
 
                 page.RelativeCanonical = canonicalInformation.Values.Any(canonicalLink => IsRelativeCanonical(canonicalLink));
             }
