@@ -13,7 +13,7 @@ namespace Tarantula.Tests;
 /// <summary>Each test crawls with the settings below, saved as the settings view would; the defaults come back after it.</summary>
 public class CrawlTests : IDisposable
 {
-    static readonly string[] SettingKeys = { "DepthLimit", "PageSizeLimit", "RedirectsFollowingLimit", "RespectRobotsTxt" };
+    static readonly string[] SettingKeys = { "DepthLimit", "PageSizeLimit", "RedirectsFollowingLimit", "RespectRobotsTxt", "CrawlType", "CrawlExcludeRegex" };
 
     public CrawlTests()
     {
@@ -117,6 +117,18 @@ public class CrawlTests : IDisposable
         Assert.Contains(headers, h => h.Header == "Content-Type" && h.Setting.Trim() == "text/html");
         Assert.Equal("TARANTULA SEO SPIDER", headers.Single(h => h.Header == "User-Agent").Setting.Trim());
         Assert.Empty(spider.Db.Errors.Get());
+    }
+
+    [Fact]
+    public async Task CustomCrawlLeavesOutTheLinksMatchingAnyExcludeRule()
+    {
+        using var site = SmallSite();
+        Globals.Settings.Update("CrawlType", "customUrl");
+        Globals.Settings.Update("CrawlExcludeRegex", "deep/.*" + Environment.NewLine + "big");
+
+        var spider = await TestApp.Crawl(site.Url);
+
+        Assert.Equal(new[] { "/", "/css/site.css", "/img/logo.png", "/old", "/older" }, spider.Db.Links.GetLinks().Select(l => l.Page).OrderBy(x => x));
     }
 
     [Fact]

@@ -114,13 +114,27 @@ public class StartTests
     }
 
     [Fact]
-    public async Task EmptyUrlGivesTheMissingUrlToast()
+    public async Task EmptyOrBlankUrlGivesTheMissingUrlToast()
     {
         using var ctx = TestApp.NewContext();
 
         await CrawlFromHeader(ctx, "");
+        await CrawlFromHeader(ctx, "   ");
 
-        Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "toastAlert" && (string)i.Arguments[0] == Globals.Belrolia.Term("header.alert-missingurl"));
+        Assert.Equal(2, ctx.JSInterop.Invocations["toastAlert"].Count(i => (string)i.Arguments[0] == Globals.Belrolia.Term("header.alert-missingurl")));
+    }
+
+    [Fact]
+    public async Task AWordThatIsNoUrlEndsInTheErrorToast()
+    {
+        using var ctx = TestApp.NewContext();
+
+        // Off the test thread, so that a header still waiting for a link fails the test instead of holding it.
+        var crawl = Task.Run(() => CrawlFromHeader(ctx, "garden-tools"));
+
+        await Task.WhenAny(crawl, Task.Delay(10000));
+        Assert.True(crawl.IsCompleted, "the header still waits for a link");
+        Assert.Contains(ctx.JSInterop.Invocations["toastAlert"], i => (string)i.Arguments[0] == Globals.Belrolia.Term("something-wents-wrong"));
     }
 
     [Fact]

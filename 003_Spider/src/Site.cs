@@ -2645,13 +2645,13 @@ namespace Spider
                 {
                     string cleanedPattern = pattern.Trim();
 
-                    if (!Regex.IsMatch(url, cleanedPattern))
+                    if (Regex.IsMatch(url, cleanedPattern))
                     {
-                        return true;
+                        return false;
                     }
                 }
             
-                return false;
+                return true;
             }
             return true;
         }

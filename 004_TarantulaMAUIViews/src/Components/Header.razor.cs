@@ -258,7 +258,7 @@ namespace Tarantula_MAUI.Views.Components
             SettingsManager.Update("CrawlLimit", Globals.CrawlSettings.LimitCrawl);
             SettingsManager.Update("CrawlType", Globals.CrawlSettings.CrawlType);
 
-            if (!string.IsNullOrEmpty(SearchSite))
+            if (!string.IsNullOrWhiteSpace(SearchSite))
             {
 
                 try
@@ -291,20 +291,20 @@ namespace Tarantula_MAUI.Views.Components
                     else
                     {
                         // The crawl runs on a thread-pool task so this handler can keep polling.
-                        // The task is not awaited, so exceptions thrown inside it are not caught
-                        // here.
-                        Task.Run(async () =>
-                        {
-                            Controller.Crawl();
-                        });
+                        var crawl = Task.Run(() => Controller.Crawl());
                         // Polls in a tight loop until the spider reports at least one link, then
-                        // switches to the internal tab. The loop only exits once TotalLinksCount
-                        // is above 0.
+                        // switches to the internal tab. A crawl that ends without a link ends the
+                        // loop too, and its exception, if any, reaches the catch below.
                         do
                         {
                             if (Controller.Spider.TotalLinksCount > 0)
                             {
                                 await InvokeService.SimulateAnchorClick("internal");
+                                r = false;
+                            }
+                            else if (crawl.IsCompleted)
+                            {
+                                await crawl;
                                 r = false;
                             }
                         } while (r);
