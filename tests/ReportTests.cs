@@ -27,14 +27,16 @@ public class ReportTests
         return site;
     }
 
-    /// <summary>Home links one page; its sitemap also lists a page nothing links to.</summary>
+    /// <summary>Home links two pages, one with a capital letter; its sitemap also lists a page nothing links to and a page that is gone.</summary>
     private static TestSite SitemapSite()
     {
         var site = new TestSite();
-        site.Add("/", $"<html><head><title>Home</title></head><body><a href=\"{site.Url}a.html\">A</a></body></html>")
+        var locs = string.Concat(new[] { "", "a.html", "extra.html", "Mixed.html", "gone.html" }.Select(page => $"<url>\n<loc>{site.Url}{page}</loc>\n</url>\n"));
+        site.Add("/", $"<html><head><title>Home</title></head><body><a href=\"{site.Url}a.html\">A</a> <a href=\"{site.Url}Mixed.html\">Mixed</a></body></html>")
             .Add("/a.html", "<html><head><title>A</title></head><body>A</body></html>")
+            .Add("/Mixed.html", "<html><head><title>Mixed</title></head><body>Mixed</body></html>")
             .Add("/extra.html", "<html><head><title>Extra</title></head><body>Extra</body></html>")
-            .Add("/sitemap.xml", $"<urlset xmlns=\"http://www.sitemaps.org/schemas/sitemap/0.9\">\n<url>\n<loc>{site.Url}</loc>\n</url>\n<url>\n<loc>{site.Url}a.html</loc>\n</url>\n<url>\n<loc>{site.Url}extra.html</loc>\n</url>\n</urlset>", "application/xml");
+            .Add("/sitemap.xml", $"<urlset xmlns=\"http://www.sitemaps.org/schemas/sitemap/0.9\">\n{locs}</urlset>", "application/xml");
         return site;
     }
 
@@ -154,7 +156,7 @@ public class ReportTests
         var view = await ValidateSitemap(site, ctx);
 
         view.WaitForAssertion(() => Assert.Contains(Globals.Belrolia.Term("sitemap.popup1-text-foundurl"), view.Markup));
-        Assert.Contains(Globals.Belrolia.Term("sitemap.popup1-text-thereare") + "1" + Globals.Belrolia.Term("sitemap.popup1-text-urlsinsitemap"), view.Find(".modal-body label").TextContent);
+        Assert.Contains(Globals.Belrolia.Term("sitemap.popup1-text-thereare") + "2" + Globals.Belrolia.Term("sitemap.popup1-text-urlsinsitemap"), view.Find(".modal-body label").TextContent);
     }
 
     [Fact]
@@ -219,18 +221,34 @@ public class ReportTests
     }
 
     [Fact]
-    public async Task CrawlChoiceCrawlsThePageOnlyTheSitemapLists()
+    public async Task CrawlChoiceCrawlsThePagesOnlyTheSitemapListsAndValidatingAgainFindsNoneMissing()
     {
         using var site = SitemapSite();
         using var ctx = NewContext();
         var view = await ValidateSitemap(site, ctx);
         view.WaitForAssertion(() => Assert.NotEmpty(view.FindAll(".modal")));
+        site.Delay = 300;
 
-        view.Find(".modal-footer .btn-secondary").Click();
+        await view.InvokeAsync(() => view.Find(".modal-footer .btn-secondary").Click());
 
-        for (var i = 0; i < 200 && Controller.Spider.Links.GetValueOrDefault($"{site.Url}extra.html")?.StatusCode != 200; i++)
-            await Task.Delay(50);
-        Assert.Equal(200, Controller.Spider.Links[$"{site.Url}extra.html"].StatusCode);
+        // No header here, so no timer tick: once drawn while the crawl runs, only its end redraws the view.
+        for (var i = 0; i < 100 && Controller.Spider.PendingLinksCount == 0; i++)
+            await Task.Delay(10);
+        await view.InvokeAsync(() => view.Render());
+        Assert.True(view.FindAll("button")[2].HasAttribute("disabled"));
+        await TestApp.WaitForEnd();
+        view.WaitForAssertion(() => Assert.False(view.FindAll("button")[2].HasAttribute("disabled")), TimeSpan.FromSeconds(2));
+        Assert.Equal((200, 404), (Controller.Spider.Links[$"{site.Url}extra.html"].StatusCode, Controller.Spider.Links[$"{site.Url}gone.html"].StatusCode));
+        Assert.DoesNotContain($"{site.Url}mixed.html", Controller.Spider.Links.Keys);
+
+        // Each header still listening reads the results at the crawl's end.
+        Controller.Spider.GetValidateUrls();
+        Controller.Spider.GetValidateUrls();
+        Assert.Equal((4, 1), (Controller.Spider.ValidLinks.Count, Controller.Spider.ErrorSitemapUrlsCount));
+
+        await view.InvokeAsync(() => view.FindAll("button")[2].Click());
+        view.WaitForAssertion(() => Assert.DoesNotContain("spinner-grow", view.Markup));
+        Assert.Empty(view.FindAll(".modal"));
     }
 
     [Fact]

@@ -2661,13 +2661,14 @@ namespace Spider
         }
 
         /// <summary>
-        /// Records sitemap URLs that are not yet among the crawled links, comparing them without
-        /// www and without a trailing slash. Once any are given, IsValidateSitemap makes StartCrawl
-        /// queue them.
+        /// Records afresh the sitemap URLs that are not yet among the crawled links, comparing them
+        /// without www and without a trailing slash. Once any are given, IsValidateSitemap makes
+        /// StartCrawl queue them.
         /// </summary>
         public void CompareSitemapUrls(List<string> sitemapUrls)
         {
             SitemapUrls = sitemapUrls;
+            SitemapLinksNotInCrawl.Clear();
             if (SitemapUrls.Count > 0)
             {
                 IsValidateSitemap = true;
@@ -2687,6 +2688,8 @@ namespace Spider
 
         public void GetValidateUrls()
         {
+            ValidLinks.Clear();
+            ErrorSitemapUrlsCount = 0;
             if (Links.Count > 0)
             {
                 foreach (var link in Links)

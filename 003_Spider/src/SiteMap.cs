@@ -57,9 +57,9 @@ public class Sitemap
                 string content = await response.Content.ReadAsStringAsync();
                 if (!string.IsNullOrEmpty(content))
                 {
-                    // Content is lowercased before parsing, so every returned address is lowercase
-                    // too, and a loc element is only found when it starts its own line.
-                    string[] lines = content.ToLower().Trim().Split("\n");
+                    // Addresses are returned as written, and a loc element is only found when it
+                    // starts its own line.
+                    string[] lines = content.Trim().Split("\n");
                     if (lines.Length > 0)
                     {
                         foreach (var item in lines)
@@ -69,7 +69,7 @@ public class Sitemap
                                 // IndexOf(">") + 1 is at least 0, so the start check always holds;
                                 // a line without a closing tag fails the end check and is skipped.
                                 int start = item.IndexOf(">") + 1;
-                                int end = item.LastIndexOf(@"</loc>");
+                                int end = item.LastIndexOf(@"</loc>", StringComparison.OrdinalIgnoreCase);
                                 if (start >= 0 && end > start)
                                 {
                                     string x = item.Substring(start, end - start).Trim();

@@ -14,7 +14,7 @@ using System.Xml.Serialization;
 
 namespace Tarantula_MAUI.Views.MainArea
 {
-    public class Sitemap : BaseComponent
+    public class Sitemap : BaseComponent, IDisposable
     {
         [Inject]
         private NavigationManager NavigationManager { get; set; } = default!;
@@ -61,16 +61,22 @@ namespace Tarantula_MAUI.Views.MainArea
 
         /// <summary>
         /// The refresh timer is connected and the site's existing sitemap is loaded once, when the
-        /// page opens. Until the load completes, Xml stays empty and the loading panel shows.
+        /// page opens. Until the load completes, Xml stays empty and the loading panel shows. The
+        /// page is drawn once more when the crawl ends, since the header stops the timer then.
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
             if (Controller.Spider != null)
             {
                 Globals.ConnectTimer(Timer_Elapsed, Globals.Areas.MainArea);
+                Controller.CrawlEnded += Refresh;
                 Xml = await this.SitemapObj.GetSiteMaps();
             }
         }
+
+        public void Dispose() => Controller.CrawlEnded -= Refresh;
+
+        private void Refresh() => InvokeAsync(StateHasChanged);
 
         /// <summary>
         /// The timer fires on a thread-pool thread, so the re-render has to be sent through
