@@ -135,6 +135,12 @@ public class StartTests
         await Task.WhenAny(crawl, Task.Delay(10000));
         Assert.True(crawl.IsCompleted, "the header still waits for a link");
         Assert.Contains(ctx.JSInterop.Invocations["toastAlert"], i => (string)i.Arguments[0] == Globals.Belrolia.Term("something-wents-wrong"));
+
+        // The same word again finds its db; Start then ends the same way.
+        var header = await CrawlFromHeader(ctx, "garden-tools");
+        var start = Task.Run(() => header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent == Globals.Belrolia.Term("header.header-model.start")).ClickAsync(new())));
+        await Task.WhenAny(start, Task.Delay(10000));
+        Assert.True(start.IsCompleted, "Start still waits for a link");
     }
 
     [Fact]

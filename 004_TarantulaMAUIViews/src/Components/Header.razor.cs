@@ -338,10 +338,7 @@ namespace Tarantula_MAUI.Views.Components
                 if (!string.IsNullOrEmpty(SearchSite))
                 {
                     Controller.Spider.IsResume = false;
-                    Task.Run(async () =>
-                    {
-                        Controller.Crawl();
-                    });
+                    var crawl = Task.Run(() => Controller.Crawl());
                     do
                     {
                         if (Controller.Spider.TotalLinksCount > 0)
@@ -351,6 +348,11 @@ namespace Tarantula_MAUI.Views.Components
                             // exist.
                             await InvokeService.RemoveClassFromElement("uLPanel", "justify-content-center");
                             await InvokeService.SimulateAnchorClick("internal");
+                            r = false;
+                        }
+                        else if (crawl.IsCompleted)
+                        {
+                            await crawl;
                             r = false;
                         }
                     } while (r);
