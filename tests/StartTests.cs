@@ -98,6 +98,33 @@ public class StartTests
     }
 
     [Fact]
+    public async Task PagesInFlightEndingAfterClearLeaveTheHeaderAsClearLeftIt()
+    {
+        using var site = SmallSite(delay: 500);
+        using var ctx = TestApp.NewContext();
+        var header = await CrawlFromHeader(ctx, site.Url);
+        bool Fetching(string page) => Controller.Spider.Links.TryGetValue(site.Url + page, out var link) && link.CrawlStatus == TarantulaDb.LinkManager.CrawlStatus.Crawling;
+        for (var i = 0; i < 200 && !(Fetching("a.html") && Fetching("b.html")); i++)
+            await Task.Delay(10);
+        var cleared = Controller.Spider;
+
+        // The Clear's own end comes first, the pages' end after it.
+        var ends = 0;
+        var lateEnd = new TaskCompletionSource();
+        cleared.CrawlEnded += () => { if (++ends == 2) lateEnd.TrySetResult(); };
+
+        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.pause"))).Click());
+        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).Click());
+        await lateEnd.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+        header.Render();
+        Assert.True(header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).HasAttribute("hidden"));
+        // With no crawl left, Clear does nothing.
+        await header.InvokeAsync(() => header.Instance.ClearCrawl());
+        Assert.Null(Controller.Spider);
+    }
+
+    [Fact]
     public async Task ACrawledUrlThatIsPartOfASavedOneJoinsTheRecentSites()
     {
         using var site = SmallSite();

@@ -128,19 +128,21 @@ namespace Tarantula_MAUI.Views.Components
 
         /// <summary>
         /// Runs when the crawl ends. It restores Crawl and Clear, hides Pause and Resume, and stops
-        /// the refresh timer after one final progress update.
+        /// the refresh timer after one final progress update. A cleared crawl (Spider is null) is
+        /// left as ClearCrawl set the header, also when its pages in flight end it later.
         /// </summary>
         private async void Controller_CrawlEnded()
         {
+            if (Controller.Spider == null)
+                return;
             IsHideCrawlBtn = false;
             IsHideClearBtn = false;
             IsHidePauseBtn = true;
             IsHideResumeBtn = true;
-            // Sitemap validation results are only read once the crawl has finished (not cleared:
-            // Spider is null then).
+            // Sitemap validation results are only read once the crawl has finished.
             // GetValidateUrls fills ValidLinks and ErrorSitemapUrlsCount, which the checks below
             // use.
-            if (Controller.Spider?.IsValidateSitemap == true)
+            if (Controller.Spider.IsValidateSitemap)
             {
                 Controller.Spider.GetValidateUrls();
                 // The regenerate popup needs at least one valid link to write and at least one

@@ -79,10 +79,13 @@ namespace Tarantula_MAUI
         /// <summary>
         /// Stops the crawl and its page speed work; the views then show no site, as before a first
         /// crawl, since Spider is null by the time CrawlEnded reaches them. The db file stays.
+        /// With no crawl it does nothing.
         /// </summary>
         public static void ClearCrawl()
         {
             var site = Spider;
+            if (site == null)
+                return;
             Spider = null;
             site.IsPause = true;
             site.IsCrawlClear = true;
