@@ -104,6 +104,22 @@ public class PageSpeedTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task ClearEmptiesTheOpenTable()
+    {
+        using var site = Site();
+        using var ctx = TestApp.NewContext();
+        Set("test-key", true, true);
+        var header = ctx.Render<Header>();
+        var speed = ctx.Render<Speed>();
+        await TestApp.Crawl(site.Url);
+        speed.WaitForAssertion(() => Assert.Contains(site.Url, Urls(speed)), TimeSpan.FromSeconds(20));
+
+        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).Click());
+
+        speed.WaitForAssertion(() => Assert.DoesNotContain(site.Url, speed.Find("#speedSection tbody").TextContent), TimeSpan.FromSeconds(2));
+    }
+
+    [Fact]
     public async Task GetPageSpeedFetchesTheDataOfOneRow()
     {
         using var site = Site();

@@ -174,6 +174,21 @@ public class ReportTests
     }
 
     [Fact]
+    public async Task ClearEmptiesTheOpenErrorsList()
+    {
+        using var site = SmallSite();
+        using var ctx = NewContext();
+        var header = ctx.Render<Header>();
+        await TestApp.Crawl(site.Url);
+        var view = ctx.Render<ErrorsView>();
+        view.WaitForAssertion(() => Assert.NotEmpty(view.FindAll("tbody tr")));
+
+        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).Click());
+
+        view.WaitForAssertion(() => Assert.Empty(view.FindAll("tbody tr")), TimeSpan.FromSeconds(2));
+    }
+
+    [Fact]
     public async Task SearchWithNoMatchEmptiesTheErrorsList()
     {
         using var site = SmallSite();

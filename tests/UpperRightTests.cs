@@ -2,6 +2,7 @@ using AngleSharp.Dom;
 using IElement = AngleSharp.Dom.IElement;
 using Bunit;
 using Tarantula_MAUI;
+using Tarantula_MAUI.Views.Components;
 using Tarantula_MAUI.Views.Pages;
 
 namespace Tarantula.Tests;
@@ -208,6 +209,25 @@ public class UpperRightTests
             }
         }
         finally { Controller.Spider = spider; }
+    }
+
+    [Fact]
+    public async Task IssuesSiteStructureAndResponseTimeShowNoCrawlOnceCleared()
+    {
+        foreach (var option in new[] { "Issues", "SiteStructure", "ResponseTime" })
+        {
+            using var site = NewSite();
+            var (ctx, cut) = Open("Overview");
+            using var _ = ctx;
+            var header = ctx.Render<Header>();
+            await TestApp.Crawl(site.Url);
+            cut.Find("#exampleFormControlSelect1").Change(option);
+            cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll($"#UR-{option} tbody tr")));
+
+            await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).Click());
+
+            cut.WaitForAssertion(() => Assert.Empty(cut.FindAll($"#UR-{option} tbody tr")), TimeSpan.FromSeconds(2));
+        }
     }
 
     // The rules the jobs rest on.

@@ -88,8 +88,14 @@ namespace Tarantula_MAUI.Views.MainArea
 
         private void GetErrors()
         {
-            // Without a crawler the previous lists are kept and nothing re-renders.
-            if (Controller.Spider is not null)
+            // Without a crawler, as after Clear, the lists are emptied.
+            if (Controller.Spider is null)
+            {
+                Errors = new();
+                ErrorsCopy = new();
+                InvokeAsync(StateHasChanged);
+            }
+            else
             {
                 // Errors and ErrorsCopy point to the crawler's list itself until a filter makes a
                 // new one with ToList. Filtering never changes the crawler's list.

@@ -67,11 +67,18 @@ namespace Tarantula_MAUI.Views.MainArea
         #region Search Functions
 
         /// <summary>
-        /// This runs on initialisation and on every timer tick, reloading the rows from the spider.
+        /// This runs on initialisation and on every timer tick, reloading the rows from the spider;
+        /// without one, as after Clear, the table is emptied.
         /// </summary>
         private void GetSpeedLinks()
         {
-            if (Controller.Spider != null)
+            if (Controller.Spider == null)
+            {
+                PageSpeedData = new();
+                PageSpeedDataCopy = new();
+                InvokeAsync(StateHasChanged);
+            }
+            else
             {
                 PageSpeedData = Controller.Spider.PageSpeedInsight.PageSpeed;
                 PageSpeedDataCopy = Controller.Spider.PageSpeedInsight.PageSpeed;

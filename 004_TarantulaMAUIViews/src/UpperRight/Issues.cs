@@ -1357,6 +1357,9 @@ namespace Tarantula_MAUI.Views.UpperRight
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             GetAllSectionData();
+            // With no crawl, as after Clear, the emptied rows are drawn.
+            if (Controller.Spider == null)
+                InvokeAsync(StateHasChanged);
         }
         /// <summary>
         /// In Total every row with a count above 0 is written. Otherwise only rows of the selected

@@ -155,8 +155,13 @@ public class ResponseTime : BaseComponent
         }
     }
 
+    /// <summary>
+    /// The counts are read from the spider when drawn, so a tick only redraws them (after Clear
+    /// too, when there is no spider).
+    /// </summary>
     private void Timer_Elapsed(object sender, ElapsedEventArgs e)
     {
+        InvokeAsync(StateHasChanged);
     }
 
     /// <summary>

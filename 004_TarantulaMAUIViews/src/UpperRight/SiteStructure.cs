@@ -39,6 +39,13 @@ public class SiteStructure : BaseComponent
 
     private void Directories()
     {
+        // Without a crawl, as after Clear, there is no tree.
+        if (Controller.Spider == null)
+        {
+            TreeViewItems = new();
+            InvokeAsync(StateHasChanged);
+            return;
+        }
         var domainUrl = Controller.Spider.StartUrl.Domain;
         // Keeps every non-empty path. The domain test is a substring match, so any address that
         // merely contains the domain text is included.
@@ -169,8 +176,8 @@ public class SiteStructure : BaseComponent
     {
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "card overflow-hidden");
-        // An empty list means no tree has been built yet, either because there was no spider at
-        // start-up or because no timer tick has come.
+        // An empty list means there is no tree: no spider at start-up or after Clear, or no timer
+        // tick has come yet.
         if (TreeViewItems.Count != 0)
         {
             builder.OpenElement(2, "div");
