@@ -249,6 +249,26 @@ public class ReportTests
     }
 
     [Fact]
+    public async Task AWindowLeftByAReloadNoLongerCountsAtTheCrawlEnd()
+    {
+        using var site = SitemapSite().Add("/extra.html", "", status: 404);
+        using (var before = NewContext())
+        {
+            before.Render<Header>();
+            before.Render<Tarantula_MAUI.Views.Pages.Dashboard>();
+        }
+        using var ctx = NewContext();
+        var header = ctx.Render<Header>();
+        var view = await ValidateSitemap(site, ctx);
+        view.WaitForAssertion(() => Assert.NotEmpty(view.FindAll(".modal")));
+
+        view.Find(".modal-footer .btn-secondary").Click();
+
+        header.WaitForAssertion(() => Assert.Contains(Globals.Belrolia.Term("header.urlsRemoved"), header.Markup), TimeSpan.FromSeconds(10));
+        Assert.Equal(1, Controller.Spider.ErrorSitemapUrlsCount);
+    }
+
+    [Fact]
     public async Task DiscardChoiceClosesThePopup()
     {
         using var site = SitemapSite();

@@ -13,7 +13,7 @@ using Microsoft.Maui.Controls;
 
 namespace Tarantula_MAUI.Views.Components
 {
-    public class Header : BaseComponent
+    public class Header : BaseComponent, IDisposable
     {
         [Inject] private IFileSaver FileSave { get; set; }
 
@@ -124,6 +124,16 @@ namespace Tarantula_MAUI.Views.Components
             CheckUpdate();
 
             Globals.TimerStateChange.Enabled = false;
+        }
+
+        /// <summary>
+        /// A page reload makes a new header, so the old one leaves the spider events to it.
+        /// </summary>
+        public void Dispose()
+        {
+            Controller.CrawlStarted -= Controller_CrawlStarted;
+            Controller.CrawlEnded -= Controller_CrawlEnded;
+            Controller.NewLink -= Controller_NewLink;
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ using Type = TarantulaDb.LinkManager.Type;
 
 namespace Tarantula_MAUI.Views.UpperRight
 {
-    public partial class Overview : BaseComponent
+    public partial class Overview : BaseComponent, IDisposable
     {
         ElementReference IssuesTableRef;
 
@@ -90,6 +90,8 @@ namespace Tarantula_MAUI.Views.UpperRight
             CrawlData();
             InvokeAsync(StateHasChanged);
         }
+
+        public void Dispose() => Controller.CrawlEnded -= Controller_CrawlEnded;
 
         /// <summary>
         /// Raised by System.Timers.Timer, so this runs on a pool thread rather than the UI thread.
