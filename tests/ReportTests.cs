@@ -176,6 +176,21 @@ public class ReportTests
     }
 
     [Fact]
+    public async Task ClearEmptiesTheOpenErrorsList()
+    {
+        using var site = SmallSite();
+        using var ctx = NewContext();
+        var header = ctx.Render<Header>();
+        await TestApp.Crawl(site.Url);
+        var view = ctx.Render<ErrorsView>();
+        view.WaitForAssertion(() => Assert.NotEmpty(view.FindAll("tbody tr")));
+
+        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).Click());
+
+        view.WaitForAssertion(() => Assert.Empty(view.FindAll("tbody tr")), TimeSpan.FromSeconds(2));
+    }
+
+    [Fact]
     public async Task SearchWithNoMatchEmptiesTheErrorsList()
     {
         using var site = SmallSite();
@@ -249,6 +264,26 @@ public class ReportTests
         await view.InvokeAsync(() => view.FindAll("button")[2].Click());
         view.WaitForAssertion(() => Assert.DoesNotContain("spinner-grow", view.Markup));
         Assert.Empty(view.FindAll(".modal"));
+    }
+
+    [Fact]
+    public async Task AWindowLeftByAReloadNoLongerCountsAtTheCrawlEnd()
+    {
+        using var site = SitemapSite().Add("/extra.html", "", status: 404);
+        using (var before = NewContext())
+        {
+            before.Render<Header>();
+            before.Render<Tarantula_MAUI.Views.Pages.Dashboard>();
+        }
+        using var ctx = NewContext();
+        var header = ctx.Render<Header>();
+        var view = await ValidateSitemap(site, ctx);
+        view.WaitForAssertion(() => Assert.NotEmpty(view.FindAll(".modal")));
+
+        view.Find(".modal-footer .btn-secondary").Click();
+
+        header.WaitForAssertion(() => Assert.Contains(Globals.Belrolia.Term("header.urlsRemoved"), header.Markup), TimeSpan.FromSeconds(10));
+        Assert.Equal(1, Controller.Spider.ErrorSitemapUrlsCount);
     }
 
     [Fact]
