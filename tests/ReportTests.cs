@@ -267,14 +267,13 @@ public class ReportTests
     }
 
     [Fact]
-    public async Task AWindowLeftByAReloadNoLongerCountsAtTheCrawlEnd()
+    public async Task AWindowLeftByAReloadNoLongerAnswersTheCrawlEnd()
     {
-        using var site = SitemapSite().Add("/extra.html", "", status: 404);
-        using (var before = NewContext())
-        {
-            before.Render<Header>();
-            before.Render<Tarantula_MAUI.Views.Pages.Dashboard>();
-        }
+        using var site = SitemapSite().Add("/gone.html", "<html><head><title>Back</title></head><body>Back</body></html>");
+        var before = NewContext();
+        before.Render<Header>();
+        before.Render<Tarantula_MAUI.Views.Pages.Dashboard>();
+        before.Dispose();
         using var ctx = NewContext();
         var header = ctx.Render<Header>();
         var view = await ValidateSitemap(site, ctx);
@@ -282,8 +281,9 @@ public class ReportTests
 
         view.Find(".modal-footer .btn-secondary").Click();
 
-        header.WaitForAssertion(() => Assert.Contains(Globals.Belrolia.Term("header.urlsRemoved"), header.Markup), TimeSpan.FromSeconds(10));
-        Assert.Equal(1, Controller.Spider.ErrorSitemapUrlsCount);
+        var validated = Globals.Belrolia.Term("header.alert-sitemapvalidated-msg");
+        header.WaitForAssertion(() => Assert.Contains(ctx.JSInterop.Invocations["toastAlert"], i => (string)i.Arguments[1]! == validated), TimeSpan.FromSeconds(10));
+        Assert.DoesNotContain(before.JSInterop.Invocations["toastAlert"], i => (string)i.Arguments[1]! == validated);
     }
 
     [Fact]

@@ -10,7 +10,7 @@ using Tarantula_MAUI.Models;
 
 namespace Tarantula_MAUI.Views.MainArea
 {
-    public partial class Speed : BaseComponent
+    public partial class Speed : BaseComponent, IDisposable
     {
         #region Properties
         [Inject]
@@ -52,6 +52,8 @@ namespace Tarantula_MAUI.Views.MainArea
             Controller.CrawlEnded += RefreshWhilePageSpeedRuns;
             GetSpeedLinks();
         }
+
+        public void Dispose() => Controller.CrawlEnded -= RefreshWhilePageSpeedRuns;
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
