@@ -447,18 +447,15 @@ namespace Tarantula_MAUI.Views.Components
         }
 
         /// <summary>
-        /// Clears the crawl (Spider is null afterwards), then turns the timer on for one second if
-        /// the spider had ended. This lets a tick redraw the emptied progress and views, after which
-        /// the timer is switched off again.
+        /// Clears the crawl (Spider is null afterwards), then turns the timer on for one second.
+        /// This lets a tick redraw the emptied progress and views, after which the timer is switched
+        /// off again.
         /// </summary>
         public async Task ClearCrawl()
         {
             Controller.ClearCrawl();
 
-            if (Controller.Spider?.IsEnded ?? true)
-            {
-                Globals.TimerStateChange.Enabled = true;
-            }
+            Globals.TimerStateChange.Enabled = true;
             await InvokeAsync(() =>
             {
                 StateHasChanged();

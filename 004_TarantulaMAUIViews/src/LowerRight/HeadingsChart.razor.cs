@@ -14,7 +14,6 @@ namespace Tarantula_MAUI.Views.LowerRight
         [Inject] Invoke Invoke { get; set; }
         ConcurrentDictionary<Link, Spider.Site.PageInfo> PageInfos { get; set; } = new ConcurrentDictionary<Link, Spider.Site.PageInfo>();
         List<RightPanelData> PageHeading { get; set; } = new List<RightPanelData>();
-        ConcurrentDictionary<int, Dictionary<string, string>> Headings { get; set; } = new ConcurrentDictionary<int, Dictionary<string, string>>();
         private object locker = new object();
         bool IsFirstRender { get; set; }
         protected override void OnInitialized()
@@ -39,43 +38,13 @@ namespace Tarantula_MAUI.Views.LowerRight
         {
             if (Controller.Spider == null)
                 return;
-            // Takes a snapshot copy, so the crawl adding entries can't disturb the loop in
-            // GetHeading.
+            // A snapshot copy; the counts in HeadingData read the live PageInfos.
             PageInfos = new ConcurrentDictionary<Link, Spider.Site.PageInfo>(Controller.Spider.PageInfos);
-        }
-        private void GetHeading()
-        {
-            // Loop through each KeyValuePair in the PageInfos dictionary
-            foreach (KeyValuePair<Link, Spider.Site.PageInfo> kvp in PageInfos)
-            {
-                // Headings is keyed by link Id and kept across refreshes, so each tick merges into
-                // the entries from earlier ticks.
-                var id = kvp.Key.Id;
-
-                // Deserialize page heading
-                Dictionary<string, string> HeadingData = !string.IsNullOrEmpty(kvp.Value.Page.Heading)
-                ? Globals.DeserializeToDictionary(kvp.Value.Page.Heading) ?? new()
-                : new();
-
-                // Attempt to add or update the new dictionary
-                Headings.AddOrUpdate(id, HeadingData, (key, oldValue) =>
-                {
-                    // Merge the new dictionary with the existing one, preferring new values
-                    foreach (var newEntry in HeadingData)
-                    {
-                        // Keys seen on an earlier tick but missing now are kept. For a given Id,
-                        // the value count used for "Multiple" never drops.
-                        oldValue[newEntry.Key] = newEntry.Value; // Update or add new entry
-                    }
-                    return oldValue; // Return the updated dictionary
-                });
-            }
         }
         private void HeadingData()
         {
             if (Controller.Spider != null)
             {
-                GetHeading();
                 // A fresh list each refresh, so the chart always gets exactly three bars, in the
                 // order they are added.
                 PageHeading = new List<RightPanelData>();

@@ -93,7 +93,6 @@ namespace Tarantula_MAUI.Views.UpperRight
         public List<Spider.Site.PageInfo> PageInfos { get; set; } = new List<Spider.Site.PageInfo>();
         public List<PageImage> Images { get; set; } = new List<PageImage>();
         private ConcurrentDictionary<int, Dictionary<string, string>> PageTitlesList { get; set; } = new();
-        private ConcurrentDictionary<int, Dictionary<string, string>> Headings { get; set; } = new();
         private ConcurrentDictionary<int, Dictionary<string, string>> MetaDescriptionList { get; set; } = new();
 
         public class RightPanelData
@@ -189,8 +188,8 @@ namespace Tarantula_MAUI.Views.UpperRight
             if (Controller.Spider != null && Controller.Spider.PageInfos != null)
             {
                 // ToList snapshots PageInfos while crawling continues. AddOrUpdate merges new keys
-                // into an existing dictionary, so keys seen earlier are never removed. GetHeading
-                // and GetMetaDescription follow the same rule.
+                // into an existing dictionary, so keys seen earlier are never removed.
+                // GetMetaDescription follows the same rule.
                 foreach (var pageInfo in Controller.Spider.PageInfos.ToList())
                 {
                     int Key = pageInfo.Key.Id;
@@ -203,27 +202,6 @@ namespace Tarantula_MAUI.Views.UpperRight
                     PageTitlesList.AddOrUpdate(Key, TitlesListData, (key, oldValue) =>
                     {
                         foreach (var kvp in TitlesListData)
-                        {
-                            oldValue[kvp.Key] = kvp.Value;
-                        }
-                        return oldValue;
-                    });
-                }
-            }
-        }
-        private void GetHeading()
-        {
-            if (Controller.Spider != null && Controller.Spider.PageInfos != null)
-            {
-                foreach (var pageInfo in Controller.Spider.PageInfos.ToList())
-                {
-                    int Key = pageInfo.Key.Id;
-                    var HeadingData = !string.IsNullOrEmpty(pageInfo.Value.Page.Heading)
-               ? Globals.DeserializeToDictionary(pageInfo.Value.Page.Heading) ?? new()
-               : new();
-                    Headings.AddOrUpdate(Key, HeadingData, (key, oldValue) =>
-                    {
-                        foreach (var kvp in HeadingData)
                         {
                             oldValue[kvp.Key] = kvp.Value;
                         }
@@ -261,7 +239,6 @@ namespace Tarantula_MAUI.Views.UpperRight
             GetPageInfos();
             GetImages();
             GetPageTitles();
-            GetHeading();
             GetMetaDescription();
             RightPanelData internalDataReturn = new RightPanelData();
             RightPanelData externalDataReturn = new RightPanelData();

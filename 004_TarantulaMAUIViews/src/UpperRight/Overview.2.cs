@@ -66,7 +66,6 @@ namespace Tarantula_MAUI.Views.UpperRight
         /// are plain and must not be written from more than one thread.
         /// </summary>
         private ConcurrentDictionary<int, Dictionary<string, string>> PageTitlesList { get; set; } = new();
-        private ConcurrentDictionary<int, Dictionary<string, string>> Headings { get; set; } = new();
 
         /// <summary>
         /// Each list is created empty, so on a fresh page every section renders with no rows rather

@@ -114,7 +114,6 @@ namespace Tarantula_MAUI.Views.UpperRight
             GetPages();
             GetPageInfos();
             GetPageTitles();
-            GetHeading();
             HtmlSummary();
             GetAllSectionData();
             ImageData();
@@ -197,32 +196,6 @@ namespace Tarantula_MAUI.Views.UpperRight
                     PageTitlesList.AddOrUpdate(linkId, TitlesListData, (key, oldValue) =>
                     {
                         foreach (var kvp in TitlesListData)
-                        {
-                            oldValue[kvp.Key] = kvp.Value;
-                        }
-                        return oldValue;
-                    });
-                }
-            }
-        }
-        private void GetHeading()
-        {
-            if (Controller.Spider != null && Controller.Spider.PageInfos != null)
-            {
-                foreach (var item in Controller.Spider.PageInfos.ToList())
-                {
-                    int linkId = item.Key.Id;
-                    // Same null and empty handling as the titles, so a page without headings still
-                    // gets an entry keyed by its link id.
-                    Dictionary<string, string> HeadingData = !string.IsNullOrEmpty(item.Value.Page.Heading) ?
-                                                                  Globals.DeserializeToDictionary(item.Value.Page.Heading) ?? new Dictionary<string, string>()
-                                                                  : new Dictionary<string, string>();
-
-                    // Same merge rule as the titles: new heading keys overwrite, old keys are
-                    // kept, and empty data changes nothing.
-                    Headings.AddOrUpdate(linkId, HeadingData, (key, oldValue) =>
-                    {
-                        foreach (var kvp in HeadingData)
                         {
                             oldValue[kvp.Key] = kvp.Value;
                         }
