@@ -114,7 +114,7 @@ public class PageSpeedTests : IAsyncLifetime
         await TestApp.Crawl(site.Url);
         speed.WaitForAssertion(() => Assert.Contains(site.Url, Urls(speed)), TimeSpan.FromSeconds(20));
 
-        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).Click());
+        await header.InvokeAsync(() => TestApp.HeaderButton(header, "header.clear").Click());
 
         speed.WaitForAssertion(() => Assert.DoesNotContain(site.Url, speed.Find("#speedSection tbody").TextContent), TimeSpan.FromSeconds(2));
     }

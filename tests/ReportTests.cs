@@ -185,7 +185,7 @@ public class ReportTests
         var view = ctx.Render<ErrorsView>();
         view.WaitForAssertion(() => Assert.NotEmpty(view.FindAll("tbody tr")));
 
-        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).Click());
+        await header.InvokeAsync(() => TestApp.HeaderButton(header, "header.clear").Click());
 
         view.WaitForAssertion(() => Assert.Empty(view.FindAll("tbody tr")), TimeSpan.FromSeconds(2));
     }

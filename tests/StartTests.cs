@@ -69,19 +69,19 @@ public class StartTests
 
         var header = await CrawlFromHeader(ctx, site.Url);
         var dashboard = ctx.Render<Dashboard>(p => p.Add(x => x.Type, "internal"));
-        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.pause"))).Click());
+        await header.InvokeAsync(() => TestApp.HeaderButton(header, "header.pause").Click());
         await Task.Delay(1200);
         Assert.False(Controller.Spider.IsEnded);
         Assert.True(Controller.Spider.Pages.Count < 3);
 
-        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.resume"))).Click());
+        await header.InvokeAsync(() => TestApp.HeaderButton(header, "header.resume").Click());
         await TestApp.WaitForEnd();
         Assert.Equal(3, Controller.Spider.Pages.Count);
 
         await dashboard.InvokeAsync(() => dashboard.FindAll("#internalSection tbody tr")[0].Click());
         Assert.Contains(site.Url, dashboard.Find("#ButtonlPanel").TextContent);
 
-        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).Click());
+        await header.InvokeAsync(() => TestApp.HeaderButton(header, "header.clear").Click());
         Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "toastAlert" && (string)i.Arguments[0] == Globals.Belrolia.Term("header.alert-crawlcleared"));
         // The table, the Overview counts, the lower-left panel and the chart are as before a first crawl.
         dashboard.WaitForAssertion(() => Assert.DoesNotContain(site.Url, dashboard.Markup), TimeSpan.FromSeconds(2));
@@ -113,12 +113,12 @@ public class StartTests
         var lateEnd = new TaskCompletionSource();
         cleared.CrawlEnded += () => { if (++ends == 2) lateEnd.TrySetResult(); };
 
-        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.pause"))).Click());
-        await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).Click());
+        await header.InvokeAsync(() => TestApp.HeaderButton(header, "header.pause").Click());
+        await header.InvokeAsync(() => TestApp.HeaderButton(header, "header.clear").Click());
         await lateEnd.Task.WaitAsync(TimeSpan.FromSeconds(10));
 
         header.Render();
-        Assert.True(header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).HasAttribute("hidden"));
+        Assert.True(TestApp.HeaderButton(header, "header.clear").HasAttribute("hidden"));
         // With no crawl left, Clear does nothing.
         await header.InvokeAsync(() => header.Instance.ClearCrawl());
         Assert.Null(Controller.Spider);

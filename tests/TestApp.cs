@@ -1,8 +1,10 @@
 using System.Net;
 using System.Runtime.CompilerServices;
+using IElement = AngleSharp.Dom.IElement;
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using Tarantula_MAUI;
+using Tarantula_MAUI.Views.Components;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -30,6 +32,10 @@ public static class TestApp
         ctx.Services.AddTarantula();
         return ctx;
     }
+
+    /// <summary>The header's button that shows the term's text.</summary>
+    public static IElement HeaderButton(IRenderedComponent<Header> header, string termKey) =>
+        header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term(termKey)));
 
     /// <summary>Crawls the URL through Controller as the header does, and waits for the end.</summary>
     public static async Task<Spider.Site> Crawl(string url, bool startOver = true)

@@ -224,7 +224,7 @@ public class UpperRightTests
             cut.Find("#exampleFormControlSelect1").Change(option);
             cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll($"#UR-{option} tbody tr")));
 
-            await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.clear"))).Click());
+            await header.InvokeAsync(() => TestApp.HeaderButton(header, "header.clear").Click());
 
             cut.WaitForAssertion(() => Assert.Empty(cut.FindAll($"#UR-{option} tbody tr")), TimeSpan.FromSeconds(2));
         }
