@@ -207,7 +207,7 @@ public class CrawlTests : IDisposable
     }
 
     /// <summary>
-    /// Home has one canonical, an hreflang alternate, one description with a comma, two keywords
+    /// Home has one canonical, an hreflang alternate, one description over 155 characters with commas, two keywords
     /// tags, a stylesheet, a script and a Last-Modified header; /a.html has no description, one
     /// keywords tag of three words, a canonical to Home and two sentences of four words and six
     /// syllables. Each value is read where its tab, view or chart reads it.
@@ -216,7 +216,7 @@ public class CrawlTests : IDisposable
     public async Task CrawlStoresPageDataAsItsReadersReadIt()
     {
         using var site = new TestSite();
-        site.Add("/", $"""<html><head><link rel="canonical" href="{site.Url}"><link rel="alternate" hreflang="fr" href="{site.Url}fr/"><meta name="description" content="Home, sweet home"><meta name="keywords" content="home"><meta name="keywords" content="sweet"><link rel="stylesheet" href="/s.css"><script src="/app.js"></script></head><body>One two three. Four five six. <a href="a.html">A</a></body></html>""",
+        site.Add("/", $"""<html><head><link rel="canonical" href="{site.Url}"><link rel="alternate" hreflang="fr" href="{site.Url}fr/"><meta name="description" content="Home, sweet home{string.Concat(Enumerable.Repeat(", garden tools", 12))}"><meta name="keywords" content="home"><meta name="keywords" content="sweet"><link rel="stylesheet" href="/s.css"><script src="/app.js"></script></head><body>One two three. Four five six. <a href="a.html">A</a></body></html>""",
                 headers: new() { ["Last-Modified"] = "Sun, 13 Dec 2026 21:00:00 GMT" })
             .Add("/a.html", $"""<html><head><meta name="keywords" content="garden, tools, spade"><link rel="canonical" href="{site.Url}"></head><body>Happy cat. Happy dog.</body></html>""")
             .Add("/s.css", "body{}", "text/css")
@@ -245,7 +245,7 @@ public class CrawlTests : IDisposable
         Assert.Contains(site.Url + "fr/", ctx.Render<Tarantula_MAUI.Views.MainArea.Hreflang>().FindAll("tbody tr").Single(tr => tr.Children[1].TextContent.Trim() == site.Url).TextContent);
         ctx.Render<Tarantula_MAUI.Views.Pages.BottomRightPanel>(p => p.Add(x => x.Type, "metadescription").Add(x => x.SelectBottomRightPanel, "Overview"));
         var bars = Newtonsoft.Json.Linq.JArray.Parse((string)ctx.JSInterop.Invocations.Last(i => i.Identifier == "createBarChart").Arguments[1]);
-        Assert.Equal((1, 0), ((int)bars.Single(b => (string)b["Type"] == "Missing")["Count"], (int)bars.Single(b => (string)b["Type"] == "Multiple")["Count"]));
+        Assert.Equal((1, 0, 1), ((int)bars.Single(b => (string)b["Type"] == "Missing")["Count"], (int)bars.Single(b => (string)b["Type"] == "Multiple")["Count"], (int)bars.Single(b => (string)b["Type"] == "Over 155 characters")["Count"]));
     }
 
     [Fact]

@@ -957,8 +957,7 @@ namespace Spider
         }
 
         /// <summary>
-        /// Each description content is split on commas, and every non-empty piece becomes "Meta
-        /// Description n". One description that contains commas therefore yields several entries.
+        /// Each non-empty description tag's content, whole, becomes "Meta Description n".
         /// With none, the text is left empty, as readers count it missing.
         /// </summary>
         private Page GetPageMetaDescriptions(HtmlAgilityPack.HtmlDocument docu, Page page)
@@ -973,21 +972,12 @@ namespace Spider
 
                 foreach (var ndmetaDesc in metaDescNodes)
                 {
-                    string content = ndmetaDesc.GetAttributeValue("content", "");
+                    string content = ndmetaDesc.GetAttributeValue("content", "").Trim();
                     if (!string.IsNullOrEmpty(content))
                     {
-                        string[] descriptions = content.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-
-                        foreach (var desc in descriptions)
-                        {
-                            string trimmedDesc = desc.Trim();
-                            if (!string.IsNullOrEmpty(trimmedDesc))
-                            {
-                                string key = $"Meta Description {metDescCount}";
-                                metaDescInformation[key] = trimmedDesc;
-                                metDescCount++;
-                            }
-                        }
+                        string key = $"Meta Description {metDescCount}";
+                        metaDescInformation[key] = content;
+                        metDescCount++;
                     }
                 }
 
@@ -1010,7 +1000,7 @@ namespace Spider
         }
 
         /// <summary>
-        /// Keywords are split on commas the same way. More than one keywords tag sets
+        /// Keywords are split on commas, each piece its own entry. More than one keywords tag sets
         /// MultipleMetaKey; commas in one tag do not.
         /// </summary>
         private Page GetPageMetaKeywords(HtmlAgilityPack.HtmlDocument docu, Page page)
@@ -1082,7 +1072,7 @@ namespace Spider
             return page;
         }
         /// <summary>
-        /// Refresh content is split on commas like the other meta tags, so "5, url=x" becomes two
+        /// Refresh content is split on commas like keywords, so "5, url=x" becomes two
         /// entries.
         /// </summary>
         private Page GetPageMetaRefreshs(HtmlAgilityPack.HtmlDocument docu, Page page)
