@@ -64,14 +64,15 @@
         document.addEventListener('click', () => { menu.style.display = 'none'; }, { once: true });
     };
 
-    // Shows only the rows of the table whose text holds the search box's value, also the rows the
-    // table draws or redraws afterwards (lazily drawn tables add and reuse rows as they scroll).
+    // Shows only the rows of the table with a cell that holds the search box's value (a row's own
+    // text runs its cells together), also the rows the table draws or redraws afterwards (lazily
+    // drawn tables add and reuse rows as they scroll).
     window.searchTable = tableId => {
         const text = (byId('searchInput')?.value ?? '').toLowerCase();
         const table = byId(tableId);
         if (!table) return;
         const apply = () => table.querySelectorAll('tbody tr').forEach(row => {
-            row.style.display = row.textContent.toLowerCase().includes(text) ? '' : 'none';
+            row.style.display = !text || [...row.cells].some(cell => cell.textContent.toLowerCase().includes(text)) ? '' : 'none';
         });
         apply();
         table.searchObserver?.disconnect();
