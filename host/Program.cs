@@ -5,7 +5,10 @@ using Tarantula_MAUI;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.WebHost.UseStaticWebAssets();
-builder.Services.AddRazorComponents().AddInteractiveServerComponents();
+// The app's BlazorWebView has one window that never leaves one behind; here a window whose
+// connection is gone is disposed at once (none is kept for a reconnect), so its components stop
+// answering the Controller's events.
+builder.Services.AddRazorComponents().AddInteractiveServerComponents(o => o.DisconnectedCircuitMaxRetained = 0);
 builder.Services.AddTarantula();
 
 var app = builder.Build();
