@@ -98,6 +98,17 @@ public class StartTests
     }
 
     [Fact]
+    public async Task ACrawlWhoseSiteCannotBeReachedShowsTheErrorAndOffersCrawlAgain()
+    {
+        using var ctx = TestApp.NewContext();
+
+        var header = await CrawlFromHeader(ctx, "http://127.0.0.1:9/");
+
+        Assert.Contains(ctx.JSInterop.Invocations["toastAlert"], i => (string)i.Arguments[0]! == Globals.Belrolia.Term("something-wents-wrong"));
+        Assert.False(TestApp.HeaderButton(header, "header.crawl").HasAttribute("hidden"));
+    }
+
+    [Fact]
     public async Task PagesInFlightEndingAfterClearLeaveTheHeaderAsClearLeftIt()
     {
         using var site = SmallSite(delay: 500);

@@ -1292,8 +1292,17 @@ namespace Spider
                 link.CrawlDepth = 0;
 
                 // robots.txt must be loaded before the first CheckAddLink, because that call
-                // already applies the disallow rules.
-                await GetRobots(link);
+                // already applies the disallow rules. A site that can't be reached ends the crawl
+                // here, and the caller gets the error.
+                try
+                {
+                    await GetRobots(link);
+                }
+                catch
+                {
+                    EndCrawl();
+                    throw;
+                }
 
                 IsSubFolderCrawl = Settings.CrawlType.Contains("subfolder");
                 IsCustomCrawl = Settings.CrawlType.Contains("customUrl");
