@@ -27,6 +27,16 @@ public class ReportTests
         return site;
     }
 
+    /// <summary>Home links A and B; no two of the three pages are alike.</summary>
+    private static TestSite ThreePages()
+    {
+        var site = new TestSite();
+        site.Add("/", $"<html><head><title>Home</title></head><body><a href=\"{site.Url}a.html\">A</a> <a href=\"{site.Url}b.html\">B</a></body></html>")
+            .Add("/a.html", "<html><head><title>A</title></head><body>A</body></html>")
+            .Add("/b.html", "<html><head><title>B</title></head><body>B</body></html>");
+        return site;
+    }
+
     /// <summary>Home links two pages, one with a capital letter; its sitemap also lists a page nothing links to and a page that is gone.</summary>
     private static TestSite SitemapSite()
     {
@@ -127,10 +137,7 @@ public class ReportTests
     [Fact]
     public async Task GeneratedSitemapListsTheCrawledPagesWithW3CDates()
     {
-        using var site = new TestSite();
-        site.Add("/", $"<html><head><title>Home</title></head><body><a href=\"{site.Url}a.html\">A</a> <a href=\"{site.Url}b.html\">B</a></body></html>")
-            .Add("/a.html", "<html><head><title>A</title></head><body>A</body></html>")
-            .Add("/b.html", "<html><head><title>B</title></head><body>B</body></html>");
+        using var site = ThreePages();
         var spider = await TestApp.Crawl(site.Url);
         File.Delete(Path.Combine(Downloads, "sitemap.xml"));
         using var ctx = NewContext();
@@ -222,6 +229,25 @@ public class ReportTests
         Assert.Equal(1, report.EmptyMetaDescription);
         Assert.Equal(1, report.DofollowExternalLinks);
         Assert.Equal((1, 1), (report.NumberOfPageWithRelCanonical, report.EmptyAltText));
+    }
+
+    /// <summary>Counts of the crawler's issue summary, which the SEO report's header reads.</summary>
+    private static async Task<int[]> SummaryCounts(TestSite site, params string[] keys)
+    {
+        await TestApp.Crawl(site.Url);
+        var issues = Controller.Spider.Issues;
+        issues.GetAllSectionData();
+        return keys.Select(key => issues.SectionData.Single(r => r.Type == Globals.Belrolia.Term("issues-UR." + key)).PercentageAndCount.Key).ToArray();
+    }
+
+    [Fact]
+    public async Task SummaryCountsEachPageThatHasAnExactCopy()
+    {
+        using var site = ThreePages();
+        Assert.Equal(new[] { 0 }, await SummaryCounts(site, "content-exact-duplicates"));
+
+        site.Add("/b.html", "<html><head><title>A</title></head><body>A</body></html>");
+        Assert.Equal(new[] { 2 }, await SummaryCounts(site, "content-exact-duplicates"));
     }
 
     [Fact]

@@ -740,6 +740,8 @@ public class Issues
     }
     // PageInfo pass: security headers, titles, meta, headings, content, canonicals, hreflang and
     // AMP. One SEOReport per PageInfo adds up every check that fires for item.Link.
+    // A page whose HTML hash another crawled page shares is an exact duplicate.
+    var copiedHashes = PageInfos.Where(x => !string.IsNullOrEmpty(x.Page.Hash)).GroupBy(x => x.Page.Hash).Where(g => g.Count() > 1).Select(g => g.Key).ToHashSet();
     foreach (var item in PageInfos)
     {
       lock (locker)
@@ -958,12 +960,10 @@ public class Issues
         {
           HeadingMultipleCount = HeadingMultipleCount + 1;
         }
-        // Also assigned rather than added. The row shows ExactDuplicates from the last internal
-        // page that has any.
         if (item.Link.Type.ToString().Equals(TarantulaDb.LinkManager.Type.Internal.ToString()) &&
-        item.Page.ExactDuplicates > 0)
+        copiedHashes.Contains(item.Page.Hash))
         {
-          ContentEDCount = item.Page.ExactDuplicates;
+          ContentEDCount = ContentEDCount + 1;
           SEOReport.IssuesCount++;
           IssuesLinkData.AddOrUpdate(item.Link, SEOReport, (key, oldValue) => SEOReport);
         }

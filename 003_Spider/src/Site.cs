@@ -397,9 +397,9 @@ namespace Spider
                 if (!string.IsNullOrEmpty(md5Hash))
                 {
                     // _mdf5Check keeps every hash seen in this run. The stored count is the number
-                    // of distinct hashes so far, not a count of copies of this page.
+                    // of copies of this page crawled before it.
                     _mdf5Check.Add(md5Hash);
-                    page.ExactDuplicates = _mdf5Check.GroupBy(name => name).Count();
+                    page.ExactDuplicates = _mdf5Check.Count(hash => hash == md5Hash) - 1;
                 }
 
 
