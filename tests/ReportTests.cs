@@ -241,6 +241,16 @@ public class ReportTests
     }
 
     [Fact]
+    public async Task SummaryCountsAPageWithNoTitleDescriptionOrKeywordsAsMissingThem()
+    {
+        using var site = new TestSite();
+        site.Add("/", $"<html><head><title>Home</title><meta name=\"description\" content=\"Home page\"><meta name=\"keywords\" content=\"home\"></head><body><a href=\"{site.Url}a.html\">A</a></body></html>")
+            .Add("/a.html", "<html><head></head><body>A</body></html>");
+
+        Assert.Equal(new[] { 1, 1, 1 }, await SummaryCounts(site, "titles-missing", "meta-description-missing", "meta-keywords-missing"));
+    }
+
+    [Fact]
     public async Task SummaryCountsEachPageThatHasAnExactCopy()
     {
         using var site = ThreePages();

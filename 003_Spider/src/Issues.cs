@@ -809,12 +809,11 @@ public class Issues
             TitleOutsideHeadCount = TitleOutsideHeadCount + 1;
           }
         }
-        // Title is stored as a JSON object. The first entry's value is taken as the title. An
-        // empty object makes FirstOrDefault return the default pair, whose null Value counts as a
-        // missing title. Text that is not valid JSON throws and ends the whole run.
-        if (!string.IsNullOrEmpty(item.Page.Title))
+        // Title is stored as a JSON object, or as "" for a page with none. The first entry's value
+        // is taken as the title; an empty field or an empty first value counts as a missing title.
+        // Text that is not valid JSON throws and ends the whole run.
         {
-          var title = JsonConvert.DeserializeObject<Dictionary<string, string>>(item.Page.Title).FirstOrDefault().Value;
+          var title = JsonConvert.DeserializeObject<Dictionary<string, string>>(item.Page.Title)?.FirstOrDefault().Value;
           if (string.IsNullOrEmpty(title))
           {
             if (item.Link.Type.ToString().Equals(TarantulaDb.LinkManager.Type.Internal.ToString()))
@@ -871,11 +870,10 @@ public class Issues
         {
           MetaOutsideHeadCount = MetaOutsideHeadCount + 1;
         }
-        if (!string.IsNullOrEmpty(item.Page.MetaDescription))
         {
           // MetaDescription uses the same JSON-first-value format and the same failure rules as
           // the title.
-          var description = JsonConvert.DeserializeObject<Dictionary<string, string>>(item.Page.MetaDescription).FirstOrDefault().Value;
+          var description = JsonConvert.DeserializeObject<Dictionary<string, string>>(item.Page.MetaDescription)?.FirstOrDefault().Value;
           if (string.IsNullOrEmpty(description))
           {
             if (item.Link.Type.ToString().Equals(TarantulaDb.LinkManager.Type.Internal.ToString())
@@ -922,11 +920,9 @@ public class Issues
             MultipleMetaKeyCount = MultipleMetaKeyCount + 1;
           }
         }
-        if (!string.IsNullOrEmpty(item.Page.MetaKeywords))
         {
-          // MetaKeywords uses the same format. A page whose field is null or empty skips this
-          // block and is not counted as missing.
-          var keywords = JsonConvert.DeserializeObject<Dictionary<string, string>>(item.Page.MetaKeywords).FirstOrDefault().Value;
+          // MetaKeywords uses the same format. A page whose field is empty is counted as missing.
+          var keywords = JsonConvert.DeserializeObject<Dictionary<string, string>>(item.Page.MetaKeywords)?.FirstOrDefault().Value;
           if (string.IsNullOrEmpty(keywords))
           {
             if (item.Link.Type.ToString().Equals(TarantulaDb.LinkManager.Type.Internal.ToString()))
