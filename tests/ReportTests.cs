@@ -15,14 +15,15 @@ public class ReportTests
 {
     private static readonly string Downloads = Directory.CreateDirectory(Environment.GetEnvironmentVariable("TARANTULA_DOWNLOADS")!).FullName;
 
-    /// <summary>Home (a canonical link, an image with alt text and one without) links two pages sharing a title and description, one page without a description and a dead external link.</summary>
+    /// <summary>Home (a title of 45 characters, a description of 180, a canonical link to A, an image with alt text and one without) links two pages sharing a title and description, one page without a description, one with a title of 58 characters and a description of 210, and a dead external link.</summary>
     private static TestSite SmallSite()
     {
         var site = new TestSite();
-        site.Add("/", $"<html><head><title>Home</title><meta name=\"description\" content=\"Home page\"><link rel=\"canonical\" href=\"{site.Url}\"></head><body><img src=\"{site.Url}a.png\" alt=\"A\"><img src=\"{site.Url}a.png\"><a href=\"{site.Url}a.html\">A</a> <a href=\"{site.Url}b.html\">B</a> <a href=\"{site.Url}c.html\">C</a> <a href=\"http://127.0.0.1:9/gone.html\">Gone</a></body></html>")
+        site.Add("/", $"<html><head><title>{new string('h', 45)}</title><meta name=\"description\" content=\"{new string('h', 180)}\"><link rel=\"canonical\" href=\"{site.Url}a.html\"></head><body><img src=\"{site.Url}a.png\" alt=\"A\"><img src=\"{site.Url}a.png\"><a href=\"{site.Url}a.html\">A</a> <a href=\"{site.Url}b.html\">B</a> <a href=\"{site.Url}c.html\">C</a> <a href=\"{site.Url}d.html\">D</a> <a href=\"http://127.0.0.1:9/gone.html\">Gone</a></body></html>")
             .Add("/a.html", "<html><head><title>Same</title><meta name=\"description\" content=\"Same text\"></head><body>A</body></html>")
             .Add("/b.html", "<html><head><title>Same</title><meta name=\"description\" content=\"Same text\"></head><body>B</body></html>")
             .Add("/c.html", "<html><head><title>C</title></head><body>C</body></html>")
+            .Add("/d.html", $"<html><head><title>{new string('d', 58)}</title><meta name=\"description\" content=\"{new string('d', 210)}\"></head><body>D</body></html>")
             .Add("/a.png", "png", "image/png");
         return site;
     }
@@ -229,6 +230,16 @@ public class ReportTests
         Assert.Equal(1, report.EmptyMetaDescription);
         Assert.Equal(1, report.DofollowExternalLinks);
         Assert.Equal((1, 1), (report.NumberOfPageWithRelCanonical, report.EmptyAltText));
+        Assert.Contains($"<td class=\"w-50\"><a href=\"{site.Url}a.html\">", report.PagesCanonicalRow);
+        // Titles over 55 and descriptions over 200 characters are too long, measured on their text.
+        Assert.Equal((1, 1), (report.TooLongTitles, report.TooLongMetaDescription));
+        Assert.Contains("<td class=\"w-50\">58</td>", report.TooLongTitlesRow);
+        // The sitemap is found as the Sitemap view finds it.
+        Assert.Equal(Globals.Belrolia.Term("no"), report.IsSitemap);
+        using var withSitemap = SitemapSite();
+        await TestApp.Crawl(withSitemap.Url);
+        await Controller.Spider.SEOReport.GetSEOReportData();
+        Assert.Equal(Globals.Belrolia.Term("yes"), Controller.Spider.SEOReport.IsSitemap);
     }
 
     /// <summary>Counts of the crawler's issue summary, which the SEO report's header reads.</summary>

@@ -257,7 +257,7 @@ namespace Spider
             DuplicateTitlesIcon = DuplicateTitles > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //TooLongTitles
-            TooLongTitles = PageInfos.Where(x => x.Value.Page.Title.Length > 55).Count();
+            TooLongTitles = PageInfos.Where(x => TitlesList.GetValueOrDefault(x.Key.Id)?.Values.FirstOrDefault()?.Trim().Length > 55).Count();
             TooLongTitlesIcon = TooLongTitles > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //EmptyMetaDescription
@@ -268,7 +268,7 @@ namespace Spider
             DuplicateMetaDescriptionsIcon = DuplicateMetaDescriptions > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //TooLongMetaDescriptions
-            TooLongMetaDescription = PageInfos.Where(x => x.Value.Page.MetaDescription.Length > 200).Count();
+            TooLongMetaDescription = PageInfos.Where(x => JsonConvert.DeserializeObject<Dictionary<string, string>>(x.Value.Page.MetaDescription)?.Values.FirstOrDefault()?.Trim().Length > 200).Count();
             TooLongMetaDescriptionIcon = TooLongMetaDescription > 0 ? "assets/remove.png" : "assets/accept.png";
 
             //PagesWithFrames
@@ -334,20 +334,14 @@ namespace Spider
                 return Term("no") ?? "";
             }
         }
+        /// <summary>
+        /// Yes when the site has a sitemap with content, found as the Sitemap view finds it: the
+        /// robots.txt Sitemap line, else /sitemap.xml.
+        /// </summary>
         private async Task<string> IsRobotHasSitemap()
         {
-            RobotUrl = new Uri(new Uri(this.Site.StartUrl.Url), "/robots.txt").AbsoluteUri;
-
-            var result = string.Empty;
-            using (var response = await _client.GetAsync(RobotUrl))
-            {
-                if (response.IsSuccessStatusCode)
-                {
-                    result = await response.Content.ReadAsStringAsync();
-                }
-
-                return !string.IsNullOrEmpty(result) ? Term("yes") ?? "" : Term("no") ?? "";
-            }
+            var result = await new Sitemap(this.Site.StartUrl.Url).GetSiteMaps();
+            return !string.IsNullOrEmpty(result) && result != "emptydata" ? Term("yes") ?? "" : Term("no") ?? "";
         }
 
         private async Task<int> GetCSSError()
@@ -489,8 +483,8 @@ namespace Spider
             var dataRow = new StringBuilder();
             var maxIterations = 10;
             var iterationCount = 0;
-            // The same substring filter as NumberOfPageWithRelCanonical, limited to ten rows. Both
-            // columns show the page's own URL.
+            // The same substring filter as NumberOfPageWithRelCanonical, limited to ten rows. The
+            // second column shows the page's first canonical link.
             var canonicalRowsResults = PageInfos.Where(x => x.Value.Page.Html.Contains("rel=\"canonical\"")).Select(x => x.Key).ToList();
             foreach (var item in canonicalRowsResults)
             {
@@ -507,7 +501,8 @@ namespace Spider
                 dataRow.AppendLine($@"<div>{titls}</div>");
                 dataRow.AppendLine($"</td>");
 
-                dataRow.AppendLine($@"<td class=""w-50""><a href=""{url}"">{url}</a></td>");
+                var canonical = WebUtility.HtmlEncode(JsonConvert.DeserializeObject<Dictionary<string, string>>(PageInfos[item].Page.CanonicalLink)?.Values.FirstOrDefault());
+                dataRow.AppendLine($@"<td class=""w-50""><a href=""{canonical}"">{canonical}</a></td>");
 
                 dataRow.AppendLine($"</tr>");
 
@@ -655,9 +650,8 @@ namespace Spider
             var dataRow = new StringBuilder();
             var maxIterations = 10;
             var iterationCount = 0;
-            // The length shown is of the raw stored title string, while the text shown is the
-            // first trimmed value from its JSON. The two can disagree.
-            var query = PageInfos.Where(x => x.Value.Page.Title.Length > 55).ToList();
+            // The length shown is of the text shown: the page's first title, trimmed.
+            var query = PageInfos.Where(x => TitlesList.GetValueOrDefault(x.Key.Id)?.Values.FirstOrDefault()?.Trim().Length > 55).ToList();
             foreach (var item in query)
             {
                 Uri uri = new Uri(item.Key.Url);
@@ -667,7 +661,7 @@ namespace Spider
                 var titls = WebUtility.HtmlEncode(TitlesList.ContainsKey(item.Key.Id)
                     ? TitlesList[item.Key.Id].Count() > 0 ? TitlesList[item.Key.Id].FirstOrDefault().Value.Trim() : string.Empty
                     : string.Empty);
-                var len = item.Value.Page.Title.Length;
+                var len = TitlesList[item.Key.Id].Values.First().Trim().Length;
 
                 dataRow.AppendLine($"<tr>");
                 dataRow.AppendLine($"<td class=\"w-50\">");
