@@ -341,7 +341,7 @@ public class ReportTests
         var view = await ValidateSitemap(site, ctx);
         view.WaitForAssertion(() => Assert.NotEmpty(view.FindAll(".modal")));
 
-        view.Find(".modal-footer .btn-primary").Click();
+        await view.InvokeAsync(() => view.Find(".modal-footer .btn-primary").Click());
 
         Assert.Empty(view.FindAll(".modal"));
         Assert.Contains(ctx.JSInterop.Invocations["toastAlert"], i => (string)i.Arguments[1]! == Globals.Belrolia.Term("sitemap.alert-noerrorurlfound"));
