@@ -109,6 +109,19 @@ public class UpperRightTests
     }
 
     [Fact]
+    public async Task IssuesListsAPageWithNoTitleAsMissingItsTitle()
+    {
+        using var site = new TestSite();
+        site.Add("/", $"<html><head><title>Home</title></head><body><a href=\"{site.Url}bare.html\">Bare</a></body></html>")
+            .Add("/bare.html", "<html><body><h1>Bare</h1></body></html>");
+        await TestApp.Crawl(site.Url);
+        var (ctx, cut) = Open("Issues");
+        using var _ = ctx;
+
+        Assert.Equal("1", Cells(IssueRow(cut, "Page Titles: Missing"))[3]);
+    }
+
+    [Fact]
     public async Task PickingAnIssueShowsItsDescription()
     {
         using var site = NewSite();

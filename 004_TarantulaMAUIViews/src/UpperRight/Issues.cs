@@ -968,9 +968,7 @@ namespace Tarantula_MAUI.Views.UpperRight
 
 
                     // Only the first entry of the deserialized title dictionary is judged. A page
-                    // whose Title string is null or "" is skipped entirely and is never counted as
-                    // missing here.
-                    if (!string.IsNullOrEmpty(kd.Page.Title))
+                    // whose Title string is "" (no title) or whose first title is empty counts as missing.
                     {
                         var firstTitleDic = Globals.DeserializeToDictionary(kd.Page.Title);
                         var firstTitle = firstTitleDic.FirstOrDefault().Value;
