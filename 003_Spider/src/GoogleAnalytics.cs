@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -77,6 +78,7 @@ namespace Spider
                 account.AccountName = item.DisplayName;
                 Db.GoogleAnalyticAccounts.Insert(account);
 
+                if (item.PropertySummaries != null)
                 foreach (var Properties in item.PropertySummaries)
                 {
                     var properties = new TarantulaDb.GoogleAnalyticAccountPropertiesManager.Propertie();
@@ -129,12 +131,12 @@ namespace Spider
                 {
                     var data = new TarantulaDb.AnalyticManager.Analytic();
                     data.URL ="https://"+ (properties.PropertyName.Contains("-") ? properties.PropertyName.Split("-")[0] : properties.PropertyName) + item.DimensionValues[0].Value.ToString();
-                    data.Session = !string.IsNullOrEmpty(item.MetricValues[0].Value) ? Math.Round(Convert.ToDecimal(item.MetricValues[0].Value),2) : 0.0m;
-                    data.SessionsPerUser = !string.IsNullOrEmpty(item.MetricValues[1].Value) ? Math.Round(Convert.ToDecimal(item.MetricValues[1].Value), 2) : 0.0m;
-                    data.NewUser = !string.IsNullOrEmpty(item.MetricValues[2].Value) ? Math.Round(Convert.ToDecimal(item.MetricValues[2].Value), 2) : 0.0m;
-                    data.AverageSessionDuration = !string.IsNullOrEmpty(item.MetricValues[3].Value) ? Math.Round(Convert.ToDecimal(item.MetricValues[3].Value), 2) : 0.0m;
-                    data.BounceRate = !string.IsNullOrEmpty(item.MetricValues[4].Value) ? Math.Round(Convert.ToDecimal(item.MetricValues[4].Value), 2) : 0.0m;
-                    data.ScreenPageViewsPerSession = !string.IsNullOrEmpty(item.MetricValues[5].Value) ? Math.Round(Convert.ToDecimal(item.MetricValues[5].Value), 2) : 0.0m;
+                    data.Session = !string.IsNullOrEmpty(item.MetricValues[0].Value) ? Math.Round(Convert.ToDecimal(item.MetricValues[0].Value, CultureInfo.InvariantCulture),2) : 0.0m;
+                    data.SessionsPerUser = !string.IsNullOrEmpty(item.MetricValues[1].Value) ? Math.Round(Convert.ToDecimal(item.MetricValues[1].Value, CultureInfo.InvariantCulture), 2) : 0.0m;
+                    data.NewUser = !string.IsNullOrEmpty(item.MetricValues[2].Value) ? Math.Round(Convert.ToDecimal(item.MetricValues[2].Value, CultureInfo.InvariantCulture), 2) : 0.0m;
+                    data.AverageSessionDuration = !string.IsNullOrEmpty(item.MetricValues[3].Value) ? Math.Round(Convert.ToDecimal(item.MetricValues[3].Value, CultureInfo.InvariantCulture), 2) : 0.0m;
+                    data.BounceRate = !string.IsNullOrEmpty(item.MetricValues[4].Value) ? Math.Round(Convert.ToDecimal(item.MetricValues[4].Value, CultureInfo.InvariantCulture), 2) : 0.0m;
+                    data.ScreenPageViewsPerSession = !string.IsNullOrEmpty(item.MetricValues[5].Value) ? Math.Round(Convert.ToDecimal(item.MetricValues[5].Value, CultureInfo.InvariantCulture), 2) : 0.0m;
                     Db.Analytics.Insert(data);
 
 
