@@ -13,6 +13,7 @@ using Belrolia;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -215,13 +216,13 @@ namespace Spider
                     // Metric indexes 0 to 5 follow the order of the metrics array. Reordering that
                     // array changes which figure lands in which field. An empty value becomes 0,
                     // and values are rounded to two places, so 0.45678 becomes 0.46.
-                    model.Session = !string.IsNullOrEmpty(row.MetricValues[0].Value) ? Math.Round(Convert.ToDecimal(row.MetricValues[0].Value), 2) : 0;
-                    model.SessionsPerUser = !string.IsNullOrEmpty(row.MetricValues[1].Value) ? Math.Round(Convert.ToDecimal(row.MetricValues[1].Value), 2) : 0;
+                    model.Session = !string.IsNullOrEmpty(row.MetricValues[0].Value) ? Math.Round(Convert.ToDecimal(row.MetricValues[0].Value, CultureInfo.InvariantCulture), 2) : 0;
+                    model.SessionsPerUser = !string.IsNullOrEmpty(row.MetricValues[1].Value) ? Math.Round(Convert.ToDecimal(row.MetricValues[1].Value, CultureInfo.InvariantCulture), 2) : 0;
 
-                    model.NewUser = !string.IsNullOrEmpty(row.MetricValues[2].Value) ? Math.Round(Convert.ToDecimal(row.MetricValues[2].Value), 2) : 0;
-                    model.AverageSessionDuration = !string.IsNullOrEmpty(row.MetricValues[3].Value) ? Math.Round(Convert.ToDecimal(row.MetricValues[3].Value), 2) : 0;
-                    model.BounceRate = !string.IsNullOrEmpty(row.MetricValues[4].Value) ? Math.Round(Convert.ToDecimal(row.MetricValues[4].Value), 2) : 0;
-                    model.ScreenPageViewsPerSession = !string.IsNullOrEmpty(row.MetricValues[5].Value) ? Math.Round(Convert.ToDecimal(row.MetricValues[5].Value), 2) : 0;
+                    model.NewUser = !string.IsNullOrEmpty(row.MetricValues[2].Value) ? Math.Round(Convert.ToDecimal(row.MetricValues[2].Value, CultureInfo.InvariantCulture), 2) : 0;
+                    model.AverageSessionDuration = !string.IsNullOrEmpty(row.MetricValues[3].Value) ? Math.Round(Convert.ToDecimal(row.MetricValues[3].Value, CultureInfo.InvariantCulture), 2) : 0;
+                    model.BounceRate = !string.IsNullOrEmpty(row.MetricValues[4].Value) ? Math.Round(Convert.ToDecimal(row.MetricValues[4].Value, CultureInfo.InvariantCulture), 2) : 0;
+                    model.ScreenPageViewsPerSession = !string.IsNullOrEmpty(row.MetricValues[5].Value) ? Math.Round(Convert.ToDecimal(row.MetricValues[5].Value, CultureInfo.InvariantCulture), 2) : 0;
 
                     // The flag is checked after the row is built but before it is inserted. Once
                     // it is set, the current row and all later rows are not stored, but the full
@@ -250,7 +251,7 @@ namespace Spider
 
                 Db.GoogleAnalyticAccounts.Insert(model);
 
-                foreach (var propertySummary in summary.PropertySummaries)
+                foreach (var propertySummary in summary.PropertySummaries ?? new List<GoogleAnalyticsAdminV1alphaPropertySummary>())
                 {
                     Propertie modelProp = new Propertie();
                     modelProp.AccountId = propertySummary.Parent;
@@ -295,13 +296,14 @@ namespace Spider
 
         public async Task<AuthorizationCodeResponseUrl> ReceiveCodeAsync(AuthorizationCodeRequestUrl url, CancellationToken cancellationToken)
         {
+            HttpListener listener = null;
             try
             {
                 var authorizationUrl = url.Build().ToString();
 
                 OpenBrowser(authorizationUrl);
 
-                var listener = new HttpListener();
+                listener = new HttpListener();
                 listener.Prefixes.Add(redirectUri);
                 listener.Start();
 
@@ -350,6 +352,7 @@ namespace Spider
             catch (Exception)
             {
                 // Any failure returns null to the authorization flow instead of throwing.
+                listener?.Close();
                 return null;
             }
         }
