@@ -39,12 +39,16 @@ public class LibraryTests
     public void RobotParsesRulesPerUserAgent()
     {
         var robot = new Robot("https://site.test/");
-        robot.ParseRobotTxt("Disallow: /before\nUser-agent: *\r\nDisallow: /private/\nAllow: /private/open\nDisallow:\n\nUser-agent: bot2\nDisallow: /all");
+        robot.ParseRobotTxt("Disallow: /before\nUser-agent: *\r\nDisallow: /private/\nAllow: /private/open\nDisallow:\n\nUser-agent: bot2\nDisallow: /all" +
+            "\nUser-agent: a\nDisallow:\nUser-agent: b\nUser-agent: c\nDisallow: /shared");
 
         Assert.Equal(new[] { "/private/" }, robot.BotDataDictionary["*"][false]);
         Assert.Equal(new[] { "/private/open" }, robot.BotDataDictionary["*"][true]);
         Assert.Equal(new[] { "/all" }, robot.BotDataDictionary["bot2"][false]);
         Assert.False(robot.BotDataDictionary["bot2"].ContainsKey(true));
+        // User-agent lines stacked above one rule set share it; an empty Disallow ends a group.
+        Assert.Empty(robot.BotDataDictionary["a"]);
+        Assert.All(new[] { "b", "c" }, agent => Assert.Equal(new[] { "/shared" }, robot.BotDataDictionary[agent][false]));
     }
 
     [Fact]

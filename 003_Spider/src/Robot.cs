@@ -47,6 +47,8 @@ namespace Spider
         {
             string[] lines = robotTxt.Split('\n');
             string currentUserAgent = "";
+            List<string> currentAgents = new List<string>();
+            bool inAgentLines = false;
             bool start = false;
             foreach (string allLines in lines)
             {
@@ -58,6 +60,15 @@ namespace Spider
                     {
                         currentUserAgent = trimmedLine.Substring("User-agent:".Length).Trim();
                         start = true;
+                        if (!inAgentLines)
+                        {
+                            currentAgents.Clear();
+                        }
+                        if (!currentAgents.Contains(currentUserAgent))
+                        {
+                            currentAgents.Add(currentUserAgent);
+                        }
+                        inAgentLines = true;
                         // A repeated User-agent line for the same agent discards that agent's
                         // earlier rules and starts an empty set.
                         BotDataDictionary[currentUserAgent] = new Dictionary<bool, List<string>>();
@@ -67,17 +78,26 @@ namespace Spider
                         // The value needs at least one character, so an empty "Disallow:" line
                         // adds no rule.
                         Match match = Regex.Match(trimmedLine, "^(Allow|Disallow):\\s*(.+)$", RegexOptions.IgnoreCase);
+                        // Any Allow or Disallow line, an empty one too, ends the run of
+                        // User-agent lines that share the rules below them.
+                        if (Regex.IsMatch(trimmedLine, "^(Allow|Disallow):", RegexOptions.IgnoreCase))
+                        {
+                            inAgentLines = false;
+                        }
                         // Allow or Disallow lines before the first User-agent line are ignored.
                         if (match.Success && start)
                         {
                             string directive = match.Groups[1].Value.ToLower();
                             string pattern = match.Groups[2].Value.Trim();
                             bool canAllow = directive.Equals("allow", StringComparison.OrdinalIgnoreCase);
-                            if (!BotDataDictionary[currentUserAgent].ContainsKey(canAllow))
+                            foreach (string agent in currentAgents)
                             {
-                                BotDataDictionary[currentUserAgent][canAllow] = new List<string>();
+                                if (!BotDataDictionary[agent].ContainsKey(canAllow))
+                                {
+                                    BotDataDictionary[agent][canAllow] = new List<string>();
+                                }
+                                BotDataDictionary[agent][canAllow].Add(pattern);
                             }
-                            BotDataDictionary[currentUserAgent][canAllow].Add(pattern);
                         }
                     }
                 }
