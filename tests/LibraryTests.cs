@@ -75,5 +75,8 @@ public class LibraryTests
         Assert.Equal(1, external);
         var css = parser.GetCssFromPage(doc, root);
         Assert.Contains(css, l => l.Url == "https://site.test/css/site.css" && l.Resource == Resource.Stylesheet);
+        // Any uppercase letter flags the URL for the URL: Uppercase issue.
+        Assert.True(parser.ParseLink("https://site.test/About.html").HasUppercase);
+        Assert.False(root.HasUppercase);
     }
 }

@@ -15,13 +15,13 @@ public static class Utility
     /// Greater than zero, so an underscore at position 0 is not reported.
     /// </summary>
     public static bool HasUnderscores(string str) => str.IndexOf('_') > 0;
-    public static bool HasUppercase(string str) => str == str.ToUpper();
+    public static bool HasUppercase(string str) => str != str.ToLower();
     public static bool HasDoubleSlash(string str) => str.IndexOf("//") >= 0;
     /// <summary>
     /// Decoding first also catches spaces written as %20 or +.
     /// </summary>
     public static bool HasSpace(string str) => HttpUtility.UrlDecode(str).IndexOf(' ') >= 0;
-    public static bool Over115Chars(string str) => str.Length <= 115;
+    public static bool Over115Chars(string str) => str.Length > 115;
     public static bool HasParameters(string str)
     {
         if (str.Split('?').Length > 1)
