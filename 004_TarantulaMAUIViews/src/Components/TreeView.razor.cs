@@ -93,7 +93,7 @@ namespace Tarantula_MAUI.Views.Components
             foreach (var item in Items)
             {
                 builder.OpenElement(0, "tr");
-                builder.AddAttribute(1, "class", "item" + (item.IsSelected ? ".selected" : ""));
+                builder.AddAttribute(1, "class", "item" + (item.IsSelected ? " selected" : ""));
                 builder.AddAttribute(2, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ItemSelected(item)));
 
                 builder.OpenElement(3, "td");
