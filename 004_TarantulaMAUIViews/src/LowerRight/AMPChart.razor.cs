@@ -129,7 +129,7 @@ namespace Tarantula_MAUI.Views.LowerRight
                         {
                             AmpHtmlCount++;
                         }
-                        if (!string.IsNullOrEmpty(pageInfo.Page.DocTypeHtml) && !string.IsNullOrEmpty(pageInfo.Page.AmpLink))
+                        if (string.IsNullOrEmpty(pageInfo.Page.DocTypeHtml) && !string.IsNullOrEmpty(pageInfo.Page.AmpLink))
                         {
                             AmpHtmlTagCount++;
                         }
