@@ -61,9 +61,9 @@ namespace Tarantula_MAUI.Views.LowerRight
 
                 // Pages are grouped by content hash and only groups with two or more members are
                 // kept, so every copy counts, not just the extras: three pages sharing one hash
-                // add 3. Pages whose hash is null fall into one shared group and count as
-                // duplicates of each other when there are two or more.
-                var exactDuplicateCount = Controller.Spider?.PageInfos?.GroupBy(x => x.Value?.Page?.Hash)
+                // add 3. Pages whose hash is null are left out, as their content is not known.
+                var exactDuplicateCount = Controller.Spider?.PageInfos?.Where(x => x.Value?.Page?.Hash != null)
+                                  .GroupBy(x => x.Value?.Page?.Hash)
                                   .Where(group => group.Count() > 1)
                                   .SelectMany(group => group)
                                   .Where(x => x.Key?.Type == TarantulaDb.LinkManager.Type.Internal)
