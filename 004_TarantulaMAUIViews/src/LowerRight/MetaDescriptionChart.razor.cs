@@ -92,9 +92,9 @@ public class MetaDescriptionChart : BaseComponent
                         outsideHead++;
                     }
                     
-                    // A page with no stored description counts as Missing whatever its link type,
-                    // whereas every other bar requires a Page link.
-                    if (!string.IsNullOrEmpty(pageInfo.Page.MetaDescription))
+                    // A page with no stored description counts as Missing only for an internal link,
+                    // as every other bar also requires one.
+                    if (!string.IsNullOrEmpty(pageInfo.Page?.MetaDescription))
                     {
                         // The stored description is a serialized dictionary; only its first
                         // entry's value is measured.
@@ -127,7 +127,7 @@ public class MetaDescriptionChart : BaseComponent
 
                         }
                     }
-                    else
+                    else if (pageInfo.Link.Type == Type.Internal)
                     {
                         noDesc++;
                     }
