@@ -158,7 +158,8 @@ namespace Tarantula_MAUI.Classes
                             totalRead += read;
 
                             double? progressPercent = ((totalRead * 1.0) / (double?) totalBytes) * 100;
-                            this.ProgressChanged?.Invoke(progressPercent.Value);
+                            if (progressPercent.HasValue)
+                                this.ProgressChanged?.Invoke(progressPercent.Value);
                             Updater.ProgressPercent = Convert.ToDouble(progressPercent);
                         } while (isMoreToRead);
                     }
