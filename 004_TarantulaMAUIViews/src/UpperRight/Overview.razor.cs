@@ -129,7 +129,7 @@ namespace Tarantula_MAUI.Views.UpperRight
             // Every count falls back to 0 while Controller.Spider is null, before a crawl has
             // started or after it has been cleared. Each line reads Spider again, so figures taken
             // during one refresh can come from slightly different moments of a running crawl.
-            int totalUrlsEncountered = Controller.Spider != null ? Controller.Spider.Links.Values.Count(x => x.HasUrlEncoding) : 0;
+            int totalUrlsEncountered = Controller.Spider != null ? Controller.Spider.Links.Values.Count() : 0;
             AddSummary(data, totalUrlsEncountered, Term("overviewCS.total-url-encountered") ?? "");
             RightPanelData blockedData = new RightPanelData();
             int totalBlockedRobotsInternal = Controller.Spider != null ? Controller.Spider.Links.Count(x => x.Value.BlockedByRobots && x.Value.Type == Type.Internal) : 0;
