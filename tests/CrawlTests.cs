@@ -248,11 +248,13 @@ public class CrawlTests : IDisposable
         Assert.Equal((1, 0, 1), ((int)bars.Single(b => (string)b["Type"] == "Missing")["Count"], (int)bars.Single(b => (string)b["Type"] == "Multiple")["Count"], (int)bars.Single(b => (string)b["Type"] == "Over 155 characters")["Count"]));
     }
 
-    [Fact]
-    public async Task RobotsRulesMatchTheLinksPathWhenNotRespectedToo()
+    [Theory]
+    [InlineData("User-agent: *\nDisallow: /private/")]
+    [InlineData("User-agent: *\nUser-agent: other\nDisallow: /private/")]
+    public async Task RobotsRulesMatchTheLinksPathWhenNotRespectedToo(string robots)
     {
         using var site = new TestSite();
-        site.Add("/robots.txt", "User-agent: *\nDisallow: /private/", "text/plain")
+        site.Add("/robots.txt", robots, "text/plain")
             .Add("/", """<html><body><a href="/private/x.html">X</a> <a href="open.html">Open</a></body></html>""")
             .Add("/private/x.html", "<html><body>X</body></html>")
             .Add("/open.html", "<html><body>Open</body></html>");

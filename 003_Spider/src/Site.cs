@@ -2491,22 +2491,23 @@ namespace Spider
             return false;
         }
         /// <summary>
-        /// Collects Disallow paths from groups for "*" or for RobotName exactly. Each User-agent
-        /// line starts a new group, so two agents stacked above one rule set leave only the last
-        /// one active.
+        /// Collects Disallow paths from groups for "*" or for RobotName exactly. User-agent lines
+        /// stacked above one rule set share it.
         /// </summary>
         private void ParseRobots(string robotsText)
         {
             var lines = robotsText.Split('\n');
             _disallow = new List<string>();
             var correctBot = false;
+            var agentLines = false;
             foreach (var line in lines)
             {
                 var trimmedLine = line.Trim();
 
                 if (trimmedLine.ToLower().StartsWith("user-agent"))
                 {
-                    correctBot = false;
+                    correctBot = correctBot && agentLines;
+                    agentLines = true;
                     var kvp = trimmedLine.Split(':');
                     if (kvp.Length > 1)
                     {
@@ -2517,6 +2518,11 @@ namespace Spider
                             correctBot = true;
                         }
                     }
+                }
+
+                if (trimmedLine.ToLower().StartsWith("allow") || trimmedLine.ToLower().StartsWith("disallow"))
+                {
+                    agentLines = false;
                 }
 
                 if (trimmedLine.ToLower().StartsWith("disallow") & correctBot)
