@@ -85,10 +85,12 @@ public class AnalyticsTests : IDisposable
             Account = "accounts/1", DisplayName = "Test account",
             PropertySummaries = [new GoogleAnalyticsAdminV1alphaPropertySummary { Parent = "accounts/1", Property = "properties/2", DisplayName = "site.test" }]
         });
+        GoogleAnalyticsAdminService.Accounts.Add(new GoogleAnalyticsAdminV1alphaAccountSummary { Account = "accounts/3", DisplayName = "Account with no property", PropertySummaries = null });
         AnalyticsDataService.Reports["properties/2"] = [Row("/", "10", "1.5", "4", "30.255", "0.5", "2"), Row("/blog/a", "3", "1", "1", "12", "0.25", "1.5")];
         string[] rows = ["1 https://site.test/ 10 1.5 4 30.26 0.5 2", "2 https://site.test/blog/a 3 1 1 12 0.25 1.5"];
 
         await cut.FindAll("button.login-with-google-btn")[0].ClickAsync(new());
+        Assert.Equal("success", ctx.JSInterop.Invocations.Single(i => i.Identifier == "toastAlert").Arguments[2]);
         cut.FindAll("select.form-control")[0].Change("accounts/1");
         cut.FindAll("select.form-control")[1].Change("properties/2");
         await cut.FindAll("button.google-analytics-btn")[1].ClickAsync(new());

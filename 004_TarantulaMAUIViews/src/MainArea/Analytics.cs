@@ -247,9 +247,8 @@ namespace Tarantula_MAUI.Views.MainArea
                     account.AccountName = actSummary.DisplayName;
                     Accounts.Add(account);
 
-                    // PropertySummaries is enumerated without a null check. An account that comes
-                    // back without that list makes this throw into the caller's catch.
-                    foreach (var prop in actSummary.PropertySummaries)
+                    // An account that comes back without a property list has no properties.
+                    foreach (var prop in actSummary.PropertySummaries ?? new List<GoogleAnalyticsAdminV1alphaPropertySummary>())
                     {
                         PropertyList property = new PropertyList();
                         // AccountId is taken from the property's Parent. OnChangeAccountDropDown
