@@ -1120,8 +1120,7 @@ public class Issues
         {
           HtmlAmpMissingCount = HtmlAmpMissingCount + 1;
         }
-        // This counter rises when DocTypeHtml is present, and its row is labeled missing.
-        if (!string.IsNullOrEmpty(item.Page.DocTypeHtml) &&
+        if (string.IsNullOrEmpty(item.Page.DocTypeHtml) &&
         !string.IsNullOrEmpty(item.Page.AmpLink))
         {
           AmpMissingDoctypeHtmlTag = AmpMissingDoctypeHtmlTag + 1;

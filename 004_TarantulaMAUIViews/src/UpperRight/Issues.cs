@@ -1118,8 +1118,7 @@ namespace Tarantula_MAUI.Views.UpperRight
                         ampMissingHtmlAmpTagCount++;
                     }
 
-                    // This row counts AMP pages whose DocTypeHtml is non-empty.
-                    if (!string.IsNullOrEmpty(kd.Page.DocTypeHtml) && !string.IsNullOrEmpty(kd.Page.AmpLink.ToString()))
+                    if (string.IsNullOrEmpty(kd.Page.DocTypeHtml) && !string.IsNullOrEmpty(kd.Page.AmpLink.ToString()))
                     {
                         ampMissingDocTypeHtmlTagCount++;
                     }

@@ -1247,7 +1247,7 @@ public partial class Overview : BaseComponent
 
 
                 }
-                if (!string.IsNullOrEmpty(keyValuePair.Page.DocTypeHtml) && !string.IsNullOrEmpty(keyValuePair.Page.AmpLink))
+                if (string.IsNullOrEmpty(keyValuePair.Page.DocTypeHtml) && !string.IsNullOrEmpty(keyValuePair.Page.AmpLink))
                 {
                     AMPMissingDoctypeHTMLTag++;
 
