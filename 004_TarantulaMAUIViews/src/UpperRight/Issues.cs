@@ -531,13 +531,13 @@ namespace Tarantula_MAUI.Views.UpperRight
             }
 
             // Pages are grouped by content hash before filtering to internal links. An internal
-            // page still counts when its twin is external. Pages with a null Page or hash all fall
-            // into one null group, so two or more of those are counted too.
+            // page still counts when its twin is external. Pages with a null Page or hash are left
+            // out, as their content is not known.
             exactDuplicatesCount = Controller.Spider?.PageInfos?
 .GroupBy(x => x.Value?.Page?.Hash)
 .Where(group => group.Count() > 1)
 .SelectMany(group => group)
-.Where(x => x.Key != null &&
+.Where(x => x.Key != null && x.Value?.Page?.Hash != null &&
             x.Key.Type == TarantulaDb.LinkManager.Type.Internal)
 .ToDictionary(x => x.Key, x => x.Value).Count ?? 0;
 
