@@ -587,7 +587,7 @@ public partial class Overview : BaseComponent
                     // RedirectionMetaRefresh must hold a value. If one of these nullable flags is
                     // null, the cast throws InvalidOperationException. Nothing in this loop
                     // catches that, so the whole tally stops.
-                    if ((bool)link.BlockedByRobots)
+                    if (link.BlockedByRobots)
                     {
                         ResponseCodeInternalExternalBlockedByRobotstxt++;
                     }
@@ -597,7 +597,7 @@ public partial class Overview : BaseComponent
                     // 444 is the status this tally reads as "no response". A link stored with 444
                     // lands in the no-response row and also in the 4xx row, because 444 lies in
                     // the 400–499 range.
-                    if ((bool)(link.StatusCode == 444))
+                    if (link.StatusCode == 444)
                     {
                         ResponseCodeInternalExternalNoResponse++;
                     }
@@ -607,7 +607,7 @@ public partial class Overview : BaseComponent
                 {
                     // Only exactly 200 counts as success. Other 2xx codes such as 204 fall into
                     // none of the status rows here.
-                    if ((bool)(link.StatusCode == 200))
+                    if (link.StatusCode == 200)
                     {
                         ResponseCodeInternalExternalSuccess++;
                     }
@@ -640,14 +640,14 @@ public partial class Overview : BaseComponent
                 }
                 if (link.Type == Type.Internal || link.Type == Type.External)
                 {
-                    if ((bool)link.RedirectionJavaScript)
+                    if (link.RedirectionJavaScript)
                     {
                         ResponseCodeInternalExternalRedirectionjavascript++;
                     }
                 }
                 if (link.Type == Type.Internal || link.Type == Type.External)
                 {
-                    if ((bool)link.RedirectionMetaRefresh)
+                    if (link.RedirectionMetaRefresh)
                     {
                         ResponseCodeInternalExternalRedirectionmetarefresh++;
                     }
@@ -661,7 +661,7 @@ public partial class Overview : BaseComponent
                     ResponseCodeInternalAll++;
                 }
 
-                if (link.Type == Type.Internal && (bool)link.BlockedByRobots)
+                if (link.Type == Type.Internal && link.BlockedByRobots)
                 {
                     ResponseCodeInternalBlockedByRobotstxt++;
                 }
@@ -686,11 +686,11 @@ public partial class Overview : BaseComponent
                 {
                     ResponseCodeInternalServerError5xx++;
                 }
-                if (link.Type == Type.Internal && (bool)link.RedirectionJavaScript)
+                if (link.Type == Type.Internal && link.RedirectionJavaScript)
                 {
                     ResponseCodeInternalRedirectionjavascript++;
                 }
-                if (link.Type == Type.Internal && (bool)link.RedirectionMetaRefresh)
+                if (link.Type == Type.Internal && link.RedirectionMetaRefresh)
                 {
                     ResponseCodeInternalRedirectionmetarefresh++;
 
@@ -701,7 +701,7 @@ public partial class Overview : BaseComponent
                 {
                     ResponseCodeExternalAll++;
                 }
-                if (link.Type.ToString().Equals(Type.External.ToString()) && (bool)link.BlockedByRobots)
+                if (link.Type.ToString().Equals(Type.External.ToString()) && link.BlockedByRobots)
                 {
                     ResponseCodeExternalBlockedByRobotstxt++;
                 }
@@ -725,7 +725,7 @@ public partial class Overview : BaseComponent
                 {
                     ResponseCodeExternalServerError5xx++;
                 }
-                if (link.Type.ToString().Equals(Type.External.ToString()) && (bool)link.RedirectionJavaScript)
+                if (link.Type.ToString().Equals(Type.External.ToString()) && link.RedirectionJavaScript)
                 {
                     ResponseCodeExternalRedirectionjavascript++;
                 }
@@ -744,15 +744,15 @@ public partial class Overview : BaseComponent
                     URLAll++;
 
                 }
-                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && (bool)link.HasNonAscii)
+                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && link.HasNonAscii)
                 {
                     URLNonascii++;
                 }
-                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && (bool)link.HasUnderscore)
+                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && link.HasUnderscore)
                 {
                     URLUnderscores++;
                 }
-                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && (bool)link.HasUppercase)
+                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && link.HasUppercase)
                 {
                     URLUppercase++;
                 }
@@ -760,11 +760,11 @@ public partial class Overview : BaseComponent
                 {
                     URLSlashes++;
                 }
-                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && (bool)link.HasSpace)
+                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && link.HasSpace)
                 {
                     URLSpace++;
                 }
-                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && (bool)link.HasParameters)
+                if (link.Url.Contains(Controller.Spider.StartUrl.Domain) && link.HasParameters)
                 {
                     URLParameters++;
                 }
@@ -791,11 +791,11 @@ public partial class Overview : BaseComponent
                 {
                     PaginationContains++;
                 }
-                if ((bool)link.IsFirstPage)
+                if (link.IsFirstPage)
                 {
                     PaginationIsFirstPage++;
                 }
-                if ((bool)link.IsPaginatedPage)
+                if (link.IsPaginatedPage)
                 {
                     PaginationIsPaginated++;
 
