@@ -94,7 +94,7 @@ public class MetaDescriptionChart : BaseComponent
                     
                     // A page with no stored description counts as Missing only for an internal link,
                     // as every other bar also requires one.
-                    if (!string.IsNullOrEmpty(pageInfo.Page?.MetaDescription))
+                    if (!string.IsNullOrEmpty(pageInfo.Page.MetaDescription))
                     {
                         // The stored description is a serialized dictionary; only its first
                         // entry's value is measured.

@@ -180,7 +180,7 @@ namespace Tarantula_MAUI.Views.LowerRight
 
                             if (!string.IsNullOrEmpty(page.Page.Title))
                             {
-                                var titlesListData = Globals.DeserializeToDictionary(page.Page.Title) ?? new Dictionary<string, string>();
+                                var titlesListData = Globals.DeserializeToDictionary(page.Page.Title);
                                 // Only the first deserialized title is measured, even when a page
                                 // has several.
                                 string title = titlesListData.FirstOrDefault().Value;
