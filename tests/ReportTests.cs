@@ -165,6 +165,13 @@ public class ReportTests
 
         view.WaitForAssertion(() => Assert.Contains(Globals.Belrolia.Term("sitemap.popup1-text-foundurl"), view.Markup));
         Assert.Contains(Globals.Belrolia.Term("sitemap.popup1-text-thereare") + "2" + Globals.Belrolia.Term("sitemap.popup1-text-urlsinsitemap"), view.Find(".modal-body label").TextContent);
+
+        // A sitemap of more than 10,000 URLs adds the count-exceeded popup, and its close button closes it.
+        site.Add("/sitemap.xml", $"<urlset xmlns=\"http://www.sitemaps.org/schemas/sitemap/0.9\">{string.Concat(Enumerable.Range(0, 10001).Select(i => $"\n<loc>{site.Url}p{i}.html</loc>"))}\n</urlset>", "application/xml");
+        view = await ValidateSitemap(site, ctx);
+        view.WaitForAssertion(() => Assert.Contains(Globals.Belrolia.Term("sitemap.popup2-text-countexceeded"), view.Markup), TimeSpan.FromSeconds(30));
+        await view.InvokeAsync(() => view.FindAll(".modal-headerclose").Last().Click());
+        Assert.DoesNotContain(Globals.Belrolia.Term("sitemap.popup2-text-countexceeded"), view.Markup);
     }
 
     [Fact]

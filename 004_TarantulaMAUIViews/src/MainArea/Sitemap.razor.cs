@@ -343,7 +343,7 @@ namespace Tarantula_MAUI.Views.MainArea
             _ = Task.Run(async () => {
                 Controller.Crawl();
             });
-            ISHasUrlNotInCrawl = false;
+            ISHasUrlNotInCrawl = SitemapUrlCountExceeded = false;
             await Task.CompletedTask;
         }
 
@@ -354,7 +354,7 @@ namespace Tarantula_MAUI.Views.MainArea
         private async Task Discard()
         {
            ErrorUrls = Controller.Spider.GetValidateUrls2();
-            ISHasUrlNotInCrawl = false;
+            ISHasUrlNotInCrawl = SitemapUrlCountExceeded = false;
 
             if(ErrorUrls > 0)
             {
@@ -369,11 +369,11 @@ namespace Tarantula_MAUI.Views.MainArea
             }
         }
         /// <summary>
-        /// Closes only the not-in-crawl popup. SitemapUrlCountExceeded is left as it is.
+        /// Closes the not-in-crawl and count-exceeded popups.
         /// </summary>
         public void CloseModel()
         {
-            this.ISHasUrlNotInCrawl = false;
+            this.ISHasUrlNotInCrawl = SitemapUrlCountExceeded = false;
         }
 
         /// <summary>
