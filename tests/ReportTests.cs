@@ -241,6 +241,10 @@ public class ReportTests
         // Titles over 55 and descriptions over 200 characters are too long, measured on their text.
         Assert.Equal((1, 1), (report.TooLongTitles, report.TooLongMetaDescription));
         Assert.Contains("<td class=\"w-50\">58</td>", report.TooLongTitlesRow);
+        // A page's plain-http error and warning add to those of its page checks, counted afresh by each summary.
+        Controller.Spider.Issues.GetAllSectionData();
+        var tally = Controller.Spider.Issues.IssuesLinkData.Single(kv => kv.Key.Url == $"{site.Url}a.html").Value;
+        Assert.Equal((3, 9), (tally.IssuesCount, tally.WarningsCount));
         // The sitemap is found as the Sitemap view finds it.
         Assert.Equal(Globals.Belrolia.Term("no"), report.IsSitemap);
         using var withSitemap = SitemapSite();

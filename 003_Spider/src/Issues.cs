@@ -114,9 +114,8 @@ public class Issues
     public Priority Priority { get; set; }
   }
   /// <summary>
-  /// Per-link tally stored in IssuesLinkData. Each loop pass makes one new instance per link, page
-  /// or page info, so checks in later passes replace that link's earlier entry instead of adding to
-  /// it.
+  /// Per-link tally stored in IssuesLinkData. The link pass makes one new instance per link; the
+  /// page and page-info passes go on counting on the link's stored tally.
   /// </summary>
   public class SEOReportData
   {
@@ -125,12 +124,11 @@ public class Issues
   }
 
   /// <summary>
-  /// Rebuilds SectionData from the current Site collections. SectionData is cleared first, but
-  /// IssuesLinkData is not, so entries from an earlier run stay until a check touches the same link
-  /// again.
+  /// Rebuilds SectionData and IssuesLinkData from the current Site collections.
   /// </summary>
   public void GetAllSectionData()
   {
+    IssuesLinkData.Clear();
     // These four snapshots must run first, because the loops below go over the copied lists and
     // not over the live Site dictionaries.
     GetLinks();
@@ -713,9 +711,10 @@ public class Issues
         lock (locker)
         {
           // If more than one link shares a LinkId, the page's counters go up once per matching
-          // link, and all of those links share one SEOReport.
+          // link, and each link's checks add to its tally from the link pass.
           foreach (var link in Site.Links.Values.Where(link => link.Id == item.LinkId))
           {
+            SEOReport = IssuesLinkData.GetValueOrDefault(link) ?? SEOReport;
             if (item.MixedContent)
             {
               mixedcontent = mixedcontent + 1;
@@ -739,14 +738,14 @@ public class Issues
       }
     }
     // PageInfo pass: security headers, titles, meta, headings, content, canonicals, hreflang and
-    // AMP. One SEOReport per PageInfo adds up every check that fires for item.Link.
+    // AMP. Every check that fires for item.Link adds to the link's tally from the passes above.
     // A page whose HTML hash another crawled page shares is an exact duplicate.
     var copiedHashes = PageInfos.Where(x => !string.IsNullOrEmpty(x.Page.Hash)).GroupBy(x => x.Page.Hash).Where(g => g.Count() > 1).Select(g => g.Key).ToHashSet();
     foreach (var item in PageInfos)
     {
       lock (locker)
       {
-        SEOReportData SEOReport = new SEOReportData();
+        SEOReportData SEOReport = IssuesLinkData.GetValueOrDefault(item.Link) ?? new SEOReportData();
         // Header names are compared with Equals, which is case-sensitive and exact. A response
         // that sends the name in different casing counts as missing the header.
         if (item.Headers.All(header => !header.Header.Equals("Strict-Transport-Security")))
