@@ -110,10 +110,19 @@ public class AnalyticsTests : IDisposable
         Click(cut, "Reset");
         Click(cut, "OK");
         Assert.Equal(rows[..1], Rows(cut));
+        // Searched again from the box, the summary is not taken as text.
+        cut.Find("button.custom-btn").Click();
+        Assert.Equal(rows[..1], Rows(cut));
 
         foreach (var old in Directory.Exists(Downloads) ? Directory.GetFiles(Downloads, "analytics_*") : []) File.Delete(old);
         await cut.Find("button.br-4").ClickAsync(new());
         Assert.Equal(new[] { "URL,Sessions,Sessions per User,New Users,Average Session Duration,Bounce Rate,Views per Session", "\"https://site.test/\",\"10\",\"1.5\",\"4\",\"30.26\",\"0.5\",\"2\"" },
             File.ReadAllLines(Directory.GetFiles(Downloads, "analytics_*").Single()));
+
+        // An unfinished pattern matches nothing and breaks no search.
+        cut.FindAll("#advancetablesearch select")[1].Change("MatchesRegex");
+        cut.Find("#advancetablesearch input").Change("(");
+        Click(cut, "OK");
+        Assert.DoesNotContain(rows[0], Rows(cut));
     }
 }

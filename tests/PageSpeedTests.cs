@@ -193,5 +193,13 @@ public class PageSpeedTests : IAsyncLifetime
 
         speed.WaitForAssertion(() => Assert.Equal([site.Url], Urls(speed)));
         Assert.Equal("[TotalRequests] GreaterThan '1'", speed.Find("input.search-input").GetAttribute("value"));
+
+        // Searched again from the box, the summary is not taken as text; an unfinished pattern matches nothing and breaks no search.
+        await speed.InvokeAsync(() => speed.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("speed.header-btn-search"))).Click());
+        Assert.Equal([site.Url], Urls(speed));
+        await speed.InvokeAsync(() => speed.FindAll("#advancetablesearch select")[1].Change("MatchesRegex"));
+        await speed.InvokeAsync(() => speed.Find("#advancetablesearch input").Change("("));
+        await speed.InvokeAsync(() => speed.Find("#advancetablesearch .modal-footer .btn-primary").Click());
+        Assert.DoesNotContain(site.Url, Urls(speed));
     }
 }

@@ -218,6 +218,25 @@ public class ReportTests
         await view.InvokeAsync(() => view.Find("button.custom-btn").Click());
 
         Assert.Empty(view.FindAll("tbody tr"));
+
+        // An advanced search on the error's address: its summary in the box, searched again, is not taken as text.
+        await view.InvokeAsync(() => view.FindAll("#advancetablesearch select")[0].Change("Information"));
+        await view.InvokeAsync(() => view.Find("#advancetablesearch input").Change("gone"));
+        await view.InvokeAsync(() => view.Find("#advancetablesearch .modal-footer .btn-primary").Click());
+        Assert.Single(view.FindAll("tbody tr"));
+        await view.InvokeAsync(() => view.Find("button.custom-btn").Click());
+        Assert.Single(view.FindAll("tbody tr"));
+
+        // An empty stack is a condition too; an unfinished pattern matches nothing and breaks no search.
+        await view.InvokeAsync(() => view.FindAll("#advancetablesearch select")[0].Change("Stack"));
+        await view.InvokeAsync(() => view.FindAll("#advancetablesearch select")[1].Change("IsEmpty"));
+        await view.InvokeAsync(() => view.Find("#advancetablesearch input").Change(""));
+        await view.InvokeAsync(() => view.Find("#advancetablesearch .modal-footer .btn-primary").Click());
+        Assert.Empty(view.FindAll("tbody tr"));
+        await view.InvokeAsync(() => view.FindAll("#advancetablesearch select")[1].Change("MatchesRegex"));
+        await view.InvokeAsync(() => view.Find("#advancetablesearch input").Change("("));
+        await view.InvokeAsync(() => view.Find("#advancetablesearch .modal-footer .btn-primary").Click());
+        Assert.Empty(view.FindAll("tbody tr"));
     }
 
     // Rules

@@ -75,6 +75,8 @@ namespace Tarantula_MAUI.Views.MainArea
         private int CounterForAts { get; set; } = 1;
         private bool IsSearchButtonClicked { get; set; }
         private string SearchInput { get; set; } = "";
+        // The summary of the advanced search last written into the main search box.
+        private string builtString;
         private StringBuilder AtsSearchCriterionAsString { get; set; } = new StringBuilder();
         private Dictionary<int, List<SearchSection>> KeyValuePairsOfAts { get; set; } = new Dictionary<int, List<SearchSection>>();
 
@@ -442,9 +444,11 @@ namespace Tarantula_MAUI.Views.MainArea
                 // The main search box writes its text only into the first AND condition of the
                 // given OR group. That condition keeps whatever column and type it already had,
                 // "URL" and "Contains" by default. The other conditions still take part in the
-                // match.
+                // match. While the box shows the advanced search's summary, the conditions stay
+                // as they are.
                 var i = KeyValuePairsOfAts[key].FirstOrDefault();
-                i.SearchInputATS = SearchInput;
+                if (SearchInput != builtString)
+                    i.SearchInputATS = SearchInput;
             }
 
             ApplyAtsSearch();
@@ -518,8 +522,6 @@ namespace Tarantula_MAUI.Views.MainArea
 
         private void BuildStringForMainSearchField(Dictionary<int, List<SearchSection>> keyValuePairsOfATS)
         {
-            string builtString;
-
             foreach (var keyValuePair in keyValuePairsOfATS)
             {
                 foreach (var searchSection in keyValuePair.Value)
@@ -551,8 +553,7 @@ namespace Tarantula_MAUI.Views.MainArea
             }
 
             builtString = AtsSearchCriterionAsString.ToString();
-            // The summary overwrites the main search box. MainSearch later copies this whole text
-            // back into the first condition as search input.
+            // The summary overwrites the main search box.
             SearchInput = builtString;
             AtsSearchCriterionAsString.Clear();
         }
@@ -562,10 +563,11 @@ namespace Tarantula_MAUI.Views.MainArea
             List<bool> OrResultList = new List<bool>();
 
             // The filter is skipped entirely, and every row matches, only when there is one OR
-            // group and its first condition's text is exactly empty. A whitespace-only input, or
-            // an empty input in any other layout, goes through the normal evaluation below.
+            // group holding one Contains condition whose text is exactly empty. A whitespace-only
+            // input, or an empty input in any other layout or type, goes through the normal
+            // evaluation below.
             var firstSearchInput = keyValuePair.TryGetValue(1, out var firstSections) ? firstSections.FirstOrDefault()?.SearchInputATS?.ToString() : null;
-            if (keyValuePair.Count == 1 && firstSearchInput == "")
+            if (keyValuePair.Count == 1 && firstSections.Count == 1 && firstSections[0].SearchType == "Contains" && firstSearchInput == "")
             {
                 return true;
             }
@@ -628,12 +630,13 @@ namespace Tarantula_MAUI.Views.MainArea
                             break;
                         case "MatchesRegex":
                             // The user's text is used directly as a .NET regular expression
-                            // pattern. An invalid pattern makes Regex.IsMatch throw, and nothing
-                            // in this method catches that.
-                            AndResultList.Add(Regex.IsMatch(fieldValue, criteriaValue, RegexOptions.IgnoreCase));
+                            // pattern. A pattern that does not parse makes the row fail.
+                            try { AndResultList.Add(Regex.IsMatch(fieldValue, criteriaValue, RegexOptions.IgnoreCase)); }
+                            catch (ArgumentException) { return false; }
                             break;
                         case "DoesNotMatchesRegex":
-                            AndResultList.Add(!Regex.IsMatch(fieldValue, criteriaValue, RegexOptions.IgnoreCase));
+                            try { AndResultList.Add(!Regex.IsMatch(fieldValue, criteriaValue, RegexOptions.IgnoreCase)); }
+                            catch (ArgumentException) { return false; }
                             break;
                         case "StartsWith":
                             AndResultList.Add(fieldValue.StartsWith(criteriaValue));

@@ -43,6 +43,8 @@ namespace Tarantula_MAUI.Views.MainArea
         private int CounterForAts { get; set; } = 1;
 
         private string SearchInput { get; set; } = string.Empty;
+        // The summary of the advanced search last written into the main search box.
+        private string UpdateToMainSearchInputField;
 
         private StringBuilder AtsSearchCriterionAsString { get; set; } = new();
         /// <summary>
@@ -183,8 +185,10 @@ namespace Tarantula_MAUI.Views.MainArea
                 // Only the text is copied; the condition keeps its own column and type, by default
                 // Information and Contains, so the main box searches the Information column unless
                 // the dialog changed it. FirstOrDefault is not null because a group never loses
-                // its last condition.
-                SearchRecords.SearchInputATS = SearchInput;
+                // its last condition. The summary of the advanced search is not search text, so
+                // while the box shows it the conditions stay as they are.
+                if (SearchInput != UpdateToMainSearchInputField)
+                    SearchRecords.SearchInputATS = SearchInput;
             }
 
             // Filters with every OR group in the dialog, not only group 1.
@@ -297,7 +301,7 @@ namespace Tarantula_MAUI.Views.MainArea
                 }
             }
 
-            string UpdateToMainSearchInputField = AtsSearchCriterionAsString.ToString();
+            UpdateToMainSearchInputField = AtsSearchCriterionAsString.ToString();
 
             SearchInput = UpdateToMainSearchInputField;
 
@@ -323,9 +327,9 @@ namespace Tarantula_MAUI.Views.MainArea
             // Check if every OR section has a condition for the Indexable search column
             bool isAnyKeyContainsColumnIndexable = keyValuePair.Values.All(searchSections => searchSections.Any(section => section.SearchColumn == "Indexable"));
 
-            // If there is only one search section and it's empty, return true by default
+            // A lone Contains condition with no text, the state the view opens in, matches every error
 
-            if (keyValuePair.Count == 1 && searchInput == "" && !isAnyKeyContainsColumnIndexable)
+            if (keyValuePair.Count == 1 && keyValuePair[1].Count == 1 && keyValuePair[1][0].SearchType == "Contains" && searchInput == "" && !isAnyKeyContainsColumnIndexable)
             {
                 return true;
             }
@@ -384,12 +388,14 @@ namespace Tarantula_MAUI.Views.MainArea
                             break;
                         case "MatchesRegex":
                             // The input is a regular expression, not literal text: 'a.c' also
-                            // matches 'abc'. Regex.IsMatch throws ArgumentException for a pattern
-                            // that does not parse.
-                            andResults.Add(System.Text.RegularExpressions.Regex.IsMatch(columnValueAsString, searchInputAsString, System.Text.RegularExpressions.RegexOptions.IgnoreCase));
+                            // matches 'abc'. A pattern that does not parse fails the error, as a
+                            // number that does not parse does below.
+                            try { andResults.Add(System.Text.RegularExpressions.Regex.IsMatch(columnValueAsString, searchInputAsString, System.Text.RegularExpressions.RegexOptions.IgnoreCase)); }
+                            catch (ArgumentException) { return false; }
                             break;
                         case "DoesNotMatchesRegex":
-                            andResults.Add(!System.Text.RegularExpressions.Regex.IsMatch(columnValueAsString, searchInputAsString, System.Text.RegularExpressions.RegexOptions.IgnoreCase));
+                            try { andResults.Add(!System.Text.RegularExpressions.Regex.IsMatch(columnValueAsString, searchInputAsString, System.Text.RegularExpressions.RegexOptions.IgnoreCase)); }
+                            catch (ArgumentException) { return false; }
                             break;
                         case "StartsWith":
                             andResults.Add(columnValueAsString.StartsWith(searchInputAsString));

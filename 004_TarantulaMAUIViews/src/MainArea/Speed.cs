@@ -31,6 +31,8 @@ namespace Tarantula_MAUI.Views.MainArea
         private int CounterForAts { get; set; } = 1;
         private bool IsSearchButtonClicked { get; set; }
         private string SearchInput { get; set; } = string.Empty;
+        // The summary of the advanced search last written into the main search box.
+        private string newBuildString;
         private StringBuilder AtsSearchCriterionAsString { get; set; } = new StringBuilder();
         private Dictionary<int, List<SearchSection>> KeyValuePairOfAts { get; set; } = new Dictionary<int, List<SearchSection>>();
         #endregion
@@ -347,8 +349,10 @@ namespace Tarantula_MAUI.Views.MainArea
             if (KeyValuePairOfAts.ContainsKey(key))
             {
                 // FirstOrDefault cannot be null here, because every group holds at least one row.
+                // While the box shows the advanced search's summary, the conditions stay as they are.
                 SearchSection firstSearchPair = KeyValuePairOfAts[key].FirstOrDefault();
-                firstSearchPair.SearchInputATS = SearchInput;
+                if (SearchInput != newBuildString)
+                    firstSearchPair.SearchInputATS = SearchInput;
             }
             ApplyAtsSearch();
         }
@@ -448,7 +452,7 @@ namespace Tarantula_MAUI.Views.MainArea
                     AtsSearchCriterionAsString.Append($" OR ");
                 }
             }
-            var newBuildString = AtsSearchCriterionAsString.ToString();
+            newBuildString = AtsSearchCriterionAsString.ToString();
             // The main search box shows the summary of the advanced filter after OK is pressed.
             SearchInput = newBuildString;
             // The builder is a field that lives across calls, so it is emptied here to keep the
@@ -464,9 +468,9 @@ namespace Tarantula_MAUI.Views.MainArea
             // that group has no rows or no input.
             var firstkeyValuePair = keyValuePair[1].FirstOrDefault()?.SearchInputATS?.ToString();
             // Rows are filtered only once something is entered. If there is exactly one OR group
-            // and its first input is "", every row matches. With any extra group, even an empty
-            // one, the full evaluation runs.
-            if ((keyValuePair.Count == 1) && (firstkeyValuePair == ""))
+            // holding one Contains condition and its input is "", every row matches. Any other
+            // layout or type, even with empty input, runs the full evaluation.
+            if ((keyValuePair.Count == 1) && (keyValuePair[1].Count == 1) && (keyValuePair[1][0].SearchType == "Contains") && (firstkeyValuePair == ""))
             {
                 return true;
             }
@@ -809,11 +813,14 @@ namespace Tarantula_MAUI.Views.MainArea
                         case "MatchesRegex":
                             // IgnoreCase makes regex conditions match regardless of the column
                             // value's case. The input is still used as the pattern after
-                            // lowercasing, so escapes such as \D become \d.
-                            isAndSectionTrue.Add(Regex.IsMatch(searchItem, searchFilterLower, RegexOptions.IgnoreCase));
+                            // lowercasing, so escapes such as \D become \d. A pattern that does not
+                            // parse rejects the row.
+                            try { isAndSectionTrue.Add(Regex.IsMatch(searchItem, searchFilterLower, RegexOptions.IgnoreCase)); }
+                            catch (ArgumentException) { return false; }
                             break;
                         case "DoesNotMatchesRegex":
-                            isAndSectionTrue.Add(!Regex.IsMatch(searchItem, searchFilterLower, RegexOptions.IgnoreCase));
+                            try { isAndSectionTrue.Add(!Regex.IsMatch(searchItem, searchFilterLower, RegexOptions.IgnoreCase)); }
+                            catch (ArgumentException) { return false; }
                             break;
                         case "StartsWith":
                             isAndSectionTrue.Add(searchItem.StartsWith(searchFilterLower));
