@@ -101,6 +101,16 @@ public class PageSpeedTests : IAsyncLifetime
         Assert.All(stored, p => Assert.NotNull(p.TotalRequests));
         // The size savings (bytes, under 1 KB here) are shown in KB with their decimals.
         Assert.Equal(string.Format("{0:F2} KB", stored.Single(p => p.Url == site.Url).TotalSizeSavings / 1024.0), Cells(speed, site.Url)[1]);
+
+        // A page of the sitemap that the crawl goes on to after it ended gets its row too.
+        site.Add("/extra.html", "<html><head><title>Extra</title></head><body>Extra</body></html>")
+            .Add("/sitemap.xml", $"<urlset xmlns=\"http://www.sitemaps.org/schemas/sitemap/0.9\">\n<loc>{site.Url}extra.html</loc>\n</urlset>", "application/xml");
+        var sitemap = ctx.Render<Sitemap>();
+        sitemap.WaitForAssertion(() => Assert.Contains("<textarea", sitemap.Markup));
+        await sitemap.InvokeAsync(() => sitemap.FindAll("button")[2].Click());
+        sitemap.WaitForAssertion(() => Assert.NotEmpty(sitemap.FindAll(".modal-footer .btn-secondary")));
+        await sitemap.InvokeAsync(() => sitemap.Find(".modal-footer .btn-secondary").Click());
+        speed.WaitForAssertion(() => Assert.Contains(site.Url + "extra.html", Urls(speed)), TimeSpan.FromSeconds(20));
     }
 
     [Fact]

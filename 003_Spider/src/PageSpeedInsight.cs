@@ -88,7 +88,7 @@ namespace Spider
         {
             // Only the first qualifying call starts the loop. Later AddLink calls only enqueue,
             // and the running loop picks those addresses up until the crawl has ended and the
-            // queue is empty.
+            // queue is empty; the next call after that starts it again.
             if (ApiSettings.IsGetPageSpeedData == true && ApiSettings.IsGetPageSpeedDataForAll == true && isFirstTime == true)
             {
                 isFirstTime = false;
@@ -157,6 +157,7 @@ namespace Spider
                     FetchedLinksCountPageInsight++;
                 }
             while (_urlQueueAll.Count > 0 || !IsEnded) ;
+            isFirstTime = true;
         }
         #endregion
 
@@ -334,9 +335,8 @@ namespace Spider
 
 
                         // Averages cacheLifetimeMs over the listed items and stores null when the
-                        // audit or its items are absent. An empty items array makes Average throw,
-                        // which skips UpdateDb and lands in the catch.
-                        pageSpeedInsights.EfficientCachePolicySavingsMs = audits["uses-long-cache-ttl"]?["details"]?["items"]?.Average(item => item["cacheLifetimeMs"]?.Value<double>() ?? 0);
+                        // audit or its items are absent or the items array is empty.
+                        pageSpeedInsights.EfficientCachePolicySavingsMs = audits["uses-long-cache-ttl"]?["details"]?["items"]?.Average(item => (double?)(item["cacheLifetimeMs"]?.Value<double>() ?? 0));
                         pageSpeedInsights.MinimizeMainThreadWorkSec = audits["mainthread-work-breakdown"]?["numericValue"]?.Value<double?>() ?? 0;
 
 
