@@ -1091,7 +1091,7 @@ public class Issues
           IssuesLinkData.AddOrUpdate(item.Link, SEOReport, (key, oldValue) => SEOReport);
         }
         if (!string.IsNullOrEmpty(item.Page.AmpLink) &&
-        string.IsNullOrEmpty(item.Page.CanonicalLink.ToString()))
+        string.IsNullOrEmpty(item.Page.CanonicalLink))
         {
           AmpMissingCanonicalTonon = AmpMissingCanonicalTonon + 1;
           SEOReport.WarningsCount++;
@@ -1099,7 +1099,7 @@ public class Issues
         }
         if (!item.Link.Indexable &&
         !string.IsNullOrEmpty(item.Page.AmpLink) &&
-        !string.IsNullOrEmpty(item.Page.CanonicalLink.ToString()))
+        !string.IsNullOrEmpty(item.Page.CanonicalLink))
         {
           Amp_NonIndexableCanonical = Amp_NonIndexableCanonical + 1;
         }

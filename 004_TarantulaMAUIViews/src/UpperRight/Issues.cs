@@ -1098,52 +1098,52 @@ namespace Tarantula_MAUI.Views.UpperRight
                         ampMissingNonAmpReturnCount++;
                     }
 
-                    if (!string.IsNullOrEmpty(kd.Page.AmpLink) && string.IsNullOrEmpty(kd.Page.CanonicalLink.ToString()))
+                    if (!string.IsNullOrEmpty(kd.Page.AmpLink) && string.IsNullOrEmpty(kd.Page.CanonicalLink))
                     {
                         ampMissingCanonicalToNonAmpCount++;
                     }
 
-                    if (!kd.Link.Indexable && !string.IsNullOrEmpty(kd.Page.AmpLink.ToString()) && !string.IsNullOrEmpty(kd.Page.CanonicalLink.ToString()))
+                    if (!kd.Link.Indexable && !string.IsNullOrEmpty(kd.Page.AmpLink) && !string.IsNullOrEmpty(kd.Page.CanonicalLink))
                     {
                         ampNonIndexableCanonicalCount++;
                     }
 
-                    if (!kd.Link.Indexable && !string.IsNullOrEmpty(kd.Page.AmpLink.ToString()))
+                    if (!kd.Link.Indexable && !string.IsNullOrEmpty(kd.Page.AmpLink))
                     {
                         ampNonIndexableCount++;
                     }
 
-                    if (string.IsNullOrEmpty(kd.Page.AmpHtml) && !string.IsNullOrEmpty(kd.Page.AmpLink.ToString()))
+                    if (string.IsNullOrEmpty(kd.Page.AmpHtml) && !string.IsNullOrEmpty(kd.Page.AmpLink))
                     {
                         ampMissingHtmlAmpTagCount++;
                     }
 
-                    if (string.IsNullOrEmpty(kd.Page.DocTypeHtml) && !string.IsNullOrEmpty(kd.Page.AmpLink.ToString()))
+                    if (string.IsNullOrEmpty(kd.Page.DocTypeHtml) && !string.IsNullOrEmpty(kd.Page.AmpLink))
                     {
                         ampMissingDocTypeHtmlTagCount++;
                     }
 
-                    if (!kd.Page.HeadTag && !string.IsNullOrEmpty(kd.Page.AmpLink.ToString()))
+                    if (!kd.Page.HeadTag && !string.IsNullOrEmpty(kd.Page.AmpLink))
                     {
                         ampMissingHeadTagCount++;
                     }
 
-                    if (!kd.Page.BodyTag && !string.IsNullOrEmpty(kd.Page.AmpLink.ToString()))
+                    if (!kd.Page.BodyTag && !string.IsNullOrEmpty(kd.Page.AmpLink))
                     {
                         ampMissingBodyTagCount++;
                     }
 
-                    if (!kd.Page.Canonical && !string.IsNullOrEmpty(kd.Page.AmpLink.ToString()))
+                    if (!kd.Page.Canonical && !string.IsNullOrEmpty(kd.Page.AmpLink))
                     {
                         ampMissingCanonicalCount++;
                     }
 
-                    if (!kd.Page.MetaCharset && !string.IsNullOrEmpty(kd.Page.AmpLink.ToString()))
+                    if (!kd.Page.MetaCharset && !string.IsNullOrEmpty(kd.Page.AmpLink))
                     {
                         ampMissingMetaCharsetCount++;
                     }
 
-                    if (!kd.Page.MetaViewPort && !string.IsNullOrEmpty(kd.Page.AmpLink.ToString()))
+                    if (!kd.Page.MetaViewPort && !string.IsNullOrEmpty(kd.Page.AmpLink))
                     {
                         ampMissingMetaViewPortCount++;
                     }
