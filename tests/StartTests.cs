@@ -89,10 +89,13 @@ public class StartTests
         Assert.Contains(Globals.Belrolia.Term("startcrawl"), dashboard.Find("#uLPanel").TextContent);
         Assert.Contains(Globals.Belrolia.Term("startacrawl"), dashboard.Find("#containerBottom").TextContent);
 
-        // A new crawl of the site still offers Load, and fills the table again.
+        // A new crawl of the site still offers Load, and fills the table again; the window is free while the site is slow to answer.
         await header.Find("form").SubmitAsync();
         Assert.Contains(Globals.Belrolia.Term("header.header-model.found-existing-crawl"), header.Markup);
+        site.Delay = 2000;
+        var watch = System.Diagnostics.Stopwatch.StartNew();
         await header.InvokeAsync(() => header.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("header.header-model.start"))).Click());
+        Assert.True(watch.ElapsedMilliseconds < 1000);
         await TestApp.WaitForEnd();
         dashboard.WaitForAssertion(() => Assert.Equal(3, InternalRows(dashboard).Length), TimeSpan.FromSeconds(2));
     }

@@ -304,8 +304,8 @@ namespace Tarantula_MAUI.Views.Components
                     {
                         // The crawl runs on a thread-pool task so this handler can keep polling.
                         var crawl = Task.Run(() => Controller.Crawl());
-                        // Polls in a tight loop until the spider reports at least one link, then
-                        // switches to the internal tab. A crawl that ends without a link ends the
+                        // Polls every 100 ms, leaving the window free, until the spider reports at
+                        // least one link, then switches to the internal tab. A crawl that ends without a link ends the
                         // loop too, and its exception, if any, reaches the catch below.
                         do
                         {
@@ -318,6 +318,10 @@ namespace Tarantula_MAUI.Views.Components
                             {
                                 await crawl;
                                 r = false;
+                            }
+                            else
+                            {
+                                await Task.Delay(100);
                             }
                         } while (r);
 
@@ -366,6 +370,10 @@ namespace Tarantula_MAUI.Views.Components
                         {
                             await crawl;
                             r = false;
+                        }
+                        else
+                        {
+                            await Task.Delay(100);
                         }
                     } while (r);
 
