@@ -305,8 +305,9 @@ namespace Tarantula_MAUI.Views.Components
                         // The crawl runs on a thread-pool task so this handler can keep polling.
                         var crawl = Task.Run(() => Controller.Crawl());
                         // Polls every 100 ms, leaving the window free, until the spider reports at
-                        // least one link, then switches to the internal tab. A crawl that ends without a link ends the
-                        // loop too, and its exception, if any, reaches the catch below.
+                        // least one link, then switches to the internal tab. A crawl that ends
+                        // without a link ends the loop too, and its exception, if any, reaches the
+                        // catch below.
                         do
                         {
                             if (Controller.Spider.TotalLinksCount > 0)
