@@ -47,11 +47,11 @@ public class PageSpeedTests : IAsyncLifetime
         Globals.Settings.Update("IsGetPageSpeedDataForAll", forAll);
     }
 
-    /// <summary>A home page naming a stylesheet and a script, and one more page.</summary>
+    /// <summary>A home page naming a stylesheet and a script from another host, and one more page.</summary>
     private static TestSite Site()
     {
         var site = new TestSite();
-        site.Add("/", $"<html><head><title>Home</title><link rel=\"stylesheet\" href=\"{site.Url}site.css\"><script src=\"{site.Url}app.js\"></script></head><body><a href=\"{site.Url}a.html\">A</a></body></html>")
+        site.Add("/", $"<html><head><title>Home</title><link rel=\"stylesheet\" href=\"{site.Url}site.css\"><script src=\"{site.Url.Replace("127.0.0.1", "localhost")}app.js\"></script></head><body><a href=\"{site.Url}a.html\">A</a></body></html>")
             .Add("/a.html", "<html><head><title>A</title></head><body>A</body></html>")
             .Add("/site.css", "body { color: red; }", "text/css")
             .Add("/app.js", "console.log('a');", "text/javascript");
@@ -99,6 +99,8 @@ public class PageSpeedTests : IAsyncLifetime
         var stored = Controller.Spider.Db.PageSpeedInsights.DbConn.Table<TarantulaDb.PageSpeedInsightsManager.PageSpeedInsights>().ToList();
         Assert.Equal([site.Url, site.Url + "a.html"], stored.Select(p => p.Url).Order());
         Assert.All(stored, p => Assert.NotNull(p.TotalRequests));
+        // The script comes from another host than the page.
+        Assert.Equal(new int?[] { 1, 0 }, stored.OrderBy(p => p.Url).Select(p => p.ThirdPartyCount));
         // The size savings (bytes, under 1 KB here) are shown in KB with their decimals.
         Assert.Equal(string.Format("{0:F2} KB", stored.Single(p => p.Url == site.Url).TotalSizeSavings / 1024.0), Cells(speed, site.Url)[1]);
 
@@ -198,11 +200,11 @@ public class PageSpeedTests : IAsyncLifetime
 
         await speed.InvokeAsync(() => speed.FindAll("#advancetablesearch select")[0].Change("TotalRequests"));
         await speed.InvokeAsync(() => speed.FindAll("#advancetablesearch select")[1].Change("GreaterThan"));
-        await speed.InvokeAsync(() => speed.Find("#advancetablesearch input").Change("1"));
+        await speed.InvokeAsync(() => speed.Find("#advancetablesearch input").Change("1.5"));
         await speed.InvokeAsync(() => speed.Find("#advancetablesearch .modal-footer .btn-primary").Click());
 
         speed.WaitForAssertion(() => Assert.Equal([site.Url], Urls(speed)));
-        Assert.Equal("[TotalRequests] GreaterThan '1'", speed.Find("input.search-input").GetAttribute("value"));
+        Assert.Equal("[TotalRequests] GreaterThan '1.5'", speed.Find("input.search-input").GetAttribute("value"));
 
         // Searched again from the box, the summary is not taken as text; an unfinished pattern matches nothing and breaks no search.
         await speed.InvokeAsync(() => speed.FindAll("button").First(b => b.TextContent.Contains(Globals.Belrolia.Term("speed.header-btn-search"))).Click());
@@ -211,5 +213,12 @@ public class PageSpeedTests : IAsyncLifetime
         await speed.InvokeAsync(() => speed.Find("#advancetablesearch input").Change("("));
         await speed.InvokeAsync(() => speed.Find("#advancetablesearch .modal-footer .btn-primary").Click());
         Assert.DoesNotContain(site.Url, Urls(speed));
+
+        // Text is matched whatever its case: every page's script time rates "Fast".
+        await speed.InvokeAsync(() => speed.FindAll("#advancetablesearch select")[0].Change("JavaScriptExecutionTimeCategory"));
+        await speed.InvokeAsync(() => speed.FindAll("#advancetablesearch select")[1].Change("Equal"));
+        await speed.InvokeAsync(() => speed.Find("#advancetablesearch input").Change("fast"));
+        await speed.InvokeAsync(() => speed.Find("#advancetablesearch .modal-footer .btn-primary").Click());
+        Assert.Equal(2, Urls(speed).Count());
     }
 }

@@ -257,10 +257,10 @@ namespace Spider
                                 pageSpeedInsights.MediaSize = networkRequests.Where(item => item["resourceType"]?.Value<string>() == "Video").Sum(item => item["resourceSize"]?.Value<int?>() ?? 0);
                                 pageSpeedInsights.MediaCount = networkRequests.Where(item => item["resourceType"]?.Value<string>() == "Video")?.Count() ?? 0;
 
-                                // Entries typed "Ping" are what is stored as the third-party size
-                                // and count.
-                                pageSpeedInsights.ThirdPartySize = networkRequests.Where(item => item["resourceType"]?.Value<string>() == "Ping").Sum(item => item["resourceSize"]?.Value<int?>() ?? 0);
-                                pageSpeedInsights.ThirdPartyCount = networkRequests.Where(item => item["resourceType"]?.Value<string>() == "Ping")?.Count() ?? 0;
+                                // Entries loaded from another host than the page's are the
+                                // third-party size and count.
+                                pageSpeedInsights.ThirdPartySize = networkRequests.Where(item => new Uri(item["url"]?.Value<string>() ?? url).Host != new Uri(url).Host).Sum(item => item["resourceSize"]?.Value<int?>() ?? 0);
+                                pageSpeedInsights.ThirdPartyCount = networkRequests.Where(item => new Uri(item["url"]?.Value<string>() ?? url).Host != new Uri(url).Host)?.Count() ?? 0;
                             }
                         }
 
@@ -294,10 +294,8 @@ namespace Spider
                         pageSpeedInsights.DeferOffscreenImagesSavings = audits["offscreen-images"]?["details"]?["overallSavingsBytes"]?.Value<double?>() ?? 0;
                         pageSpeedInsights.EfficientlyEncodeImagesSavingsMs = audits["uses-optimized-images"]?["details"]?["overallSavingsMs"]?.Value<double?>() ?? 0;
                         pageSpeedInsights.EfficientlyEncodeImagesSavings = audits["uses-optimized-images"]?["details"]?["overallSavingsBytes"]?.Value<double?>() ?? 0;
-                        // Reads the same audit as the two lines above, so both properties hold the
-                        // optimized-images figures.
-                        pageSpeedInsights.ProperlySizeImagesSavingsMs = audits["uses-optimized-images"]?["details"]?["overallSavingsMs"]?.Value<double?>() ?? 0;
-                        pageSpeedInsights.ProperlySizeImagesSavings = audits["uses-optimized-images"]?["details"]?["overallSavingsBytes"]?.Value<double?>() ?? 0;
+                        pageSpeedInsights.ProperlySizeImagesSavingsMs = audits["uses-responsive-images"]?["details"]?["overallSavingsMs"]?.Value<double?>() ?? 0;
+                        pageSpeedInsights.ProperlySizeImagesSavings = audits["uses-responsive-images"]?["details"]?["overallSavingsBytes"]?.Value<double?>() ?? 0;
                         pageSpeedInsights.MinifyCSSSavingsMs = audits["unminified-css"]?["details"]?["overallSavingsMs"]?.Value<double?>() ?? 0;
                         pageSpeedInsights.MinifyCSSSavings = audits["unminified-css"]?["details"]?["overallSavingsBytes"]?.Value<double?>() ?? 0;
                         pageSpeedInsights.MinifyJavaScriptSavingsMs = audits["unminified-javascript"]?["details"]?["overallSavingsMs"]?.Value<double?>() ?? 0;
@@ -316,8 +314,8 @@ namespace Spider
                         pageSpeedInsights.PreloadKeyRequestsSavingsMs = audits["uses-rel-preload"]?["details"]?["overallSavingsMs"]?.Value<double?>() ?? 0;
                         pageSpeedInsights.UseVideoFormatForAnimatedImagesSavingsMs = audits["efficient-animated-content"]?["details"]?["overallSavingsMs"]?.Value<double?>() ?? 0;
                         pageSpeedInsights.UseVideoFormatForAnimatedImagesSavings = audits["efficient-animated-content"]?["details"]?["overallSavingsBytes"]?.Value<double?>() ?? 0;
-                        // Reads the animated-content audit, so it repeats the value just above.
-                        pageSpeedInsights.TotalImageOptimizationSavingsMs = audits["efficient-animated-content"]?["details"]?["overallSavingsMs"]?.Value<double?>() ?? 0;
+                        // The time savings of the five image audits above, added together.
+                        pageSpeedInsights.TotalImageOptimizationSavingsMs = pageSpeedInsights.DeferOffscreenImagesSavingsMs + pageSpeedInsights.EfficientlyEncodeImagesSavingsMs + pageSpeedInsights.ProperlySizeImagesSavingsMs + pageSpeedInsights.ServeImagesInNextGenFormatsSavingsMs + pageSpeedInsights.UseVideoFormatForAnimatedImagesSavingsMs;
                         pageSpeedInsights.AvoidServingLegacyJavaScriptToModernBrowserSavings = audits["legacy-javascript"]?["details"]?["overallSavingsBytes"]?.Value<double?>() ?? 0;
                         pageSpeedInsights.DOMElementCount = audits["dom-size"]?["numericValue"]?.Value<int?>() ?? 0;
                         pageSpeedInsights.JavaScriptExecutionTimeSec = audits["bootup-time"]?["numericValue"]?.Value<double?>() ?? 0;
@@ -398,18 +396,18 @@ namespace Spider
                         var lighthouseResult = data["record"];
                         pageSpeedInsights.CruxlargestContentfulPaint = lighthouseResult["metrics"]?["largest_contentful_paint"]?["percentiles"]?["p75"]?.Value<int>() ?? 0;
                         pageSpeedInsights.CruxFirstInputDelay = lighthouseResult["metrics"]?["first_input_delay"]?["percentiles"]?["p75"]?.Value<int>() ?? 0;
-                        // The CLS p75 is read as a string and parsed with the current culture. If
+                        // The CLS p75 is read as a string and parsed with the invariant culture. If
                         // parsing fails, or the value is missing, result stays 0 and rates as
                         // good.
-                        double.TryParse(lighthouseResult?["metrics"]?["cumulative_layout_shift"]?["percentiles"]?["p75"]?.Value<string>()?? null, out double result);
+                        double.TryParse(lighthouseResult?["metrics"]?["cumulative_layout_shift"]?["percentiles"]?["p75"]?.Value<string>()?? null, NumberStyles.Float, CultureInfo.InvariantCulture, out double result);
                         pageSpeedInsights.CruxCumulativeLayoutShift = result;
 
-                        // Good needs all three at or under the limits. Needs-improvement needs all
-                        // three inside their middle bands at once. Any mix goes to poor. For
-                        // example, LCP 2000, FID 200 and CLS 0.05 rates poor.
+                        // Good needs all three at or under the limits. Needs-improvement needs none
+                        // of them above its poor limit. For example, LCP 2000, FID 200 and CLS
+                        // 0.05 rates needs-improvement.
                         if (pageSpeedInsights.CruxlargestContentfulPaint <= 2500 && pageSpeedInsights.CruxFirstInputDelay <= 100 && pageSpeedInsights.CruxCumulativeLayoutShift <= 0.1)
                         { pageSpeedInsights.CruxCoreWebVitalsAssessment = Term("pagespeedclass.good") ?? ""; }
-                        else if (pageSpeedInsights.CruxlargestContentfulPaint > 2500 && pageSpeedInsights.CruxlargestContentfulPaint <= 4000 && pageSpeedInsights.CruxFirstInputDelay > 100 && pageSpeedInsights.CruxFirstInputDelay <= 300 && pageSpeedInsights.CruxCumulativeLayoutShift > 0.1 && pageSpeedInsights.CruxCumulativeLayoutShift <= 0.25)
+                        else if (pageSpeedInsights.CruxlargestContentfulPaint <= 4000 && pageSpeedInsights.CruxFirstInputDelay <= 300 && pageSpeedInsights.CruxCumulativeLayoutShift <= 0.25)
                         { pageSpeedInsights.CruxCoreWebVitalsAssessment = Term("pagespeedclass.needimpro") ?? ""; }
                         else
                         { pageSpeedInsights.CruxCoreWebVitalsAssessment = Term("pagespeedclass.poor") ?? ""; }
@@ -522,12 +520,14 @@ namespace Spider
                         // decimal point is read the same on every machine.
                         pageSpeedInsights.CruxOriginCumulativeLayoutShift = p75sArray?.Select(value => value?.ToString() ?? "0").Select(value => double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double number) ? number : 0).DefaultIfEmpty().Average();
 
-                        // CruxOriginFirstInputDelay is not assigned in this method, so the value
-                        // already on the object is what gets compared. A null average makes every
+                        p75sArray = lighthouseResult?["metrics"]?["first_input_delay"]?["percentilesTimeseries"]?["p75s"];
+                        pageSpeedInsights.CruxOriginFirstInputDelay = p75sArray?.Select(value => value?.ToString() ?? "0").Select(value => int.TryParse(value, out int number) ? number : 0).DefaultIfEmpty().Average();
+
+                        // Rated as the page-level assessment. A null average makes every
                         // comparison false, so the assessment falls to poor.
                         if (pageSpeedInsights.CruxOriginlargestContentfulPaint <= 2500 && pageSpeedInsights.CruxOriginFirstInputDelay <= 100 && pageSpeedInsights.CruxOriginCumulativeLayoutShift <= 0.1)
                         { pageSpeedInsights.CruxOriginCoreWebVitalsAssessment = Term("pagespeedclass.good") ?? ""; }
-                        else if (pageSpeedInsights.CruxOriginlargestContentfulPaint > 2500 && pageSpeedInsights.CruxOriginlargestContentfulPaint <= 4000 && pageSpeedInsights.CruxOriginFirstInputDelay > 100 && pageSpeedInsights.CruxOriginFirstInputDelay <= 300 && pageSpeedInsights.CruxOriginCumulativeLayoutShift > 0.1 && pageSpeedInsights.CruxOriginCumulativeLayoutShift <= 0.25)
+                        else if (pageSpeedInsights.CruxOriginlargestContentfulPaint <= 4000 && pageSpeedInsights.CruxOriginFirstInputDelay <= 300 && pageSpeedInsights.CruxOriginCumulativeLayoutShift <= 0.25)
                         { pageSpeedInsights.CruxOriginCoreWebVitalsAssessment = Term("pagespeedclass.needimpro") ?? ""; }
                         else
                         { pageSpeedInsights.CruxOriginCoreWebVitalsAssessment = Term("pagespeedclass.poor") ?? ""; }
@@ -544,8 +544,6 @@ namespace Spider
                         else if (pageSpeedInsights.CruxOriginFirstContentfulPaintTime > 3000)
                         { pageSpeedInsights.CruxOriginFirstContentfulPaintCategory = Term("pagespeedclass.poor") ?? ""; }
 
-                        // Rates the CruxOriginFirstInputDelay already held by the object, since
-                        // this method never reads that metric.
                         if (pageSpeedInsights.CruxOriginFirstInputDelay <= 100)
                         { pageSpeedInsights.CruxOriginFirstInputDelayCategory = Term("pagespeedclass.fast") ?? ""; }
                         else if (pageSpeedInsights.CruxOriginFirstInputDelay > 100 && pageSpeedInsights.CruxOriginFirstInputDelay <= 300)

@@ -478,9 +478,8 @@ namespace Tarantula_MAUI.Views.MainArea
             {
                 foreach (SearchSection supPair in orkeyValuePair.Value)
                 {
-                    // Only the user's input is lowercased; the column value keeps its case. Except
-                    // for the regex cases, comparisons are therefore ordinal and case-sensitive
-                    // against lowercase input.
+                    // The user's input and the column value are both lowercased, so comparisons
+                    // ignore case.
                     string searchFilterLower = supPair.SearchInputATS?.ToLower();
                     string searchItem = "";
                     // The column names come from the dropdown values in Speed.razor. Each value
@@ -786,6 +785,7 @@ namespace Tarantula_MAUI.Views.MainArea
                             // condition, so later OR groups are never evaluated.
                             return false;
                     }
+                    searchItem = searchItem?.ToLower();
 
                     switch (supPair.SearchType)
                     {
@@ -835,10 +835,10 @@ namespace Tarantula_MAUI.Views.MainArea
                             isAndSectionTrue.Add(!searchItem.EndsWith(searchFilterLower));
                             break;
                         case "LessThan":
-                            // Both sides must parse as int. For example, "1200" against "1500"
-                            // gives true, but "12.5" or "" fails to parse and rejects the whole
-                            // row, not just this group.
-                            if (int.TryParse(searchItem, out int valueLess) && int.TryParse(searchFilterLower, out int valueLess1))
+                            // Both sides must parse as decimals. For example, "12.5" against "1500"
+                            // gives true, but "" fails to parse and rejects the whole row, not
+                            // just this group.
+                            if (decimal.TryParse(searchItem, out decimal valueLess) && decimal.TryParse(searchFilterLower, out decimal valueLess1))
                             {
                                 isAndSectionTrue.Add(valueLess < valueLess1);
                             }
@@ -848,9 +848,9 @@ namespace Tarantula_MAUI.Views.MainArea
                             }
                             break;
                         case "GreaterThan":
-                            // This follows the same rule as LessThan: a value that isn't an int
+                            // This follows the same rule as LessThan: a value that isn't a number
                             // rejects the row outright.
-                            if (int.TryParse(searchItem, out int value) && int.TryParse(searchFilterLower, out int value1))
+                            if (decimal.TryParse(searchItem, out decimal value) && decimal.TryParse(searchFilterLower, out decimal value1))
                             {
                                 isAndSectionTrue.Add(value > value1);
                             }
