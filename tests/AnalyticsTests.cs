@@ -93,7 +93,12 @@ public class AnalyticsTests : IDisposable
         Assert.Equal("success", ctx.JSInterop.Invocations.Single(i => i.Identifier == "toastAlert").Arguments[2]);
         cut.FindAll("select.form-control")[0].Change("accounts/1");
         cut.FindAll("select.form-control")[1].Change("properties/2");
+        // Fetched where a comma is the decimal mark, the service's figures keep their value.
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
         await cut.FindAll("button.google-analytics-btn")[1].ClickAsync(new());
+        System.Globalization.CultureInfo.CurrentCulture = culture;
+        cut.Render();
         Assert.Equal(rows, Rows(cut));
 
         // Opened again, the view shows the rows stored in the crawl's db and searches them.

@@ -309,14 +309,14 @@ namespace Tarantula_MAUI.Views.MainArea
                             // users, 3 average session duration, 4 bounce rate, 5 page views per
                             // session. This order must match the metric order requested by
                             // GetAnalyticLandingPages. A value that fails to parse becomes 0.
-                            // Parsing uses the current culture, so a "." decimal point may be
-                            // misread under a culture that uses ",".
-                            decimal.TryParse(data.MetricValues[0].Value, out decimal a);
-                            decimal.TryParse(data.MetricValues[1].Value, out decimal b);
-                            decimal.TryParse(data.MetricValues[2].Value, out decimal c);
-                            decimal.TryParse(data.MetricValues[3].Value, out decimal d);
-                            decimal.TryParse(data.MetricValues[4].Value, out decimal e);
-                            decimal.TryParse(data.MetricValues[5].Value, out decimal f);
+                            // The service writes a "." decimal point, so parsing uses the
+                            // invariant culture.
+                            decimal.TryParse(data.MetricValues[0].Value, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal a);
+                            decimal.TryParse(data.MetricValues[1].Value, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal b);
+                            decimal.TryParse(data.MetricValues[2].Value, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal c);
+                            decimal.TryParse(data.MetricValues[3].Value, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal d);
+                            decimal.TryParse(data.MetricValues[4].Value, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal e);
+                            decimal.TryParse(data.MetricValues[5].Value, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal f);
 
                             // Every metric is rounded to two decimals, using banker's rounding,
                             // which is the Math.Round default for decimal. For example, 2.345
