@@ -106,8 +106,11 @@ public class RemoteServicesTests : IAsyncLifetime
         var spider = await TestApp.Crawl(site.Url);
 
         await spider.SEOReport.GetSEOReportData();
+        // A second report counts afresh.
+        await spider.SEOReport.GetSEOReportData();
 
         Assert.Equal(1, spider.SEOReport.PagesWithW3CCSSErrorsAndWarnings);
+        Assert.Equal("assets/remove.png", spider.SEOReport.PagesWithW3CCSSErrorsAndWarningsIcon);
         Assert.Contains("2 Errors", spider.SEOReport.PagesWithW3CCSSErrorsAndWarningsRow);
     }
 }

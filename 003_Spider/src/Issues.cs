@@ -59,9 +59,8 @@ public class Issues
   public double GetIssueDegree()
   {
     double angle = 0;
-    // The guard checks only IssueCount. When IssueCount is zero, every slice is 0 even if there
-    // are warnings or opportunities, and the guard also keeps the sum off zero in the division.
-    if (IssueCount > 0)
+    // The guard keeps the sum off zero in the division.
+    if (IssueCount + OppCount + WarningCount > 0)
     {
       angle = (double)IssueCount / (IssueCount + OppCount + WarningCount);
     }
@@ -70,12 +69,12 @@ public class Issues
   }
   /// <summary>
   /// The opportunity slice uses the same total. With 2, 3 and 5, it is 3/10 of 360, which is 108
-  /// degrees. It is also 0 whenever IssueCount is 0.
+  /// degrees.
   /// </summary>
   public double GetOppDegree()
   {
     double angle = 0;
-    if (IssueCount > 0)
+    if (IssueCount + OppCount + WarningCount > 0)
     {
       angle = (double)OppCount / (IssueCount + OppCount + WarningCount);
     }
@@ -84,12 +83,12 @@ public class Issues
   }
   /// <summary>
   /// The warning slice works the same way. With 2, 3 and 5, it is 5/10 of 360, which is 180
-  /// degrees. When IssueCount &gt; 0, the three slices add up to 360.
+  /// degrees. When any count is above 0, the three slices add up to 360.
   /// </summary>
   public double GetWarningDegree()
   {
     double angle = 0;
-    if (IssueCount > 0)
+    if (IssueCount + OppCount + WarningCount > 0)
     {
       angle = (double)WarningCount / (IssueCount + OppCount + WarningCount);
     }

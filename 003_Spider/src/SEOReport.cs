@@ -159,18 +159,16 @@ namespace Spider
             Title = TitlesList.ContainsKey(homeId)
                 ? TitlesList[homeId].Count() > 0 ? TitlesList[homeId].FirstOrDefault().Value.Trim() : string.Empty
                 : string.Empty;
-            NumberOf4XXStatusCodeLinks = Links.Where(x => x.StatusCode == 404).Count();
+            NumberOf4XXStatusCodeLinks = Links.Where(x => x.StatusCode >= 400 && x.StatusCode < 500).Count();
             NumberOf4XXStatusCodeLinksIcons = NumberOf4XXStatusCodeLinks > 0 ? "assets/remove.png" : "assets/accept.png";
 
-            NumberOf5XXStatusCodeLinks = Links.Where(x => x.StatusCode == 500).Count();
+            NumberOf5XXStatusCodeLinks = Links.Where(x => x.StatusCode >= 500 && x.StatusCode < 600).Count();
             NumberOf5XXStatusCodeLinksIcons = NumberOf5XXStatusCodeLinks > 0 ? "assets/remove.png" : "assets/accept.png";
 
             // This call also sets IsMobileFriendly and its icon as a side effect, so those fields
-            // stay empty until it has run. Is404SetUpIcon compares with the literal "Yes", while
-            // the method returns Term("yes"), so the icon depends on what the language table
-            // returns for that term.
+            // stay empty until it has run.
             Is404SetUp = await CheckIs404SetUpAndMobileFriendly();
-            Is404SetUpIcon = Is404SetUp == "Yes" ? "assets/accept.png" : "assets/remove.png";
+            Is404SetUpIcon = Is404SetUp == Term("yes") ? "assets/accept.png" : "assets/remove.png";
 
             //robot
             if (this.Site._site != null)
@@ -181,9 +179,7 @@ namespace Spider
 
             //sitemap
             IsSitemap = await IsRobotHasSitemap();
-            // This is a literal "Yes" comparison against a Term() result, the same as the 404
-            // icon.
-            IsSitemapIcon = IsSitemap == "Yes" ? "assets/accept.png" : "assets/remove.png";
+            IsSitemapIcon = IsSitemap == Term("yes") ? "assets/accept.png" : "assets/remove.png";
 
             //NumberOfResourcesRestrictedFromIndexing
             NumberOfResourceRestrictedFromIndexing = Links.Where(x => x.Indexable == false).Count();
@@ -281,6 +277,9 @@ namespace Spider
 
             PagesCanonicalRow = GetPagesCanonicalRow();
             PagesWithW3CHTMLErrorsAndWarningsRow = GetPagesWithW3CHTMLErrors();
+            PagesWithW3CHTMLErrorsAndWarnings = IssuesLinkData.Count(x => x.Key != null && x.Value.IssuesCount > 0);
+            PagesWithW3CHTMLErrorsAndWarningsIcon = PagesWithW3CHTMLErrorsAndWarnings > 0 ? "assets/remove.png" : "assets/accept.png";
+            PagesWithW3CCSSErrorsAndWarningsIcon = PagesWithW3CCSSErrorsAndWarnings > 0 ? "assets/remove.png" : "assets/accept.png";
             DofollowExternalLinksRow = GetDofollowExternalLinksRow();
             BrokenLinksRow = GetBrokenLinksRow();
             PageWithExcessLinksRow = GetPageWithExcessLinksRow();
@@ -351,11 +350,12 @@ namespace Spider
             int maxIterations = 10;
             int iterationCount = 0;
             var resources = Links.Where(x => x.Resource == Resource.Stylesheet).ToList().ToList();
+            PagesWithW3CCSSErrorsAndWarnings = 0;
             foreach (var link in resources)
             {
-                var addres = RemoteHosts.Url("https://validator.w3.org/nu/?doc=" + Uri.EscapeDataString(link.Url));
+                var addres = RemoteHosts.Url("https://validator.w3.org/nu/?out=text&doc=" + Uri.EscapeDataString(link.Url));
                 // No status check is made, so an error page from the validator is still scanned
-                // for the words below. When the validator cannot be reached, the check stops and
+                // for the lines below. When the validator cannot be reached, the check stops and
                 // the report goes on without it.
                 string content;
                 try
@@ -368,12 +368,11 @@ namespace Spider
                     break;
                 }
 
-                // These are case-insensitive substring counts over the whole validator response,
-                // including markup and script. They are not a count of reported messages. Each
-                // loop overwrites the totals, so the final return reflects only the last
-                // stylesheet.
-                CssErrorCount = CountOccurrences(content, "error");
-                CssWarningCount = CountOccurrences(content, "warning");
+                // The plain-text answer gives each reported message a line of its own, starting
+                // with its type. Each loop overwrites the totals, so the final return reflects
+                // only the last stylesheet.
+                CssErrorCount = content.Split('\n').Count(line => line.StartsWith("Error"));
+                CssWarningCount = content.Split('\n').Count(line => line.StartsWith("Warning"));
                 if (CssErrorCount > 0 || CssWarningCount > 0)
                     PagesWithW3CCSSErrorsAndWarnings++;
 

@@ -1,4 +1,4 @@
-// Stand-in for the online CSS validator (nu/?doc=) that Spider.SEOReport calls: it fetches the
+// Stand-in for the online CSS validator (nu/?out=text&doc=) that Spider.SEOReport calls: it fetches the
 // stylesheet named by doc, has a CSS validator package from the npm registry (package.json beside
 // this file) check it, and answers one "Error: ..." line per problem found, in plain text.
 using System.Diagnostics;
