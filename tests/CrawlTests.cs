@@ -117,6 +117,8 @@ public class CrawlTests : IDisposable
         Assert.Contains(headers, h => h.Header == "Content-Type" && h.Setting.Trim() == "text/html");
         Assert.Equal("TARANTULA SEO SPIDER", headers.Single(h => h.Header == "User-Agent").Setting.Trim());
         Assert.Empty(spider.Db.Errors.Get());
+        // No page has a sentence, so none has a reading-ease score to rate as difficult.
+        Assert.All(spider.Pages.Values, p => Assert.False(p.ReadabilityDifficult));
     }
 
     [Fact]
@@ -206,19 +208,35 @@ public class CrawlTests : IDisposable
         Assert.Equal("https://site.test/about.html", parser.ParseLink("/about.html", root).Url);
     }
 
+    [Fact]
+    public void SubdomainCrawlTypesLinksByTheirHostAndPercentEncodedLinksAreFlagged()
+    {
+        var parser = new Parser(new Site.CrawlSettings { CrawlType = "subdomains" }) { Belrolia = new Belrolia.Belrolia("en") };
+        var root = parser.ParseLink("https://site.test/");
+        var doc = new HtmlAgilityPack.HtmlDocument();
+        doc.LoadHtml("""<html><body><a href="https://blog.site.test/">Blog</a> <a href="https://other.test/share?u=site.test">Share</a></body></html>""");
+
+        var (links, _, _, _, _, _, _, _) = parser.GetLinks(doc, root, root);
+
+        Assert.Equal(new[] { LinkManager.Type.Internal, LinkManager.Type.External }, links.Select(l => l.Type));
+        Assert.Equal((true, false), (parser.ParseLink("https://site.test/a%20b.html", root).HasUrlEncoding, parser.ParseLink("https://site.test/about.html", root).HasUrlEncoding));
+    }
+
     /// <summary>
     /// Home has one canonical, an hreflang alternate, one description over 155 characters with commas, two keywords
     /// tags, a stylesheet, a script and a Last-Modified header; /a.html has no description, one
     /// keywords tag of three words, a canonical to Home and two sentences of four words and six
-    /// syllables. Each value is read where its tab, view or chart reads it.
+    /// syllables; /hard.html has two short sentences of longer words. Each value is read where its tab,
+    /// view or chart reads it.
     /// </summary>
     [Fact]
     public async Task CrawlStoresPageDataAsItsReadersReadIt()
     {
         using var site = new TestSite();
-        site.Add("/", $"""<html><head><link rel="canonical" href="{site.Url}"><link rel="alternate" hreflang="fr" href="{site.Url}fr/"><meta name="description" content="Home, sweet home{string.Concat(Enumerable.Repeat(", garden tools", 12))}"><meta name="keywords" content="home"><meta name="keywords" content="sweet"><link rel="stylesheet" href="/s.css"><script src="/app.js"></script></head><body>One two three. Four five six. <a href="a.html">A</a></body></html>""",
+        site.Add("/", $"""<html><head><link rel="canonical" href="{site.Url}"><link rel="alternate" hreflang="fr" href="{site.Url}fr/"><meta name="description" content="Home, sweet home{string.Concat(Enumerable.Repeat(", garden tools", 12))}"><meta name="keywords" content="home"><meta name="keywords" content="sweet"><link rel="stylesheet" href="/s.css"><script src="/app.js"></script></head><body>One two three. Four five six. <a href="a.html">A</a> <a href="hard.html">Hard</a></body></html>""",
                 headers: new() { ["Last-Modified"] = "Sun, 13 Dec 2026 21:00:00 GMT" })
             .Add("/a.html", $"""<html><head><meta name="keywords" content="garden, tools, spade"><link rel="canonical" href="{site.Url}"></head><body>Happy cat. Happy dog.</body></html>""")
+            .Add("/hard.html", """<html><head><meta name="description" content="Hard"></head><body>Modern travel costs money. Careful planning helps.</body></html>""")
             .Add("/s.css", "body{}", "text/css")
             .Add("/app.js", "var a;", "application/javascript");
 
@@ -239,6 +257,8 @@ public class CrawlTests : IDisposable
         // 206.835 - 1.015 * 4/2 words per sentence - 84.6 * 6/4 syllables per word.
         Assert.Equal(77.905, a.FleschReadingEaseScore, 6);
         Assert.All(spider.Pages.Values, p => Assert.False(p.IsAmp));
+        // Words of one syllable read easily; words of nearly two, as in /hard.html, read as difficult.
+        Assert.Equal((false, false, true), (home.ReadabilityDifficult, a.ReadabilityDifficult, spider.Pages[site.Url + "hard.html"].ReadabilityDifficult));
 
         Globals.TimerStateChange ??= new System.Timers.Timer(Globals.REFRESH_WAIT);
         using var ctx = TestApp.NewContext();
@@ -246,6 +266,22 @@ public class CrawlTests : IDisposable
         ctx.Render<Tarantula_MAUI.Views.Pages.BottomRightPanel>(p => p.Add(x => x.Type, "metadescription").Add(x => x.SelectBottomRightPanel, "Overview"));
         var bars = Newtonsoft.Json.Linq.JArray.Parse((string)ctx.JSInterop.Invocations.Last(i => i.Identifier == "createBarChart").Arguments[1]);
         Assert.Equal((1, 0, 1), ((int)bars.Single(b => (string)b["Type"] == "Missing")["Count"], (int)bars.Single(b => (string)b["Type"] == "Multiple")["Count"], (int)bars.Single(b => (string)b["Type"] == "Over 155 characters")["Count"]));
+    }
+
+    [Fact]
+    public async Task RobotsFileMovedToAnotherHostIsReadWhereTheRedirectPoints()
+    {
+        using var other = new TestSite();
+        other.Add("/robots.txt", "User-agent: *\nDisallow: /private/", "text/plain");
+        using var site = new TestSite();
+        site.Add("/robots.txt", "", status: 301, headers: new() { ["Location"] = other.Url + "robots.txt" })
+            .Add("/", """<html><body><a href="/private/x.html">X</a></body></html>""")
+            .Add("/private/x.html", "<html><body>X</body></html>");
+        Globals.Settings.Update("RespectRobotsTxt", false);
+
+        var spider = await TestApp.Crawl(site.Url);
+
+        Assert.True(spider.Db.Links.GetLinks().Single(l => l.Page == "/private/x.html").BlockedByRobots);
     }
 
     [Theory]

@@ -143,10 +143,12 @@ public class LowerRightTests
     }
 
     [Fact]
-    public async Task SecurityChartCountsPagesWithProtocolRelativeLinksAndHttpsForms()
+    public async Task SecurityChartCountsPagesWithProtocolRelativeLinksAndHttpForms()
     {
         using var site = new TestSite();
-        site.Add("/", "<html><head><title>Home</title></head><body><img src=\"//127.0.0.1:1/x.png\" alt=\"x\"><img src=\"//127.0.0.1:1/y.png\" alt=\"y\"><form action=\"https://127.0.0.1:1/f\"></form><form action=\"https://127.0.0.1:1/g\"></form></body></html>");
+        site.Add("/", $"<html><head><title>Home</title></head><body><img src=\"//127.0.0.1:1/x.png\" alt=\"x\"><img src=\"//127.0.0.1:1/y.png\" alt=\"y\"><form action=\"https://127.0.0.1:1/f\"></form><form action=\"https://127.0.0.1:1/g\"></form><a href=\"{site.Url}a.html\">A</a><a href=\"{site.Url}b.html\">B</a></body></html>")
+            .Add("/a.html", "<html><head><title>A</title></head><body><form action=\"http://127.0.0.1:1/f\"></form></body></html>")
+            .Add("/b.html", "<html><head><title>B</title></head><body><form action=\"http://127.0.0.1:1/f\"></form></body></html>");
         await TestApp.Crawl(site.Url);
         using var ctx = TestApp.NewContext();
 
@@ -154,7 +156,9 @@ public class LowerRightTests
 
         var bars = Chart(ctx, "createBarChart").Bars;
         Assert.Equal(1, bars["Protocol Relative Resource Links"]);
-        Assert.Equal(1, bars["Form on HTTP URL"]);
+        Assert.Equal(2, bars["Form on HTTP URL"]);
+        // Mixed content is an https page's; these pages are all plain http.
+        Assert.Equal(0, bars["Mixed Content"]);
     }
 
     [Fact]

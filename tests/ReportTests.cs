@@ -263,7 +263,7 @@ public class ReportTests
         // A page's plain-http error and warning add to those of its page checks, counted afresh by each summary.
         Controller.Spider.Issues.GetAllSectionData();
         var tally = Controller.Spider.Issues.IssuesLinkData.Single(kv => kv.Key.Url == $"{site.Url}a.html").Value;
-        Assert.Equal((3, 9), (tally.IssuesCount, tally.WarningsCount));
+        Assert.Equal((3, 8), (tally.IssuesCount, tally.WarningsCount));
         // The sitemap is found as the Sitemap view finds it.
         Assert.Equal(Globals.Belrolia.Term("no"), report.IsSitemap);
         using var withSitemap = SitemapSite();
@@ -299,6 +299,36 @@ public class ReportTests
 
         site.Add("/b.html", "<html><head><title>A</title></head><body>A</body></html>");
         Assert.Equal(new[] { 2 }, await SummaryCounts(site, "content-exact-duplicates"));
+    }
+
+    [Fact]
+    public async Task ReportCountsEveryClientAndServerErrorAndMarksThePagesWithErrors()
+    {
+        using var site = new TestSite();
+        site.Add("/", $"<html><head><title>Home</title></head><body>{string.Concat(new[] { "missing", "forbidden", "gone", "down", "busy" }.Select(p => $"<a href=\"{site.Url}{p}.html\">{p}</a> "))}</body></html>")
+            .Add("/forbidden.html", "Forbidden", status: 403)
+            .Add("/gone.html", "Gone", status: 410)
+            .Add("/down.html", "Bad gateway", status: 502)
+            .Add("/busy.html", "Unavailable", status: 503);
+        await TestApp.Crawl(site.Url);
+        Controller.Spider.Issues.GetAllSectionData();
+
+        await Controller.Spider.SEOReport.GetSEOReportData();
+
+        var report = Controller.Spider.SEOReport;
+        Assert.Equal((3, 2), (report.NumberOf4XXStatusCodeLinks, report.NumberOf5XXStatusCodeLinks));
+        Assert.Equal(("assets/remove.png", "assets/remove.png"), (report.NumberOf4XXStatusCodeLinksIcons, report.NumberOf5XXStatusCodeLinksIcons));
+        // Plain-http pages each have an error, so each is a page with errors.
+        Assert.Equal(Controller.Spider.Issues.IssuesLinkData.Count(x => x.Value.IssuesCount > 0), report.PagesWithW3CHTMLErrorsAndWarnings);
+        Assert.Equal("assets/remove.png", report.PagesWithW3CHTMLErrorsAndWarningsIcon);
+    }
+
+    [Fact]
+    public void ReportChartSlicesShareTheCircleWithoutAnyError()
+    {
+        var issues = new Spider.Issues { IssueCount = 0, OppCount = 1, WarningCount = 3 };
+
+        Assert.Equal((0, 90, 270), (issues.GetIssueDegree(), issues.GetOppDegree(), issues.GetWarningDegree()));
     }
 
     [Fact]

@@ -12,14 +12,14 @@ public class UpperRightTests
 {
     private static readonly string Downloads = Environment.GetEnvironmentVariable("TARANTULA_DOWNLOADS");
 
-    /// <summary>Eight internal links: five pages (one 404, one nofollow, one rel=next), a stylesheet, a script and an image.</summary>
+    /// <summary>Eight internal links: five pages (one 404, one nofollow, one rel=next and AMP), a stylesheet, a script and an image.</summary>
     private static TestSite NewSite()
     {
         var site = new TestSite();
         var u = site.Url;
         return site.Add("/", $"<html><head><title>Home</title><link rel=\"stylesheet\" href=\"{u}css/site.css\"><script src=\"{u}js/app.js\"></script></head><body><h1>Home</h1><img src=\"{u}img/logo.png\">" +
                              $"<a rel=\"next\" href=\"{u}a.html\">A</a><a href=\"{u}blog/b.html\">B</a><a rel=\"nofollow\" href=\"{u}blog/c.html\">C</a><a href=\"{u}missing.html\">M</a></body></html>")
-            .Add("/a.html", "<html><head><title>A page</title></head><body><h1>A</h1></body></html>")
+            .Add("/a.html", "<html amp><head><title>A page</title></head><body><h1>A</h1></body></html>")
             .Add("/blog/b.html", "<html><head><title>B page</title></head><body><h1>B</h1></body></html>")
             .Add("/blog/c.html", "<html><head><title>C page</title></head><body><h1>C</h1></body></html>")
             .Add("/css/site.css", "body{}", "text/css")
@@ -72,6 +72,8 @@ public class UpperRightTests
             new[] { "All 8 100%", "HTML 5 62%", "JavaScript 1 12%", "CSS 1 12%", "Images 1 12%", "PDF 0 0%", "Documents 0 0%", "Other 0 0%" },
             OverviewRows(cut, "Internal").Select(r => string.Join(" ", Cells(r)))));
         Assert.Equal(new[] { "Client Error (4xx)", "1", "12%" }, Cells(OverviewRows(cut, "Response Codes (Internal)").Single(r => Cells(r)[0] == "Client Error (4xx)")));
+        // The AMP rows are of the AMP pages, as the AMP section lists them.
+        Assert.Equal("1", OverviewCount(cut, "AMP", "All"));
     }
 
     [Fact]

@@ -395,7 +395,7 @@ namespace Spider
                             // incremented, and nothing goes into seenUrls.
                             if (Settings.CrawlType == "subdomains")
                             {
-                                if (parsedLink.Url.Contains(rootLink.Domain))
+                                if (parsedLink.Domain.Contains(rootLink.Domain))
                                 {
                                     parsedLink.Type = TarantulaDb.LinkManager.Type.Internal;
                                 }
@@ -457,10 +457,10 @@ namespace Spider
                         }
 
 
-                        // Adds a fresh scan of all anchors on every processed non-empty href. The
-                        // scan counts hrefs that start with "http" and contain curUrl.Url. With 3
-                        // such anchors and 10 processed hrefs the total is 30.
-                        totalDistinctPageLinks += anchorNodes.Count(tag =>
+                        // A fresh scan of all anchors on every processed non-empty href, kept as
+                        // the total. The scan counts hrefs that start with "http" and contain
+                        // curUrl.Url. With 3 such anchors and 10 processed hrefs the total is 3.
+                        totalDistinctPageLinks = anchorNodes.Count(tag =>
                         {
                             string tagHref = tag.GetAttributeValue("href", "");
                             return !string.IsNullOrEmpty(tagHref) && tagHref.StartsWith("http") && tagHref.Contains(curUrl.Url);
@@ -1775,7 +1775,7 @@ namespace Spider
 
                 if (Settings.CrawlType == "subdomains")
                 {
-                    link.Type = link.Url.Contains(rootLink.Domain) ? TarantulaDb.LinkManager.Type.Internal : TarantulaDb.LinkManager.Type.External;
+                    link.Type = link.Domain.Contains(rootLink.Domain) ? TarantulaDb.LinkManager.Type.Internal : TarantulaDb.LinkManager.Type.External;
                 }
                 else
                 {
@@ -1790,7 +1790,7 @@ namespace Spider
                 link.HasSpace = Utility.HasSpace(link.Url);
                 link.HasUnderscore = Utility.HasUnderscores(link.Url);
                 link.HasUppercase = Utility.HasUppercase(link.Url);
-                link.HasUrlEncoding = HttpUtility.UrlEncode(link.Url) != link.Url;
+                link.HasUrlEncoding = Uri.UnescapeDataString(url) != url;
 
                 return link;
             }

@@ -414,8 +414,7 @@ namespace Spider
                 page.OutlinksExternal = externalOutlinks;
                 page.OutlinksExternalUnique = externalOutlinkUq;
 
-                if ((link.IsSecure && containsHttpLinks) ||
-                    (!link.IsSecure && !containsHttpLinks))
+                if (link.IsSecure && containsHttpLinks)
                 { page.MixedContent = true; }
 
 
@@ -756,8 +755,8 @@ namespace Spider
             page.Html = html.Trim();
             page.RenderedHtml = docu.DocumentNode.InnerText;
             page.IsSoft404 = IsSoft404(page.RenderedHtml);
-            // Marked as difficult only when the raw score is above 60.
-            if (CalculateFleschKincaidReadability(page.RenderedHtml) > 60)
+            // Marked as difficult when the reading-ease score is below 60.
+            if (CalculateFleschKincaidReadability(page.RenderedHtml) < 60)
             {
                 page.ReadabilityDifficult = true;
             }
@@ -880,7 +879,7 @@ namespace Spider
             page.AMPBoilerplate = isAmpBoilerplateExists;
 
             var formTags = docu.DocumentNode.SelectNodes("//form");
-            var countFormWithHttpActionURL = formTags?.Count(x => x.GetAttributeValue("action", "").StartsWith("https://")) ?? 0;
+            var countFormWithHttpActionURL = formTags?.Count(x => x.GetAttributeValue("action", "").StartsWith("http://")) ?? 0;
             page.FormHttpCount = countFormWithHttpActionURL;
 
             var srcAndHref = docu.DocumentNode.SelectNodes("//img|//script|//link|//a|//stylesheet");
@@ -2344,7 +2343,8 @@ namespace Spider
         }
         private double CalculateFleschKincaidReadability(string text)
         {
-            double score = 0;
+            // Text with no words or sentences has no score, and so is never below a limit.
+            double score = double.NaN;
             if (!string.IsNullOrEmpty(text))
             {
                 int wordCount = Regex.Matches(text, @"[\S]+").Count;
@@ -2352,7 +2352,7 @@ namespace Spider
                 int syllableCount = CalculateSyllableCount(text);
                 if (wordCount > 0 && sentenceCount > 0 && syllableCount > 0)
                 {
-                    score = 206.835 - 1.015 * (wordCount / sentenceCount) - 84.6 * (syllableCount / wordCount);
+                    score = 206.835 - 1.015 * ((double)wordCount / sentenceCount) - 84.6 * ((double)syllableCount / wordCount);
                 }
             }
             return score;
@@ -2542,9 +2542,9 @@ namespace Spider
         }
 
         /// <summary>
-        /// Fetches robots.txt from the start URL's scheme and host. A 200 or a single 301/302 hop
-        /// stores and parses the text. Any other status records that there is no robots file, and
-        /// the site row is saved in every case.
+        /// Fetches robots.txt from the start URL's scheme and host. A 200, also after a single
+        /// 301/302 hop to the address the redirect names, stores and parses the text. Any other
+        /// status records that there is no robots file, and the site row is saved in every case.
         /// </summary>
         private async Task GetRobots(Link startUrl)
         {
@@ -2562,11 +2562,10 @@ namespace Spider
             else if (response.StatusCode == HttpStatusCode.Found ||
               response.StatusCode == HttpStatusCode.Moved)
             {
-                string locationHeader = response.Headers.Location.ToString() + "/" + "robots.txt";
-                HttpResponseMessage redirectResponse = await _client.GetAsync(locationHeader);
+                HttpResponseMessage redirectResponse = await _client.GetAsync(new Uri(new Uri(url), response.Headers.Location));
                 string result = await redirectResponse.Content.ReadAsStringAsync();
-                _site.HasRobots = true;
-                _site.RobotsText = result;
+                _site.HasRobots = redirectResponse.StatusCode == HttpStatusCode.OK;
+                _site.RobotsText = _site.HasRobots ? result : "";
                 ParseRobots(_site.RobotsText);
             }
             else

@@ -1207,7 +1207,7 @@ public partial class Overview : BaseComponent
                 {
                     CanonicalsNonIndexCanonical++;
                 }
-                if (string.IsNullOrEmpty(keyValuePair?.Page?.AmpLink))
+                if (keyValuePair?.Page?.IsAmp == true)
                 {
                     AMPAll++;
                 }
