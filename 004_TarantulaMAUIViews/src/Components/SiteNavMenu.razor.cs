@@ -734,7 +734,7 @@ namespace Tarantula_MAUI.Views.Components
                   .Replace("{{DuplicateMetaDescriptionsD}}", $"{Controller.Spider.SEOReport.DuplicateMetaDescriptions}")
                   .Replace("{{TooLongMetaDescriptionD}}", $"{Controller.Spider.SEOReport.TooLongMetaDescription}")
                   .Replace("{{AboutPageCanonicalD}}", $"{Controller.Spider.SEOReport.PagesCanonicalRow}")
-                  .Replace("{{PagesWithW3CHTMLErrorsAndWarningsD}}", $"{Controller.Spider.Issues.IssuesLinkData.Where(x => x.Key is not null && x.Value.IssuesCount > 0).Count()}")
+                  .Replace("{{PagesWithW3CHTMLErrorsAndWarningsD}}", $"{Controller.Spider.SEOReport.PagesWithW3CHTMLErrorsAndWarnings}")
                   .Replace("{{PagesWithFramesD}}", $"{Controller.Spider.SEOReport.PagesWithFrames}")
                   .Replace("{{EmptyAltTextD}}", $"{Controller.Spider.SEOReport.EmptyAltText}")
                   .Replace("{{IsSiteHasIssueOfHTTPsD}}", $"{Controller.Spider.SEOReport.IsSiteHasIssueOfHTTPs()}")
