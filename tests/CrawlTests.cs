@@ -167,6 +167,7 @@ public class CrawlTests : IDisposable
             .Concat(s.PageImages.SelectMany(x => x.Value.Select(i => $"image {x.Key} {i.ImageId}")))
             .OrderBy(x => x).ToArray();
         Assert.Equal(Infos(crawled), Infos(Controller.Spider));
+        Assert.Equal(new[] { site.Url + "css/site.css" }, Controller.Spider.PageInfos.Single(x => x.Key.Url == site.Url).Value.Css.Select(l => l.Url));
         Assert.Equal(SmallSiteRows, Rows(Controller.Spider));
         Assert.Equal((9, 0), (Controller.Spider.TotalLinksCount, Controller.Spider.PendingLinksCount));
     }

@@ -469,7 +469,7 @@ namespace Spider
             var linkData = GetLinksFromDb(page);
             // ToDictionary throws on a repeated Url. Links must therefore be unique by Url, which
             // holds when they come from _links.
-            var links = Links.Where(x => !x.Url.Contains(link.Url)).ToDictionary(x => x.Url);
+            var links = Links.Where(x => x.Url != link.Url).ToDictionary(x => x.Url);
             var headings = await GetHeadingsFromDb(page);
 
             var images = await GetImagesFromDb(page, link);
